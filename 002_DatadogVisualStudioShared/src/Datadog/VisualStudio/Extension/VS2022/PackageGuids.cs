@@ -1,0 +1,13 @@
+using System;
+
+namespace Datadog.VisualStudio.Extension.VS2022;
+
+internal sealed class PackageGuids
+{
+    public const string DatadogPackageString = "8f4c6af3-30eb-426f-b790-3fb1b73d667f";
+    /// <summary>
+    /// A string copy is kept because attribute arguments must be constants, and a Guid cannot be
+    /// const.
+    /// </summary>
+    public static Guid DatadogPackage = new(DatadogPackageString);
+}

@@ -1,0 +1,17 @@
+using System;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Tagging;
+
+namespace Datadog.VisualStudio.Shared.Editor.CodeInsights;
+
+/// <summary>
+/// Owners must dispose each tagger, because the interface includes IDisposable.
+/// </summary>
+internal interface ICodeInsightsTagger : ITagger<CodeInsightsTag>, IDisposable
+{
+    /// <summary>
+    /// This binds the tagger to a buffer and returns a tagger, so creation and setup can be
+    /// chained.
+    /// </summary>
+    public ICodeInsightsTagger Initialize(ITextBuffer buffer);
+}

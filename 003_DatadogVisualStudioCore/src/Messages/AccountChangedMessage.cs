@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.Messages;
+
+/// <summary>
+/// Carries no data; receivers re-read account state themselves when it arrives.
+/// </summary>
+public class AccountChangedMessage
+{
+}

@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.Messages;
+
+/// <summary>
+/// Carries no data; the message type alone asks receivers to turn static analysis off.
+/// </summary>
+public class DisableStaticAnalysisMessage
+{
+}

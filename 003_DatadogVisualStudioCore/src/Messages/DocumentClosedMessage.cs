@@ -1,0 +1,14 @@
+namespace Datadog.VisualStudio.Core.Messages;
+
+/// <summary>
+/// The path is stored unchecked; DocumentManager ignores null or empty paths on receipt.
+/// </summary>
+public class DocumentClosedMessage
+{
+    public DocumentClosedMessage(string filePath)
+    {
+        FilePath = filePath;
+    }
+
+    public string FilePath { get; }
+}

@@ -1,0 +1,26 @@
+namespace Datadog.VisualStudio.Core.Services;
+
+/// <summary>
+/// Icon shown in a message dialog; None means no icon.
+/// </summary>
+public enum DialogIcon
+{
+    None,
+    Critical,
+    Query,
+    Warning,
+    Info,
+}
+
+public interface IDialogService
+{
+    DialogResult ShowDialog(string message, DialogIcon icon);
+
+    DialogResult ShowConfirmation(string message);
+
+    DialogResult ShowError(string message);
+    /// <summary>
+    /// Returns the selected path through filePath; filter and defaultExt are optional.
+    /// </summary>
+    DialogResult ShowOpenFileDialog(out string filePath, bool checkFileExists = true, bool checkPathExists = true, string filter = null, string defaultExt = null);
+}

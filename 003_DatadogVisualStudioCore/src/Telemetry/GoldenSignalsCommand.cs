@@ -1,0 +1,9 @@
+namespace Datadog.VisualStudio.Core.Telemetry
+{
+    /// <summary>
+    /// Declares no members of its own; everything comes from TelemetryCommand.
+    /// </summary>
+    public class GoldenSignalsCommand : TelemetryCommand
+    {
+    }
+}

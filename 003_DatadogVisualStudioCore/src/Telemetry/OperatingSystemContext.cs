@@ -1,0 +1,20 @@
+using System;
+using System.Text.Json.Serialization;
+
+namespace Datadog.VisualStudio.Core.Telemetry
+{
+    /// <summary>
+    /// OS block of an event, serialized as "os".
+    /// </summary>
+    public class OperatingSystemContext 
+    {
+        public string Name { get; set; } = "Windows";
+        /// <summary>
+        /// Both version properties default to the full Environment.OSVersion.Version.
+        /// </summary>
+        public Version Version { get; set;} = Environment.OSVersion.Version;
+
+        [JsonPropertyName("major_version")]
+        public Version MajorVersion { get; set; } = Environment.OSVersion.Version;
+    }
+}
