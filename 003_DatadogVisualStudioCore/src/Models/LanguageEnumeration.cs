@@ -39,5 +39,7 @@ public enum LanguageEnumeration
     Css,
     Cpp,
     C,
-    Apex
+    Apex,
+    Undefined,
+    NotSupported,
 }

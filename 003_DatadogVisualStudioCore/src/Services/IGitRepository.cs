@@ -29,6 +29,16 @@ public interface IGitRepository : IDisposable
 
     bool HasRemote(string origin);
 
+    /// <summary>
+    /// True when the repository, reached through the given remote, can show the blame of a line.
+    /// </summary>
+    Task<bool> CanGoToBlameAsync(string repositoryUrl);
+
+    /// <summary>
+    /// Gives the commit checked out, when there is one.
+    /// </summary>
+    bool TryGetCommit(out string commit);
+
     bool IsCurrentCommit(string commit);
 
     /// <summary>

@@ -9,12 +9,12 @@ namespace Datadog.VisualStudio.Core.ViewModels
 
 		bool IsSignedIn { get; set; }
 
-		ServiceDefinitionViewModel SelectedServiceDefinition { get; set; }
+		Impl.ServiceDefinitionViewModel SelectedServiceDefinition { get; set; }
 
 		/// <summary>
 		/// Getter only, so through this interface the collection is changed in place but never
 		/// replaced.
 		/// </summary>
-		ObservableCollection<ServiceDefinitionViewModel> ServiceDefinitions { get; }
+		ObservableCollection<Impl.ServiceDefinitionViewModel> ServiceDefinitions { get; }
 	}
 }

@@ -102,7 +102,7 @@ namespace Datadog.VisualStudio.Core.ViewModels
             IsActive = true; // Start listening for messages.
         }
 
-        public string[] Timeframes { get; } = Timeframe.StandardTimeframes.ToArray();
+        public string[] Timeframes { get; } = Timeframe.SupportedTimeframes.ToArray();
 
         public bool IsNotBusy
         {
@@ -147,7 +147,7 @@ namespace Datadog.VisualStudio.Core.ViewModels
                 IsSolutionOpen = session.IsSolutionOpen;
                 SelectedTimeframe = session.Timeframe.Token;
 
-                if (string.IsNullOrEmpty(SelectedTimeframe) || !Timeframe.TryConvert(SelectedTimeframe, out var timeframe))
+                if (string.IsNullOrEmpty(SelectedTimeframe) || !Timeframe.TryParse(SelectedTimeframe, out var timeframe))
                 {
                     // If the session context does not have a valid timeframe, use the default one.
                     timeframe = Timeframe.Default();
@@ -413,7 +413,7 @@ namespace Datadog.VisualStudio.Core.ViewModels
                     {
                         // Only the first root is collapsed, along with all of its descendants and
                         // itself.
-                        tabHierarchy.First().Collapse(recursively: true, includeSelf: true);
+                        tabHierarchy.First().Collapse(true, true);
                     }
                 }
             }
@@ -454,7 +454,7 @@ namespace Datadog.VisualStudio.Core.ViewModels
                 throw new ArgumentException("Profile type id is required.");
             }
 
-            if (string.IsNullOrEmpty(SelectedTimeframe) || !Timeframe.TryConvert(SelectedTimeframe, out var timeframe))
+            if (string.IsNullOrEmpty(SelectedTimeframe) || !Timeframe.TryParse(SelectedTimeframe, out var timeframe))
             {
                 throw new ArgumentOutOfRangeException(nameof(SelectedTimeframe));
             }

@@ -407,11 +407,11 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
                     {
                         // A null job map means a refresh of every service; a named service is
                         // passed under the "service" key.
-                        scheduler.TriggerBackgroundJob<GetCodeInsightsJob>(null);
+                        scheduler.TriggerJobAsync<GetCodeInsightsJob>(null);
                     }
                     else
                     {
-                        scheduler.TriggerBackgroundJob<GetCodeInsightsJob>(new Dictionary<string, object>() { { "service", service } });
+                        scheduler.TriggerJobAsync<GetCodeInsightsJob>(new Dictionary<string, object>() { { "service", service } });
                     }
                 }
                 else

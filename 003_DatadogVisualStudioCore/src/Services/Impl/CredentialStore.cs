@@ -11,6 +11,8 @@ using Microsoft.Extensions.Logging;
 
 namespace Datadog.VisualStudio.Core.Services.Impl
 {
+    using ILogger = Microsoft.Extensions.Logging.ILogger;
+
     /// <summary>
     /// Represents a credential store.
     /// </summary>
@@ -215,7 +217,7 @@ namespace Datadog.VisualStudio.Core.Services.Impl
                 CredentialBlob = Marshal.StringToCoTaskMemUni(password),
                 CredentialBlobSize = passwordBytes.Length,
                 Type = (int)CredentialType.Generic,
-                Persist = (int)CredentialPersist.LocalMachine,
+                Persist = (int)PersistenceType.LocalComputer,
             };
 
             try

@@ -15,6 +15,8 @@ using RestSharp;
 
 namespace Datadog.VisualStudio.Core.Services.Impl;
 
+using ILogger = Microsoft.Extensions.Logging.ILogger;
+
 /// <summary>
 /// Wraps the monitoring platform's web API. Environment, default-environment and profile-type
 /// lookups go through the "AsyncCachePolicy" registered in the policy registry. The other calls go
@@ -209,7 +211,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
             },
         };
 
-        var request = new RestRequest("/api/ui/ide/profiles/analytics", Method.POST)
+        var request = new RestRequest("/api/ui/ide/profiles/analytics", Method.Post)
            .AddJsonBody(payload);
         var response = await ExecuteAsync<Response<IReadOnlyCollection<ProfileAnalytics>>>(request);
         // The null-conditional short-circuits the whole chain, so a missing Data yields null
@@ -254,7 +256,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         };
 
         var request =
-            new RestRequest("/api/ui/ide/profiles/analytics", Method.POST).AddJsonBody(payload);
+            new RestRequest("/api/ui/ide/profiles/analytics", Method.Post).AddJsonBody(payload);
         var response =
             await ExecuteAsync<Response<IReadOnlyCollection<ProfileAnalytics>>>(request);
         return response.Data;
@@ -267,7 +269,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
             throw new ArgumentNullException(nameof(payload));
         }
 
-        var request = new RestRequest("/api/ui/ide/profiles/flamegraph", Method.POST).AddJsonBody(new
+        var request = new RestRequest("/api/ui/ide/profiles/flamegraph", Method.Post).AddJsonBody(new
                                                                                                   {
                                                                                                       max_profiles =
                                                                                                           payload
@@ -403,7 +405,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
 
     public async Task<IReadOnlyCollection<CodeInsight>> GetCodeInsightsAsync(GetCodeInsightsRequest payload)
     {
-        var request = new RestRequest("/api/v2/ucap/annotations/search", Method.POST)
+        var request = new RestRequest("/api/v2/ucap/annotations/search", Method.Post)
                      .AddHeader("ucap-version", "2")
                      .AddJsonBody(new
                                   {
@@ -417,8 +419,8 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
                                               {
                                                   time_range = new
                                                   {
-                                                      from = $"{payload.To:s}Z",
-                                                      to   = $"{payload.From:s}Z",
+                                                      from = $"{payload.From:s}Z",
+                                                      to   = $"{payload.To:s}Z",
                                                   },
                                               },
                                               services     = payload.Services,
@@ -433,7 +435,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
 
     public async Task<IReadOnlyCollection<CodeInsight>> GetFileCodeInsightsAsync(GetFileCodeInsightsRequest payload)
     {
-        var request = new RestRequest("/api/v2/ucap/annotations/search-by-file", Method.POST)
+        var request = new RestRequest("/api/v2/ucap/annotations/search-by-file", Method.Post)
                      .AddHeader("ucap-version", "2")
                      .AddJsonBody(new
                                   {
@@ -449,8 +451,8 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
                                               {
                                                   time_range = new
                                                   {
-                                                      from = $"{payload.To:s}Z",
-                                                      to   = $"{payload.From:s}Z",
+                                                      from = $"{payload.From:s}Z",
+                                                      to   = $"{payload.To:s}Z",
                                                   },
                                               },
                                               services     = payload.Services,
@@ -478,7 +480,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
     {
         var request = new RestRequest(
                 "/api/v2/source-code-integration/repo-ids/search",
-                Method.POST
+                Method.Post
             )
            .AddJsonBody(payload);
 
@@ -490,7 +492,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         GetSuggestedServicesRequest payload
     )
     {
-        var request = new RestRequest("/api/v2/ide/services/search", Method.POST)
+        var request = new RestRequest("/api/v2/ide/services/search", Method.Post)
            .AddJsonBody(payload);
 
         var response = await ExecuteAsync<Response<SuggestedServicesResponse>>(request, false);
@@ -531,7 +533,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
 
     private Task<LogClustersResponse> StartLogsQueryAsync(LogClustersRequest payload, string queryType, CancellationToken cancellationToken)
     {
-        var request = new RestRequest("/api/v2/logs-analytics/cluster", Method.POST);
+        var request = new RestRequest("/api/v2/logs-analytics/cluster", Method.Post);
         request.AddHeader("Content-Type", "application/json");
         request.AddQueryParameter("type", queryType);
 
@@ -578,7 +580,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
 
     private Task StopLogsQueryAsync(string requestId, string queryType, CancellationToken cancellationToken)
     {
-        var request = new RestRequest($"/api/v2/logs-analytics/cluster/{requestId}", Method.DELETE);
+        var request = new RestRequest($"/api/v2/logs-analytics/cluster/{requestId}", Method.Delete);
         request.AddParameter("type", queryType);
 
         return ExecuteAsync(request, true, cancellationToken: cancellationToken);

@@ -43,6 +43,24 @@ public class StaticAnalysisConfigProvider : IStaticAnalysisConfigProvider
 
         // Unlike creation, this searches every active working directory, recursing into
         // subdirectories, and accepts either extension.
-        return fileSystem.FindFile(repositories, SearchPattern, recurse: true);
+        return fileSystem.FindFile(repositories, SearchPattern, topDirectory: false);
+    }
+
+    /// <summary>
+    /// The local configuration file of the active repositories. The code reads no configuration
+    /// from the server, so the effective configuration is the local one.
+    /// </summary>
+    public async System.Threading.Tasks.Task<StaticAnalysisConfigDisplayContent> GetConfigDisplayContentAsync()
+    {
+        var filePath = await GetConfigurationFileNameAsync();
+        var localYaml = string.IsNullOrEmpty(filePath) ? null : fileSystem.ReadAllText(filePath);
+
+        return new StaticAnalysisConfigDisplayContent
+        {
+            LocalConfigFilePath = filePath,
+            LocalYaml = localYaml,
+            EffectiveYaml = localYaml,
+            RepositoryUrl = git.GetActiveRepositoriesMetadata()?.FirstOrDefault()?.Remotes?.FirstOrDefault()?.FetchURL,
+        };
     }
 }

@@ -63,7 +63,7 @@ public partial class LinkedServicesViewModel : ObservableObject
         }
 
         IsBusy = true;
-        var action = telemetry.StartAction(ViewName, "LoadServices", TelemetryActionType.Click, null);
+        var action = telemetry.StartAction("LoadServices", ViewName, TelemetryActionType.Click, null);
         try
         {
             await LoadServicesAsync();
@@ -240,7 +240,7 @@ public partial class LinkedServicesViewModel : ObservableObject
         try
         {
             // Recorded before the add, so it is logged even when the add fails.
-            telemetry.AddAction(ViewName, "Add Service", TelemetryActionType.Click, null);
+            telemetry.AddAction("Add Service", ViewName, TelemetryActionType.Click, null);
             serviceManager.AddService(name);
             // The view closes only after a successful add. On failure it stays open with the error
             // shown.

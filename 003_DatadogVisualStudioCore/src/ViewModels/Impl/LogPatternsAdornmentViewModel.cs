@@ -15,7 +15,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Datadog.VisualStudio.Core.ViewModels.Impl;
 
-public partial class LogPatternsAdornmentViewModel : ObservableObject
+public partial class LogPatternsAdornmentViewModel : ObservableObject, IAdornmentViewModel
 {
     /// <summary>
     /// Set only by Popup, and only when there is at least one cluster to show.
@@ -37,6 +37,17 @@ public partial class LogPatternsAdornmentViewModel : ObservableObject
     public string Volume { get; set; }
 
     public SimilarClusters SimilarClusters { get; set; }
+
+    public bool Update(IAdornmentTag tag)
+    {
+        if (tag is ILogLineAdornmentTag logLineTag)
+        {
+            SimilarClusters = logLineTag.SimilarClusters;
+            return true;
+        }
+
+        return false;
+    }
 
     /// <summary>
     /// Null whenever SimilarClusters is null, which Popup treats the same as an empty list.

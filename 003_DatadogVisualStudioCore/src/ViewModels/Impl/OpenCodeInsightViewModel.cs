@@ -244,7 +244,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
 
             try
             {
-                var recentSolutions = await visualStudio.GetRecentSolutionsAsync(alwaysRescan: true);
+                var recentSolutions = await visualStudio.GetRecentSolutionsAsync(checkFileExists: true);
                 foreach (var solution in recentSolutions)
                 {
                     var solutionDirectory = fileSystem.GetDirectoryName(solution);

@@ -1,0 +1,78 @@
+using Datadog.VisualStudio.Core.Exceptions;
+using Datadog.VisualStudio.Core.Models;
+using Microsoft.Extensions.Logging;
+using Polly;
+using Polly.Registry;
+using RestSharp;
+using RestSharp.Authenticators;
+
+namespace Datadog.VisualStudio.Core.Services.Impl;
+
+using ILogger = Microsoft.Extensions.Logging.ILogger;
+
+/// <summary>
+/// Sends requests to the web API at the given address with the credential's token as bearer
+/// token, and reads the JSON answers. A failed request raises a DatadogClientException.
+/// </summary>
+public abstract class DatadogClientBase : IDisposable
+{
+    protected readonly IReadOnlyPolicyRegistry<string> policyRegistry;
+    private readonly RestClient client;
+    private readonly ILogger clientLogger;
+
+    protected DatadogClientBase(string address, ICredential credential, IReadOnlyPolicyRegistry<string> policyRegistry, string userAgent, ILogger logger)
+    {
+        this.policyRegistry = policyRegistry;
+        clientLogger = logger;
+        client = new RestClient(new RestClientOptions(address) { UserAgent = userAgent });
+
+        if (!string.IsNullOrEmpty(credential?.Password))
+        {
+            client.Authenticator = new JwtAuthenticator(credential.Password);
+        }
+    }
+
+    /// <summary>
+    /// Sends the request and reads the answer as T. With usePolicy, the request runs through the
+    /// registry's client policy when one is registered.
+    /// </summary>
+    protected Task<T> ExecuteAsync<T>(RestRequest request, bool usePolicy = true, CancellationToken cancellationToken = default) =>
+        RunAsync(async token => (await SendAsync(() => client.ExecuteAsync<T>(request, token), request, token)).Data, usePolicy, cancellationToken);
+
+    protected Task ExecuteAsync(RestRequest request, bool usePolicy = true, CancellationToken cancellationToken = default) =>
+        RunAsync(async token => await SendAsync(() => client.ExecuteAsync(request, token), request, token), usePolicy, cancellationToken);
+
+    public void Dispose()
+    {
+        client.Dispose();
+    }
+
+    private Task<T> RunAsync<T>(Func<CancellationToken, Task<T>> action, bool usePolicy, CancellationToken cancellationToken)
+    {
+        if (usePolicy && policyRegistry != null && policyRegistry.TryGet<IAsyncPolicy>(PolicyNames.ClientPolicy, out var policy))
+        {
+            return policy.ExecuteAsync(action, cancellationToken);
+        }
+
+        return action(cancellationToken);
+    }
+
+    private async Task<TResponse> SendAsync<TResponse>(Func<Task<TResponse>> send, RestRequest request, CancellationToken cancellationToken)
+        where TResponse : RestResponse
+    {
+        var response = await send();
+        cancellationToken.ThrowIfCancellationRequested();
+
+        if (!response.IsSuccessful)
+        {
+            var message = response.StatusCode == 0
+                ? $"Request '{request.Resource}' failed: {response.ErrorMessage}"
+                : $"Request '{request.Resource}' failed with status {(int)response.StatusCode} ({response.StatusCode}).";
+            clientLogger?.LogDebug(response.ErrorException, message);
+
+            throw new DatadogClientException(message, response.ErrorException);
+        }
+
+        return response;
+    }
+}

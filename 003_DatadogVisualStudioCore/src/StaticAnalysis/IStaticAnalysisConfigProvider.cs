@@ -1,0 +1,10 @@
+namespace Datadog.VisualStudio.Core.StaticAnalysis;
+
+public interface IStaticAnalysisConfigProvider
+{
+    Task<string> CreateConfigurationFileNameAsync();
+
+    Task<string> GetConfigurationFileNameAsync();
+
+    Task<StaticAnalysisConfigDisplayContent> GetConfigDisplayContentAsync();
+}

@@ -1,0 +1,14 @@
+namespace Datadog.VisualStudio.Core.Telemetry;
+
+public enum TelemetryActionType
+{
+    Custom,
+    Click,
+    Tap,
+    Scroll,
+    Swipe,
+    Back,
+    ApplicationStart,
+    Select,
+    User,
+}

@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.Telemetry;
+
+/// <summary>
+/// Base of the commands that telemetry names.
+/// </summary>
+public class TelemetryCommand
+{
+}

@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.Telemetry;
+
+public enum TelemetryErrorSource
+{
+    Source,
+    Network,
+    Logger,
+}

@@ -1,0 +1,5 @@
+namespace Datadog.VisualStudio.Core.ViewModels;
+
+public interface IAddCodeInsightViewModel
+{
+}

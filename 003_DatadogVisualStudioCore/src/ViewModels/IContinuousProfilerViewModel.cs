@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.ViewModels;
+
+public interface IContinuousProfilerViewModel
+{
+    Task InitializeAsync();
+
+    void GoToSelectedTopFunction();
+}

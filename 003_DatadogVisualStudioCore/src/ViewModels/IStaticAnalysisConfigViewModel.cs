@@ -1,0 +1,6 @@
+namespace Datadog.VisualStudio.Core.ViewModels;
+
+public interface IStaticAnalysisConfigViewModel
+{
+    Task LoadConfigurationAsync();
+}

@@ -1,0 +1,5 @@
+namespace Datadog.VisualStudio.Core.Views;
+
+public interface IStatusBarView : IView
+{
+}

@@ -1,0 +1,6 @@
+namespace Datadog.VisualStudio.Core.Views;
+
+public interface IView
+{
+    object DataContext { get; set; }
+}
