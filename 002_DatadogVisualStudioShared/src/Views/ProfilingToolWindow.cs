@@ -6,6 +6,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 
+using Community.VisualStudio.Toolkit;
+using Community.VisualStudio.Toolkit.DependencyInjection.Core;
 using CommunityToolkit.Mvvm.Messaging;
 
 using Datadog.VisualStudio.Core.Messages;
