@@ -34,6 +34,7 @@ CatalogEndpoints.Map(app, data);
 ProfileEndpoints.Map(app, data);
 CodeInsightEndpoints.Map(app, data);
 LogEndpoints.Map(app, data);
+StaticAnalysisEndpoints.Map(app, data);
 
 app.Run();
 
