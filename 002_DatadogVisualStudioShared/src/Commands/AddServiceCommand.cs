@@ -10,7 +10,7 @@ using Datadog.VisualStudio.Core.Views;
 
 namespace Datadog.VisualStudio.Shared.Commands;
 
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandAddService, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.AddServiceCommand, Inject = true)]
 internal class AddServiceCommand : BaseDICommand
 {
     private const string ViewName = "Add Service";

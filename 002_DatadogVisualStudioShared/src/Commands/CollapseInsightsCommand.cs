@@ -11,7 +11,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Collapses every insight in the view; it is only enabled while a solution is open and the user is
 /// signed in.
 /// </summary>
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandCollapse, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.CollapseInsightsCommand, Inject = true)]
 internal class CollapseInsightsCommand : BaseDICommand
 {
     private readonly ICodeInsightsView view;

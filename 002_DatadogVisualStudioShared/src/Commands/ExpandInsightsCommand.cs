@@ -11,7 +11,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Expands every insight in the view; like Collapse, it is only enabled with an open solution and a
 /// signed-in user.
 /// </summary>
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandExpand, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.ExpandInsightsCommand, Inject = true)]
 internal class ExpandInsightsCommand : BaseDICommand
 {
     private readonly ICodeInsightsView view;

@@ -16,7 +16,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Refresh command. It schedules the insights job only when the manager allows it, and the
 /// telemetry action is closed either way.
 /// </summary>
-[Command(PackageGuids.CommandGetList, PackageIds.CommandRefresh, Inject = true)]
+[Command(PackageGuids.CommandGetList, PackageIds.GetCodeInsightsCommand, Inject = true)]
 internal class GetCodeInsightsCommand : BaseDICommand
 {
     private const string errorMessage = "Failed to trigger code insights job.";

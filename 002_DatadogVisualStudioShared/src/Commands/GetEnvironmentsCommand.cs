@@ -16,7 +16,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Dropdown list provider for environments. Only a query with null InValue and a non-zero OutValue
 /// is answered; any other call does nothing.
 /// </summary>
-[Command(PackageGuids.CommandGetList, PackageIds.CommandGetEnvironments, Inject = true)]
+[Command(PackageGuids.CommandGetList, PackageIds.GetEnvironmentsCommand, Inject = true)]
 internal class GetEnvironmentsCommand : BaseDICommand
 {
     /// <summary>

@@ -16,7 +16,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Fills the group-by dropdown with the keys of Consts.GroupByOptions. Only a list query with null
 /// InValue and a non-zero OutValue gets an answer.
 /// </summary>
-[Command(PackageGuids.CommandGetList, PackageIds.CommandGetGroupByList, Inject = true)]
+[Command(PackageGuids.CommandGetList, PackageIds.GetGroupByCommand, Inject = true)]
 internal class GetGroupByCommand : BaseDICommand
 {
     private ILogger<GetGroupByCommand> _logger;

@@ -13,7 +13,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// <summary>
 /// Fills the timeframe dropdown; it answers only a query with no input and a target pointer.
 /// </summary>
-[Command(PackageGuids.CommandGetList, PackageIds.CommandGetTimeframeList, Inject = true)]
+[Command(PackageGuids.CommandGetList, PackageIds.GetTimeframeCommand, Inject = true)]
 internal class GetTimeframeCommand : BaseDICommand
 {
     private readonly ILogger<GetTimeframeCommand> logger;

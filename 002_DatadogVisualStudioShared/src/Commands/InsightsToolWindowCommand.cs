@@ -9,7 +9,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// <summary>
 /// Shows the code insights tool window and gives it focus.
 /// </summary>
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandInsights, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.CodeInsightsToolWindowCommand, Inject = true)]
 internal class InsightsToolWindowCommand : BaseDICommand
 {
     public InsightsToolWindowCommand(DIToolkitPackage package)

@@ -10,7 +10,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// <summary>
 /// Shows the main tool window and gives it focus.
 /// </summary>
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandMainToolWindow, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.MainToolWindowCommand, Inject = true)]
 internal class MainToolWindowCommand : BaseDICommand
 {
     public MainToolWindowCommand(DIToolkitPackage package)

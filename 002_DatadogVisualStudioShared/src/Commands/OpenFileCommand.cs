@@ -16,7 +16,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Opens a source file described by the command's input string, parsed through
 /// OpenFileRequest.Create.
 /// </summary>
-[Community.VisualStudio.Toolkit.Command(PackageGuids.CommandOpenFile, PackageIds.CommandOpenFile, Inject = true)]
+[Community.VisualStudio.Toolkit.Command(PackageGuids.CommandOpenFile, PackageIds.OpenFileCommand, Inject = true)]
 internal class OpenFileCommand : BaseDICommand
 {
     private readonly ILogger<OpenFileCommand> logger;

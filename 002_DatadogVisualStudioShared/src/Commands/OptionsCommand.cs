@@ -9,7 +9,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// <summary>
 /// Opens the options page for UserSettingsPage.
 /// </summary>
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandOptions, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.OptionsCommand, Inject = true)]
 internal class OptionsCommand : BaseDICommand
 {
     /// <summary>

@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Datadog.VisualStudio.Shared.Commands;
 
-[Command(PackageGuids.CommandListStyle, PackageIds.CommandRemoveService, Inject = true)]
+[Command(PackageGuids.CommandListStyle, PackageIds.RemoveServiceCommand, Inject = true)]
 internal class RemoveServiceCommand : BaseDICommand
 {
     private readonly ILogger<RemoveServiceCommand> logger;

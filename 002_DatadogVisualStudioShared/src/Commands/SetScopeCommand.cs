@@ -20,7 +20,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Combo-box command for the insights scope, driven through OleMenuCmdEventArgs: a non-zero
 /// OutValue asks for the current value to show, a non-empty string InValue is a new selection.
 /// </summary>
-[Command(PackageGuids.CommandSetScope, PackageIds.CommandSetScope, Inject = true)]
+[Command(PackageGuids.CommandSetScope, PackageIds.SetScopeCommand, Inject = true)]
 internal class SetScopeCommand : BaseDICommand
 {
     private ISessionContext _sessionContext;

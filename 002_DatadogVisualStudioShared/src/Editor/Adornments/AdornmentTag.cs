@@ -7,7 +7,7 @@ namespace Datadog.VisualStudio.Shared.Editor.Adornments
     /// Shared base so the adornment layer can handle log tags and code-insight tags through a
     /// single tag type.
     /// </summary>
-    internal class AdornmentTag : IAdornmentTag
+    internal class AdornmentTag : IAdornmentTag, ITag
     {
     }
 }

@@ -1,8 +1,19 @@
 using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Models.Logs;
-using Datadog.VisualStudio.Core.Utils.Editor;
+using Datadog.VisualStudio.Shared.Editor.Adornments;
 
 namespace Datadog.VisualStudio.Shared.Editor.Logs;
+
+/// <summary>
+/// Tag used to identify log statements
+/// </summary>
+internal class LogsTag : AdornmentTag
+{
+    /// <summary>
+    /// The log statement the tagger found under the tag.
+    /// </summary>
+    public LogLineInfo Info { get; set; }
+}
 
 /// <summary>
 /// Tag carrying log-pattern clusters for a line adornment.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Datadog.VisualStudio.Core.Logs;
+using Datadog.VisualStudio.Core.Logs.Impl;
 using Datadog.VisualStudio.Core.Messages;
 using Datadog.VisualStudio.Core.Models.Logs;
 using Datadog.VisualStudio.Shared.Extensions;
@@ -132,10 +133,8 @@ internal class LogsTagger : ILogsTagger
         }
 
         var invocationName = memberAccessExpression.Name.Identifier.Text;
-        var logLevel = LogsTypeMap.Instance.MethodGroup.GetValueOrDefault(invocationName);
-        // A zero level marks a method name absent from the map, so the call is not treated as a
-        // logging call.
-        if (logLevel == 0)
+        // A method name absent from the map is not treated as a logging call.
+        if (!LogsSupport.SupportedMethods.TryGetValue(invocationName, out var logLevel))
         {
             yield break;
         }
@@ -144,19 +143,29 @@ internal class LogsTagger : ILogsTagger
         var logLineInfo = new LogLineInfo();
 
         // Extract log level
-        logLineInfo.Level = logLevel;
+        logLineInfo.LogLevel = logLevel;
 
         // Extract message
         var argument = memberAccessExpression.Parent.ChildNodes().ElementAt(1).ChildNodes().FirstOrDefault()
                            ?.ChildNodes().FirstOrDefault()?.ChildNodes().FirstOrDefault();
         // Walks invocation, argument list, first argument, then its expression; a call with no
         // arguments yields null and GetFragments adds nothing.
-        GetFragments(argument, logLineInfo.Fragments);
+        var fragments = new List<ILogMessageElement>();
+        GetFragments(argument, fragments);
 
         // We only want colorize logs that have fragments
-        if (logLineInfo.Fragments.Count > 0)
+        if (fragments.Count > 0)
         {
-            yield return new TagSpan<LogsTag>(snapshotSpan, new LogsTag { Info = logLineInfo });
+            logLineInfo.MessageFormat = new LogMessageFormat(fragments);
+
+            // The service fetches clusters for every collected line; once they arrive, a line
+            // that matches some shows its patterns, and any other line its message.
+            logsService.CollectLogLineInfo(logLineInfo);
+            LogsTag tag = logsService.FindCorrespondingClusterTemplates(logLineInfo, out var similarClusters)
+                ? new LogPatternsTag(similarClusters)
+                : new LogMessageTag(logLineInfo);
+            tag.Info = logLineInfo;
+            yield return new TagSpan<LogsTag>(snapshotSpan, tag);
         }
     }
 

@@ -10,4 +10,13 @@ internal sealed class PackageGuids
     /// const.
     /// </summary>
     public static Guid DatadogPackage = new(DatadogPackageString);
+
+    /// <summary>
+    /// The command table puts every command, menu and toolbar under the package GUID, so each
+    /// command set below names that one GUID.
+    /// </summary>
+    public const string CommandListStyle = DatadogPackageString;
+    public const string CommandGetList = DatadogPackageString;
+    public const string CommandOpenFile = DatadogPackageString;
+    public const string CommandSetScope = DatadogPackageString;
 }

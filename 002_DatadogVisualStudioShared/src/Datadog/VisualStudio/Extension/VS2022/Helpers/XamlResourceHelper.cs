@@ -12,23 +12,26 @@ internal class XamlResourceHelper
     private const string Uri = "pack://application:,,,/Datadog.VisualStudio.Extension.VS2022;component/";
 
     /// <summary>
-    /// Merges the icon dictionary into the application resources. Any failure is logged and not
-    /// rethrown, so the caller continues without the icons.
+    /// Merges the icon and style dictionaries into the application resources, where the views find
+    /// them. Any failure is logged and not rethrown, so the caller continues without them.
     /// </summary>
     internal static void LoadXamlResourceDictionaries(ILogger logger)
     {
         try
         {
-            var resourceDictionary = new ResourceDictionary()
-                                     {
-                                         Source = new System.Uri(
-                                             Uri + @"Resources/Icons.xaml",
-                                             UriKind.Absolute)
-                                     };
+            foreach (var name in new[] { @"Resources/Styles.xaml", @"Resources/Icons.xaml" })
+            {
+                var resourceDictionary = new ResourceDictionary()
+                                         {
+                                             Source = new System.Uri(
+                                                 Uri + name,
+                                                 UriKind.Absolute)
+                                         };
 
-            resourceDictionary.BeginInit();
-            Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
-            resourceDictionary.EndInit();
+                resourceDictionary.BeginInit();
+                Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
+                resourceDictionary.EndInit();
+            }
         }
         catch (Exception ex)
         {
