@@ -1,0 +1,8 @@
+namespace Datadog.VisualStudio.Core.Views;
+
+/// <summary>
+/// The continuous profiler tool window's content.
+/// </summary>
+public interface IContinuousProfilerView : IView
+{
+}
