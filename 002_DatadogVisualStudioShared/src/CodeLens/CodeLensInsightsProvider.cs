@@ -86,7 +86,7 @@ namespace Datadog.VisualStudio.Shared.CodeLens
 
                 // Line numbers are zero-based; a method spanning editor lines 10 to 14 is queried
                 // as 9 to 13.
-                return codeInsightsManager.GetCodeInsights(request.FilePath, methodLineSpan.StartLinePosition.Line, methodLineSpan.EndLinePosition.Line, CodeInsightVisibility.CodeLensView);
+                return codeInsightsManager.GetCodeInsights(request.FilePath, methodLineSpan.StartLinePosition.Line, methodLineSpan.EndLinePosition.Line, CodeInsightVisibility.CodeLens);
             }
             else
             {

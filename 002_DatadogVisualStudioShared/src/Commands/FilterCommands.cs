@@ -60,7 +60,7 @@ internal class BaseFilterCommand : BaseDICommand
 internal class ShowDismissedInsightsCommand : BaseFilterCommand
 {
     public ShowDismissedInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeDismissed)
+        : base(package, session, CodeInsightsExclusionList.Dismissed)
     {
     }
 }
@@ -69,7 +69,7 @@ internal class ShowDismissedInsightsCommand : BaseFilterCommand
 internal class ShowErrorTrackingInsightsCommand : BaseFilterCommand
 {
     public ShowErrorTrackingInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeErrorTracking)
+        : base(package, session, CodeInsightsExclusionList.ErrorTracking)
     {
     }
 }
@@ -78,7 +78,7 @@ internal class ShowErrorTrackingInsightsCommand : BaseFilterCommand
 internal class ShowFlakyTestsInsightsCommand : BaseFilterCommand
 {
     public ShowFlakyTestsInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeFlakyTests)
+        : base(package, session, CodeInsightsExclusionList.FlakyTests)
     {
     }
 }
@@ -87,7 +87,7 @@ internal class ShowFlakyTestsInsightsCommand : BaseFilterCommand
 internal class ShowVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeSecurity)
+        : base(package, session, CodeInsightsExclusionList.Vulnerability)
     {
     }
 }
@@ -96,7 +96,7 @@ internal class ShowVulnerabilityInsightsCommand : BaseFilterCommand
 internal class ShowCodeVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowCodeVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeCodeVulnerabilities)
+        : base(package, session, CodeInsightsExclusionList.CodeVulnerability)
     {
     }
 }
@@ -105,7 +105,7 @@ internal class ShowCodeVulnerabilityInsightsCommand : BaseFilterCommand
 internal class ShowLibraryVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowLibraryVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeLibraryVulnerabilities)
+        : base(package, session, CodeInsightsExclusionList.LibraryVulnerability)
     {
     }
 }
@@ -114,7 +114,7 @@ internal class ShowLibraryVulnerabilityInsightsCommand : BaseFilterCommand
 internal class ShowHighPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowHighPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeHighPriority)
+        : base(package, session, CodeInsightsExclusionList.HighPriority)
     {
     }
 }
@@ -123,7 +123,7 @@ internal class ShowHighPriorityInsightsCommand : BaseFilterCommand
 internal class ShowMediumPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowMediumPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeMediumPriority)
+        : base(package, session, CodeInsightsExclusionList.MediumPriority)
     {
     }
 }
@@ -132,7 +132,7 @@ internal class ShowMediumPriorityInsightsCommand : BaseFilterCommand
 internal class ShowLowPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowLowPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)
-        : base(package, session, CodeInsightsExclusionList.ExcludeLowPriority)
+        : base(package, session, CodeInsightsExclusionList.LowPriority)
     {
     }
 }

@@ -98,11 +98,11 @@ namespace Datadog.VisualStudio.Shared.Commands
 
                 isRunning = true;
                 cancellationTokenSource = new CancellationTokenSource();
-                var action = telemetry.StartAction("StaticAnalysis");
+                var action = telemetry.StartAction("StaticAnalysis", "Background");
 
                 try
                 {
-                    var solutionItems = await visualStudio.GetSolutionItemsAsync(executable: false);
+                    var solutionItems = await visualStudio.GetSolutionItemsAsync();
 
                     var scan = new StaticAnalysisScan(
                         solutionItems.Count > MaxFilesThreshold

@@ -44,13 +44,13 @@ internal class SetScopeCommand : BaseDICommand
     {
         try
         {
-            // A query for the displayed value. A Server scope is switched to User and marked
-            // dirty, and in that case nothing is written to OutValue.
+            // A query for the displayed value. An unset scope is switched to the entire solution
+            // and marked dirty, and in that case nothing is written to OutValue.
             if (e.OutValue != IntPtr.Zero)
             {
-                if (this._sessionContext.CodeInsightsScope == CodeInsightScope.Server)
+                if (this._sessionContext.CodeInsightsScope == CodeInsightScope.None)
                 {
-                    this._sessionContext.CodeInsightsScope = CodeInsightScope.User;
+                    this._sessionContext.CodeInsightsScope = CodeInsightScope.EntireSolution;
                     this._sessionContext.IsDirty = true;
                 }
                 else
@@ -62,7 +62,7 @@ internal class SetScopeCommand : BaseDICommand
             }
             else if (e.InValue is string stringValue && !string.IsNullOrEmpty(stringValue))
             {
-                telemetry.AddAction("CodeInsightsScopeChanged", "Background", properties: new Dictionary<string, object> { { "scope", stringValue } });
+                telemetry.AddAction("CodeInsightsScopeChanged", "Background", attributes: new Dictionary<string, object> { { "scope", stringValue } });
                 // DehumanizeTo throws when the text matches no CodeInsightScope member; the catch
                 // below logs it and the scope is left unchanged.
                 _sessionContext.CodeInsightsScope = stringValue.DehumanizeTo<CodeInsightScope>();

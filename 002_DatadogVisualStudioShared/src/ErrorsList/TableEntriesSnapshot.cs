@@ -124,7 +124,7 @@ internal class TableEntriesSnapshot : TableEntriesSnapshotBase
                 return true;
 
             case StandardTableKeyNames.ErrorSource:
-                content = ErrorSource.Live;
+                content = ErrorSource.Other;
                 return true;
 
             case StandardTableKeyNames.BuildTool:

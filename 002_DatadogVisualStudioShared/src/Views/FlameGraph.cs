@@ -11,6 +11,7 @@ using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Util;
 using Datadog.VisualStudio.Shared.Views.Converters;
 using Humanizer;
+using Frame = Datadog.VisualStudio.Core.Models.Frame;
 
 namespace Datadog.VisualStudio.Shared.Views
 {

@@ -47,12 +47,12 @@ namespace Datadog.VisualStudio.Shared.Views
             if (popupTopLeft.Y < targetBottomLeft.Y)
             {
                 scrollViewer.Margin = new(1, 1, 1, 13);
-                adornmentBackgroundView.IsBelowTarget(isBelow: false);
+                adornmentBackgroundView.IsBelowTarget(isBelowTarget: false);
             }
             else
             {
                 scrollViewer.Margin = new(1, 13, 1, 1);
-                adornmentBackgroundView.IsBelowTarget(isBelow: true);
+                adornmentBackgroundView.IsBelowTarget(isBelowTarget: true);
             }
         }
 #pragma warning restore IDE0051 // Remove unused private members

@@ -1,3 +1,5 @@
+using Datadog.VisualStudio.Core.StaticAnalysis;
+
 namespace Datadog.VisualStudio.Core.Services;
 
 /// <summary>
@@ -23,4 +25,10 @@ public interface IDialogService
     /// Returns the selected path through filePath; filter and defaultExt are optional.
     /// </summary>
     DialogResult ShowOpenFileDialog(out string filePath, bool checkFileExists = true, bool checkPathExists = true, string filter = null, string defaultExt = null);
+
+    /// <summary>
+    /// True when a solution is open and the static analyzer is ready with rules to scan it;
+    /// otherwise tells the user why not and returns false.
+    /// </summary>
+    Task<bool> CheckStaticAnalyzerStatusAsync(IVisualStudioService visualStudio, IStaticAnalysisManager manager);
 }

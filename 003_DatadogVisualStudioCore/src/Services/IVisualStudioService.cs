@@ -52,6 +52,11 @@ namespace Datadog.VisualStudio.Core.Services
 
 		void ShowToolBar();
 
+		/// <summary>
+		/// Brings up the Error List, where the results of a solution scan are shown.
+		/// </summary>
+		void CreateErrorList();
+
 		Task<bool> HasUnsavedChangesAsync(string filePath);
 
 		Task<ISet<string>> GetAllMethodNamesInCurrentSolutionAsync();

@@ -47,7 +47,12 @@ namespace Datadog.VisualStudio.Core.Telemetry
 		/// </summary>
 		TelemetryAction StartAction(string actionName, string viewName, TelemetryActionType actionType = TelemetryActionType.Click, Dictionary<string, object> attributes = null);
 
-		void StopAction(TelemetryAction action);
+		void StopAction(TelemetryAction action, Dictionary<string, object> attributes = null);
+
+		/// <summary>
+		/// Ends an action the user cancelled, neither completed nor failed.
+		/// </summary>
+		void CancelAction(TelemetryAction action);
 
 		void StopActionWithError(TelemetryAction action, string message, Exception exception = null, Dictionary<string, object> attributes = null);
 

@@ -17,9 +17,9 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis;
 internal class StaticAnalysisSquiggleTagger : ITagger<IErrorTag>, IDisposable
 {
     private const string StaticAnalysisCritical = "Datadog Static Analysis Critical";
-    private const string StaticAnalysisError = "Welberel Static Analysis Error";
-    private const string StaticAnalysisWarning = "Welberel Static Analysis Warning";
-    private const string StaticAnalysisInfo = "Welberel Static Analysis Information";
+    private const string StaticAnalysisError = "Datadog Static Analysis Error";
+    private const string StaticAnalysisWarning = "Datadog Static Analysis Warning";
+    private const string StaticAnalysisInfo = "Datadog Static Analysis Information";
 
     /// <summary>
     /// Each error type name must equal the name of a format definition below, since the editor
@@ -27,19 +27,19 @@ internal class StaticAnalysisSquiggleTagger : ITagger<IErrorTag>, IDisposable
     /// </summary>
     [Export(typeof(ErrorTypeDefinition))]
     [Name(StaticAnalysisCritical)]
-    private readonly ErrorTypeDefinition StaticAnalysisCriticalTypeDefinition = null;
+    private static readonly ErrorTypeDefinition StaticAnalysisCriticalTypeDefinition = null;
 
     [Export(typeof(ErrorTypeDefinition))]
     [Name(StaticAnalysisError)]
-    private readonly ErrorTypeDefinition StaticAnalysisErrorTypeDefinition = null;
+    private static readonly ErrorTypeDefinition StaticAnalysisErrorTypeDefinition = null;
 
     [Export(typeof(ErrorTypeDefinition))]
     [Name(StaticAnalysisWarning)]
-    private readonly ErrorTypeDefinition StaticAnalysisWarningTypeDefinition = null;
+    private static readonly ErrorTypeDefinition StaticAnalysisWarningTypeDefinition = null;
 
     [Export(typeof(ErrorTypeDefinition))]
     [Name(StaticAnalysisInfo)]
-    private readonly ErrorTypeDefinition StaticAnalysisInformatioalTypeDefinition = null;
+    private static readonly ErrorTypeDefinition StaticAnalysisInformatioalTypeDefinition = null;
 
     private ITextBuffer buffer = null;
     private ITagAggregator<StaticAnalysisViolationTag> tagAggregator = null;

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using Datadog.VisualStudio.Core.Consts;
+using static Datadog.VisualStudio.Core.Consts;
 using Datadog.VisualStudio.Core.Util;
 using Humanizer;
 

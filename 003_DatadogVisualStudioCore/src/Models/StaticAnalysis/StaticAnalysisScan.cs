@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 namespace Datadog.VisualStudio.Core.Models.StaticAnalysis;
@@ -11,7 +12,22 @@ public record StaticAnalysisScan
     private int totalAnalyzedFiles;
     private int totalFilesWithViolations;
 
+    private int totalWarnings;
+    private int totalCritical;
+
     private readonly List<StaticAnalysisFileViolations> _violations = new();
+
+    /// <summary>
+    /// Utilization is the share of the processors the scan may use, at least one; for example 0.5
+    /// on 8 processors gives a concurrency limit of 4.
+    /// </summary>
+    public StaticAnalysisScan(double utilization, int totalAnalyzableFiles, CancellationToken cancellationToken)
+    {
+        ConcurrencyLimit = Math.Max(1, (int)(Environment.ProcessorCount * utilization));
+        TotalAnalyzableFiles = totalAnalyzableFiles;
+        TotalProgressUpdates = 10;
+        CancellationToken = cancellationToken;
+    }
 
     public void IncrementErrors() => Interlocked.Increment(ref totalErrors);
 
@@ -59,4 +75,45 @@ public record StaticAnalysisScan
     public int UpdateInterval => Math.Max(TotalAnalyzableFiles / TotalProgressUpdates, 1);
 
     public List<StaticAnalysisFileViolations> Violations => _violations;
+
+    /// <summary>
+    /// Critical and error violations count as critical.
+    /// </summary>
+    public int TotalCritical => totalCritical;
+
+    public int TotalWarnings => totalWarnings;
+
+    /// <summary>
+    /// Counts the critical and warning violations of the collected files and returns the files. A
+    /// file that cannot be counted is reported to onError and left out of the counts.
+    /// </summary>
+    public List<StaticAnalysisFileViolations> CalculateMetrics(Action<Exception> onError)
+    {
+        totalCritical = 0;
+        totalWarnings = 0;
+        foreach (var file in _violations)
+        {
+            try
+            {
+                totalCritical += file.Violations.Count(violation => violation.Priority <= 1);
+                totalWarnings += file.Violations.Count(violation => violation.Priority == 2);
+            }
+            catch (Exception ex)
+            {
+                onError?.Invoke(ex);
+            }
+        }
+
+        return _violations;
+    }
+
+    /// <summary>
+    /// One line for the status bar, such as "Static code analysis found 3 issues (1 critical, 2
+    /// warnings) in 2 of 10 files."
+    /// </summary>
+    public string GetSummary()
+    {
+        var summary = $"Static code analysis found {TotalIssues} issues ({TotalCritical} critical, {TotalWarnings} warnings) in {TotalFilesWithIssues} of {TotalAnalyzedFiles} files.";
+        return TotalErrors > 0 ? $"{summary} {TotalErrors} files could not be analyzed." : summary;
+    }
 }

@@ -133,7 +133,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 throw new ArgumentNullException(nameof(account));
             }
 
-            if (dialogService.ShowConfirmation($"Are you sure you want to remove '{account.OrganizationName}'?") == DialogResult.OK)
+            if (dialogService.ShowConfirmation($"Are you sure you want to remove '{account.OrganizationName}'?") == DialogResult.Yes)
             {
                 // This changes only the in-memory list. Stored settings and the user manager are
                 // updated in SaveAsync.
