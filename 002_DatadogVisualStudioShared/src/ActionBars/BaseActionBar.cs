@@ -6,6 +6,7 @@ using Community.VisualStudio.Toolkit;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Views;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Threading;

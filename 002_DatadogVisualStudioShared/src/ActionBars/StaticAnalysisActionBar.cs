@@ -7,6 +7,7 @@ using Datadog.VisualStudio.Core.StaticAnalysis;
 using Datadog.VisualStudio.Core.Views;
 
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Imaging;
 using Microsoft.VisualStudio.Shell;
 

@@ -9,6 +9,7 @@ using global::Community.VisualStudio.Toolkit.DependencyInjection;
 using Datadog.VisualStudio.Shared.Views;
 
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Imaging;
 using Microsoft.VisualStudio.Shell;
 

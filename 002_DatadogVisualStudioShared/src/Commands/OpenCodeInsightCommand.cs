@@ -8,6 +8,7 @@ using Datadog.VisualStudio.Core.Telemetry;
 using Datadog.VisualStudio.Core.ViewModels;
 using Datadog.VisualStudio.Shared.Views;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 
 namespace Datadog.VisualStudio.Shared.Commands

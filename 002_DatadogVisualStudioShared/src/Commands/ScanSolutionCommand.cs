@@ -9,6 +9,7 @@ using Datadog.VisualStudio.Core.StaticAnalysis;
 using Datadog.VisualStudio.Core.Telemetry;
 using Datadog.VisualStudio.Shared.ErrorsList;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 using System;
 using System.Collections.Generic;

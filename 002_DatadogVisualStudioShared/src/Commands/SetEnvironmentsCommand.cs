@@ -9,6 +9,7 @@ using Datadog.VisualStudio.Core.Messages;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Telemetry;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Threading;
 

@@ -8,6 +8,7 @@ using Datadog.VisualStudio.Core;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Views;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 
 namespace Datadog.VisualStudio.Shared.Commands;

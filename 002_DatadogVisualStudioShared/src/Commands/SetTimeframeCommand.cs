@@ -10,6 +10,7 @@ using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Telemetry;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 
 namespace Datadog.VisualStudio.Shared.Commands;

@@ -5,6 +5,7 @@ using Datadog.VisualStudio.Core.Services.Impl;
 using LibGit2Sharp;
 
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.TeamFoundation.Git.Extensibility;
 using Polly.Registry;

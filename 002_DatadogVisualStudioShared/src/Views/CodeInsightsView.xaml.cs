@@ -12,6 +12,7 @@ using Datadog.VisualStudio.Core.Util;
 using Datadog.VisualStudio.Core.ViewModels;
 using Datadog.VisualStudio.Shared.Views.Converters;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;

@@ -9,6 +9,7 @@ using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Telemetry;
 using Datadog.VisualStudio.Core.Models;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Frame = Datadog.VisualStudio.Core.Models.Frame;
 
 namespace Datadog.VisualStudio.Shared.Views
