@@ -26,10 +26,10 @@ public sealed class TokenStore
 
 public static class OAuthEndpoints
 {
-    public static void Map(WebApplication app, TokenStore tokens)
+    public static void Map(WebApplication app, TokenStore tokens, ApiData data)
     {
         // The sign-in page: there is no one to ask here, so it grants at once and sends the browser back to the
-        // redirect address with a code bound to the challenge.
+        // redirect address with a code bound to the challenge and the data file's organization (dd_oid, dd_org_name).
         app.MapGet("/oauth2/v1/authorize", (HttpRequest request) =>
         {
             var query = request.Query;
@@ -43,7 +43,9 @@ public static class OAuthEndpoints
             var code = TokenStore.NewSecret();
             tokens.Codes[code] = (challenge, query["client_id"], redirectUri, query["scope"]);
             var separator = redirectUri.Contains('?') ? "&" : "?";
-            return Results.Redirect($"{redirectUri}{separator}code={Uri.EscapeDataString(code)}");
+            var org = ApiData.Text(data["org"]?["id"]);
+            var orgName = ApiData.Text(data["org"]?["name"]);
+            return Results.Redirect($"{redirectUri}{separator}code={Uri.EscapeDataString(code)}&dd_oid={Uri.EscapeDataString(org)}&dd_org_name={Uri.EscapeDataString(orgName)}");
         });
 
         // SAML sign-in for an organisation: the identity provider is not rebuilt, so it goes on to the authorize

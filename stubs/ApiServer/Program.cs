@@ -29,7 +29,7 @@ app.Use(async (context, next) =>
     await next();
 });
 
-OAuthEndpoints.Map(app, tokens);
+OAuthEndpoints.Map(app, tokens, data);
 CatalogEndpoints.Map(app, data);
 ProfileEndpoints.Map(app, data);
 CodeInsightEndpoints.Map(app, data);

@@ -1,0 +1,83 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Datadog.VisualStudio.Core.Messages;
+using Datadog.VisualStudio.Core.Models;
+using Datadog.VisualStudio.Core.Settings;
+
+namespace Datadog.VisualStudio.Core.Services.Impl;
+
+/// <summary>
+/// The session's state. The account is the stored one that AccountId names, read again whenever
+/// the settings are saved; a change of account or of being signed in is sent on as
+/// UserSignInMessage. The solution, start-up and active document follow their messages; the rest
+/// is set by the commands and view models.
+/// </summary>
+public class SessionContext : ISessionContext,
+    IRecipient<UserSettingsSavedMessage>,
+    IRecipient<SolutionChangedMessage>,
+    IRecipient<PackageInitializedMessage>,
+    IRecipient<DocumentActivatedMessage>
+{
+    private readonly IUserSettings userSettings;
+
+    public SessionContext(IUserSettings userSettings)
+    {
+        this.userSettings = userSettings;
+        Account = FindAccount();
+        WeakReferenceMessenger.Default.RegisterAll(this);
+    }
+
+    /// <summary>
+    /// An expired account stays the session's account, but is not signed in.
+    /// </summary>
+    public bool IsSignedIn => Account is { Expired: false };
+
+    public bool IsSolutionOpen { get; private set; }
+
+    public bool IsInitializing { get; private set; } = true;
+
+    /// <summary>
+    /// Set by the package when Visual Studio closes it.
+    /// </summary>
+    public bool IsShuttingDown { get; set; }
+
+    public bool IsDirty { get; set; }
+
+    public Account Account { get; set; }
+
+    public HostEnvironment Environment { get; set; }
+
+    public string EnvironmentSlug => Environment?.Slug;
+
+    public Timeframe Timeframe { get; set; }
+
+    public string ActiveDocument { get; set; }
+
+    public List<string> Services { get; set; } = [];
+
+    public CodeInsightScope CodeInsightsScope { get; set; }
+
+    public CodeInsightsExclusionList CodeInsightsExclusionList { get; set; } = CodeInsightsExclusionList.Default;
+
+    public string CodeInsightsGroupBy { get; set; } = Consts.DefaultCodeInsightsGroupBy;
+
+    public void Receive(UserSettingsSavedMessage message)
+    {
+        var wasSignedIn = IsSignedIn;
+        var previous = Account?.OrganizationId;
+        Account = FindAccount();
+
+        if (wasSignedIn != IsSignedIn || (IsSignedIn && previous != Account.OrganizationId))
+        {
+            WeakReferenceMessenger.Default.Send(new UserSignInMessage(IsSignedIn));
+        }
+    }
+
+    public void Receive(SolutionChangedMessage message) => IsSolutionOpen = message.IsSolutionOpen;
+
+    public void Receive(PackageInitializedMessage message) => IsInitializing = false;
+
+    public void Receive(DocumentActivatedMessage message) => ActiveDocument = message.FilePath;
+
+    private Account FindAccount() =>
+        string.IsNullOrEmpty(userSettings.AccountId) ? null : userSettings.Accounts?.Find(account => account.OrganizationId == userSettings.AccountId);
+}
