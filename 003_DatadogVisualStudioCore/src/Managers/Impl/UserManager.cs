@@ -13,9 +13,10 @@ namespace Datadog.VisualStudio.Core.Managers.Impl;
 /// Signs in through the authentication view: the site redirects to the callback address with the
 /// code and the organization (dd_oid, dd_org_name); the code is exchanged for tokens, which are
 /// stored under the organization id. A SignInRequestMessage signs in to the site in the settings
-/// and makes the account the current one.
+/// and makes the account the current one. When the package has started, the current account's
+/// access token, which may have expired since the last run, is refreshed.
 /// </summary>
-public class UserManager : IUserManager, IRecipient<SignInRequestMessage>
+public class UserManager : IUserManager, IRecipient<SignInRequestMessage>, IRecipient<PackageInitializedMessage>
 {
     private readonly ILogger logger;
     private readonly IUserSettings userSettings;
@@ -32,7 +33,7 @@ public class UserManager : IUserManager, IRecipient<SignInRequestMessage>
         this.clientFactory = clientFactory;
         this.credentialStore = credentialStore;
         this.dialogService = dialogService;
-        WeakReferenceMessenger.Default.Register(this);
+        WeakReferenceMessenger.Default.RegisterAll(this);
     }
 
     public async Task<Account> CreateOrUpdateAccountAsync(string url, string samlOrganizationId)
@@ -99,6 +100,38 @@ public class UserManager : IUserManager, IRecipient<SignInRequestMessage>
         {
             logger.LogError(ex, "Failed to sign in.");
             dialogService.ShowError(ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// When the site refuses the refresh token, the account is marked expired and the settings are
+    /// saved, so the session signs out and the sign-in bar asks to sign in again. A request that got
+    /// no answer (an inner exception) leaves the account as it is.
+    /// </summary>
+    public async void Receive(PackageInitializedMessage message)
+    {
+        var account = userSettings.Accounts?.Find(stored => stored.OrganizationId == userSettings.AccountId);
+        if (account is null || !credentialStore.GetRefreshToken(account.OrganizationId, out var refreshToken))
+        {
+            return;
+        }
+
+        try
+        {
+            using var client = clientFactory.CreateAuthenticationClient(userSettings.DefaultURL);
+            var token = await client.RefreshAccessTokenAsync(refreshToken.Password);
+            credentialStore.SaveAccessToken(account.OrganizationId, token.Token);
+            credentialStore.SaveRefreshToken(account.OrganizationId, token.RefreshToken);
+        }
+        catch (HttpRequestException ex) when (ex.InnerException is null)
+        {
+            logger.LogWarning(ex, "The sign-in to '{Organization}' has expired.", account.OrganizationName);
+            account.Expired = true;
+            await userSettings.SaveAsync();
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Failed to refresh the access token of '{Organization}'.", account.OrganizationName);
         }
     }
 

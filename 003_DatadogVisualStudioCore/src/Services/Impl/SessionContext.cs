@@ -19,10 +19,16 @@ public class SessionContext : ISessionContext,
 {
     private readonly IUserSettings userSettings;
 
+    /// <summary>
+    /// The organization signed in to when the settings were last read: accounts are changed in
+    /// place (Expired), so the account itself cannot tell what changed.
+    /// </summary>
+    private string signedInOrganization;
+
     public SessionContext(IUserSettings userSettings)
     {
         this.userSettings = userSettings;
-        Account = FindAccount();
+        ReadAccount();
         WeakReferenceMessenger.Default.RegisterAll(this);
     }
 
@@ -62,11 +68,7 @@ public class SessionContext : ISessionContext,
 
     public void Receive(UserSettingsSavedMessage message)
     {
-        var wasSignedIn = IsSignedIn;
-        var previous = Account?.OrganizationId;
-        Account = FindAccount();
-
-        if (wasSignedIn != IsSignedIn || (IsSignedIn && previous != Account.OrganizationId))
+        if (ReadAccount())
         {
             WeakReferenceMessenger.Default.Send(new UserSignInMessage(IsSignedIn));
         }
@@ -78,6 +80,14 @@ public class SessionContext : ISessionContext,
 
     public void Receive(DocumentActivatedMessage message) => ActiveDocument = message.FilePath;
 
-    private Account FindAccount() =>
-        string.IsNullOrEmpty(userSettings.AccountId) ? null : userSettings.Accounts?.Find(account => account.OrganizationId == userSettings.AccountId);
+    /// <summary>
+    /// True when the organization signed in to has changed.
+    /// </summary>
+    private bool ReadAccount()
+    {
+        var previous = signedInOrganization;
+        Account = string.IsNullOrEmpty(userSettings.AccountId) ? null : userSettings.Accounts?.Find(account => account.OrganizationId == userSettings.AccountId);
+        signedInOrganization = IsSignedIn ? Account.OrganizationId : null;
+        return previous != signedInOrganization;
+    }
 }

@@ -1,0 +1,197 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Datadog.VisualStudio.Core.Exceptions;
+using Datadog.VisualStudio.Core.Managers.Impl;
+using Datadog.VisualStudio.Core.Messages;
+using Datadog.VisualStudio.Core.Models;
+using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Core.Services.Impl;
+using Datadog.VisualStudio.Core.Settings;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
+using Datadog.VisualStudio.Core.Views;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace Datadog.VisualStudio.Core.Tests;
+
+[Collection(ApiServerCollection.Name)]
+public class SessionTests(ApiServerFixture server) : IDisposable
+{
+    private readonly string settingsPath = Path.Combine(Path.GetTempPath(), $"settings-{Guid.NewGuid():N}.json");
+    private readonly MemoryCredentialStore credentials = new();
+    private readonly ConfirmingDialogService dialogs = new();
+
+    [Fact]
+    public async Task AddingAnAccountStoresItsTokensAndSigningInMakesItCurrent()
+    {
+        var (settings, session, manager, factory) = Create();
+        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        viewModel.Load();
+
+        await viewModel.AddAccountCommand.ExecuteAsync(null);
+        await viewModel.SaveAsync();
+
+        Assert.Null(dialogs.Error);
+        Assert.Equal("Acme", Assert.Single(viewModel.Accounts).OrganizationName);
+        Assert.Equal("org-1", session.Account.OrganizationId);
+        using var client = factory.CreateSecuredClient();
+        Assert.Equal("user-1", (await client.GetUserAsync()).Id);
+    }
+
+    [Fact]
+    public async Task DeletingAnAccountRevokesItsTokensAndSignsTheSessionOut()
+    {
+        var (settings, session, manager, factory) = Create();
+        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        await viewModel.AddAccountCommand.ExecuteAsync(null);
+        await viewModel.SaveAsync();
+        credentials.GetAccessToken("org-1", out var token);
+        using var signedIn = factory.CreateSecuredClient();
+
+        viewModel.DeleteAccountCommand.Execute(viewModel.SelectedAccount);
+        await viewModel.SaveAsync();
+
+        Assert.False(session.IsSignedIn);
+        Assert.False(credentials.GetAccessToken("org-1", out _));
+        Assert.Empty(new UserSettings(NullLogger.Instance, settingsPath).Accounts);
+        await Assert.ThrowsAsync<DatadogClientException>(signedIn.GetUserAsync);
+    }
+
+    [Fact]
+    public async Task SettingsAreSavedAndLoaded()
+    {
+        var (settings, _, manager, _) = Create();
+        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        viewModel.Load();
+        viewModel.StaticAnalyzerPort = 5000;
+        viewModel.SendUsageStatistics = false;
+        viewModel.StaticAnalysisExcludedLanguages = ["python"];
+        await viewModel.SaveAsync();
+
+        var loaded = new UserSettingsViewModel(NullLogger.Instance, manager, new UserSettings(NullLogger.Instance, settingsPath), dialogs);
+        loaded.Load();
+
+        Assert.Equal(server.Address, loaded.DefaultURL);
+        Assert.Equal(5000, loaded.StaticAnalyzerPort);
+        Assert.False(loaded.SendUsageStatistics);
+        Assert.Equal(["python"], loaded.StaticAnalysisExcludedLanguages);
+    }
+
+    [Fact]
+    public async Task ASignInRequestSignsTheSessionIn()
+    {
+        var (_, session, manager, _) = Create();
+
+        Assert.True(await SendAndWaitForSignInAsync(new SignInRequestMessage()));
+        GC.KeepAlive(manager);
+        Assert.True(session.IsSignedIn);
+        Assert.Equal("Acme", session.Account.OrganizationName);
+        Assert.True(new SessionContext(new UserSettings(NullLogger.Instance, settingsPath)).IsSignedIn);
+    }
+
+    [Fact]
+    public async Task AnAccountWhoseRefreshTokenIsRefusedExpiresAtStart()
+    {
+        var (settings, session, manager, factory) = Create();
+        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        await viewModel.AddAccountCommand.ExecuteAsync(null);
+        await viewModel.SaveAsync();
+        credentials.GetRefreshToken("org-1", out var refreshToken);
+        using (var client = factory.CreateAuthenticationClient(server.Address))
+        {
+            await client.RevokeRefreshTokenAsync(refreshToken.Password);
+        }
+
+        Assert.False(await SendAndWaitForSignInAsync(new PackageInitializedMessage()));
+        Assert.True(session.Account.Expired);
+        Assert.True(new UserSettings(NullLogger.Instance, settingsPath).Accounts[0].Expired);
+    }
+
+    public void Dispose() => File.Delete(settingsPath);
+
+    /// <summary>
+    /// Sends the message to the recipients of this test (those of earlier tests are collected first) and gives the
+    /// UserSignInMessage that follows.
+    /// </summary>
+    private static async Task<bool> SendAndWaitForSignInAsync<TMessage>(TMessage message)
+        where TMessage : class
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        var signedIn = new TaskCompletionSource<bool>();
+        WeakReferenceMessenger.Default.Register<UserSignInMessage>(signedIn, (_, received) => signedIn.TrySetResult(received.IsSignedIn));
+        try
+        {
+            WeakReferenceMessenger.Default.Send(message);
+            return await signedIn.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        }
+        finally
+        {
+            WeakReferenceMessenger.Default.UnregisterAll(signedIn);
+        }
+    }
+
+    private (UserSettings, SessionContext, UserManager, DatadogClientFactory) Create()
+    {
+        var settings = new UserSettings(NullLogger.Instance, settingsPath) { DefaultURL = server.Address };
+        var session = new SessionContext(settings);
+        var factory = new DatadogClientFactory(NullLogger.Instance, settings, session, credentials, Policies.CreateRegistry());
+        return (settings, session, new UserManager(NullLogger.Instance, settings, new BrowserViewFactory(), factory, credentials, dialogs), factory);
+    }
+
+    /// <summary>
+    /// In place of the sign-in window's browser: follows the site's redirects from Address until RequestClose says
+    /// the sign-in has ended, or a page answers without a redirect (the user would close the window there).
+    /// </summary>
+    private sealed class BrowserAuthenticationView : IAuthenticationView
+    {
+        public object DataContext { get; set; }
+
+        public string Address { get; set; }
+
+        public Func<bool> RequestClose { get; set; }
+
+        public bool? ShowModal()
+        {
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            while (!RequestClose())
+            {
+                using var response = browser.Send(new HttpRequestMessage(HttpMethod.Get, Address));
+                if (response.Headers.Location is not { } location)
+                {
+                    break;
+                }
+
+                Address = new Uri(new Uri(Address), location).AbsoluteUri;
+            }
+
+            return false;
+        }
+    }
+
+    private sealed class BrowserViewFactory : IViewFactory
+    {
+        public T Create<T>() where T : IView => (T)(IView)new BrowserAuthenticationView();
+
+        public IView Create(IAdornmentTag tag) => throw new NotSupportedException();
+    }
+
+    private sealed class ConfirmingDialogService : IDialogService
+    {
+        public string Error { get; private set; }
+
+        public DialogResult ShowConfirmation(string message) => DialogResult.Yes;
+
+        public DialogResult ShowError(string message)
+        {
+            Error = message;
+            return DialogResult.OK;
+        }
+
+        public DialogResult ShowDialog(string message, DialogIcon icon) => throw new NotSupportedException();
+
+        public DialogResult ShowOpenFileDialog(out string filePath, bool checkFileExists = true, bool checkPathExists = true, string filter = null, string defaultExt = null) =>
+            throw new NotSupportedException();
+
+        public Task<bool> CheckStaticAnalyzerStatusAsync(IVisualStudioService visualStudio, StaticAnalysis.IStaticAnalysisManager manager) =>
+            throw new NotSupportedException();
+    }
+}
