@@ -1,3 +1,5 @@
+using System.IO;
+
 using Community.VisualStudio.Toolkit;
 
 using Datadog.VisualStudio.Core.Extensions;

@@ -31,10 +31,14 @@ public sealed partial class LinkedServicesView : DialogWindow, ILinkedServicesVi
 
     private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
-        // A double-click runs the add command only when it can execute.
-        if (this.DataContext is LinkedServicesViewModel viewModel && viewModel.AddServiceCommand.CanExecute(null))
+        // A double-click adds the selected service, only when the add command can execute.
+        if (this.DataContext is LinkedServicesViewModel viewModel)
         {
-            viewModel.AddServiceCommand.Execute(null);
+            var name = viewModel.SelectedServiceDefinition?.Attributes?.Schema?.Name;
+            if (viewModel.AddServiceCommand.CanExecute(name))
+            {
+                viewModel.AddServiceCommand.Execute(name);
+            }
         }
     }
 

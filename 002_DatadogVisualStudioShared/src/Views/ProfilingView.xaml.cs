@@ -100,7 +100,7 @@ public sealed partial class ProfilingView : IProfilingView
             {
                 if (selectedRow.IsExpanded)
                 {
-                    selectedRow.Collapse(toggle: true, clickedOnFrame: false);
+                    selectedRow.Collapse(true, false);
                 }
                 else
                 {

@@ -147,7 +147,7 @@ internal class LogsTagger : ILogsTagger
 
         // Extract message
         var argument = memberAccessExpression.Parent.ChildNodes().ElementAt(1).ChildNodes().FirstOrDefault()
-                           ?.ChildNodes().FirstOrDefault()?.ChildNodes().FirstOrDefault();
+                           ?.ChildNodes().FirstOrDefault() as ExpressionSyntax;
         // Walks invocation, argument list, first argument, then its expression; a call with no
         // arguments yields null and GetFragments adds nothing.
         var fragments = new List<ILogMessageElement>();

@@ -48,7 +48,7 @@ internal class KindTitleConverter : IMultiValueConverter, IValueConverter
 
     private string Convert(string kind, int? count = null)
     {
-        Ensure.NotEmpty(kind);
+        Ensure.NotEmpty(kind, nameof(kind));
 
         if (Kinds.ContainsKey(kind))
         {
