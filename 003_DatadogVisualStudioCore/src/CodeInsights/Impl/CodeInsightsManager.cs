@@ -462,8 +462,7 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
         {
             Ensure.NotNull(codeInsight, nameof(DismissCodeInsightAsync));
 
-            // Only the dismissed-insights service is updated; the cached IsDismissed flag and the
-            // index change on the next cache update.
+            // The service marks the insight dismissed; the index changes on the next cache update.
             await this.dismissedInsightsService.DismissAsync(codeInsight);
             Messenger.Send<CodeInsightsChangedMessage>();
         }
