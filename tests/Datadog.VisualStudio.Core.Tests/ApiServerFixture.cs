@@ -1,0 +1,99 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Web;
+
+namespace Datadog.VisualStudio.Core.Tests;
+
+/// <summary>
+/// Runs the web API stand-in (stubs/ApiServer) on a free loopback port for the tests that share it, with the data
+/// file that ships beside it or one the subclass names, and stops it when they are done.
+/// </summary>
+public class ApiServerFixture : IDisposable
+{
+    private readonly Process process;
+
+    public ApiServerFixture()
+        : this(null)
+    {
+    }
+
+    protected ApiServerFixture(string dataFile)
+    {
+        var server = typeof(ApiServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                                             .Single(attribute => attribute.Key == "ApiServerPath").Value;
+        dataFile ??= Path.Combine(Path.GetDirectoryName(server)!, "data.json");
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Address = $"http://127.0.0.1:{port}";
+
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            ArgumentList = { server, "--urls", Address, dataFile },
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        var listening = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var output = new System.Text.StringBuilder();
+        process = new Process { StartInfo = start, EnableRaisingEvents = true };
+        process.OutputDataReceived += (_, e) =>
+        {
+            output.AppendLine(e.Data);
+            if (e.Data?.Contains("Now listening on") == true)
+            {
+                listening.TrySetResult();
+            }
+        };
+        process.ErrorDataReceived += (_, e) => output.AppendLine(e.Data);
+        process.Exited += (_, _) => listening.TrySetException(new InvalidOperationException($"The API stand-in stopped:\n{output}"));
+        process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        if (!listening.Task.Wait(TimeSpan.FromSeconds(60)))
+        {
+            Dispose();
+            throw new TimeoutException($"The API stand-in did not start:\n{output}");
+        }
+    }
+
+    /// <summary>The address a user would set as DefaultURL to reach the stand-in.</summary>
+    public string Address { get; }
+
+    /// <summary>
+    /// Plays the browser of the sign-in dialog: opens the authorization address, follows the stand-in's redirects
+    /// and returns the code it hands to the redirect address.
+    /// </summary>
+    public async Task<string> AuthorizeAsync(string authorizationAddress)
+    {
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var address = new Uri(authorizationAddress);
+        while (true)
+        {
+            using var response = await browser.GetAsync(address);
+            var location = response.Headers.Location ?? throw new InvalidOperationException($"No redirect: {response.StatusCode}");
+            address = location.IsAbsoluteUri ? location : new Uri(address, location);
+            if (!address.AbsoluteUri.StartsWith(Address))
+            {
+                return HttpUtility.ParseQueryString(address.Query)["code"];
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        if (!process.HasExited)
+        {
+            process.Kill(entireProcessTree: true);
+            process.WaitForExit(10000);
+        }
+
+        process.Dispose();
+        GC.SuppressFinalize(this);
+    }
+}
