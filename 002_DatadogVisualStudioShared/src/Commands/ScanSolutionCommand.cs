@@ -9,6 +9,7 @@ using Datadog.VisualStudio.Core.StaticAnalysis;
 using Datadog.VisualStudio.Core.Telemetry;
 using Datadog.VisualStudio.Shared.ErrorsList;
 using Microsoft.Extensions.Logging;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.VisualStudio.Shell;
 using System;
 using System.Collections.Generic;
@@ -98,11 +99,11 @@ namespace Datadog.VisualStudio.Shared.Commands
 
                 isRunning = true;
                 cancellationTokenSource = new CancellationTokenSource();
-                var action = telemetry.StartAction("StaticAnalysis");
+                var action = telemetry.StartAction("StaticAnalysis", "Background");
 
                 try
                 {
-                    var solutionItems = await visualStudio.GetSolutionItemsAsync(executable: false);
+                    var solutionItems = await visualStudio.GetSolutionItemsAsync();
 
                     var scan = new StaticAnalysisScan(
                         solutionItems.Count > MaxFilesThreshold
