@@ -9,7 +9,7 @@ namespace ApiServer;
 /// Log events in the data file: { "timestamp", "message", and a field for each facet the query or the clustering
 /// names, such as "service", "env", "status", "custom.logger.name" }. A started query answers "running"; the first
 /// poll clusters the matching events: one cluster for each set of clustering fields and message with its words that
-/// hold digits replaced by *.
+/// hold digits marked as wildcards: "Order [wildcard]*[/wildcard] placed".
 /// </summary>
 public static class LogEndpoints
 {
@@ -63,7 +63,7 @@ public static class LogEndpoints
                               rank = rank + 1,
                               numEvents = group.Count(),
                               template = Template(first),
-                              searchQueryString = string.Join(" ", tags.Select(t => $"{t.Key}:{t.Value}").Append($"\"{Template(first)}\"")),
+                              searchQueryString = string.Join(" ", tags.Select(t => $"{t.Key}:{t.Value}").Append($"\"{Template(first, "*")}\"")),
                               earliestTimestamp = group.Min(log => ApiData.Time(log["timestamp"])),
                               latestTimestamp = group.Max(log => ApiData.Time(log["timestamp"])),
                               tags,
@@ -82,5 +82,6 @@ public static class LogEndpoints
         };
     }
 
-    private static string Template(JsonObject log) => variableWord.Replace(ApiData.Text(log["message"]) ?? string.Empty, "*");
+    private static string Template(JsonObject log, string wildcard = "[wildcard]*[/wildcard]") =>
+        variableWord.Replace(ApiData.Text(log["message"]) ?? string.Empty, wildcard);
 }

@@ -3,8 +3,19 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Web;
+using Datadog.VisualStudio.Core.Models;
+using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Core.Services.Impl;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Datadog.VisualStudio.Core.Tests;
+
+/// <summary>The tests that talk to the web API stand-in share one server.</summary>
+[CollectionDefinition(Name)]
+public class ApiServerCollection : ICollectionFixture<ApiServerFixture>
+{
+    public const string Name = "ApiServer";
+}
 
 /// <summary>
 /// Runs the web API stand-in (stubs/ApiServer) on a free loopback port for the tests that share it, with the data
@@ -83,6 +94,30 @@ public class ApiServerFixture : IDisposable
                 return HttpUtility.ParseQueryString(address.Query)["code"];
             }
         }
+    }
+
+    /// <summary>Signs in through the AuthenticationClient the way the sign-in dialog does, through SAML if given.</summary>
+    public async Task<AccessToken> SignInAsync(IAuthenticationClient authentication, string samlOrganizationId = null)
+    {
+        var code = await AuthorizeAsync(samlOrganizationId == null
+                                            ? authentication.GetAuthorizationAddress(Address, null)
+                                            : authentication.GetSamlAuthorizationAddress(Address, samlOrganizationId));
+        return await authentication.GetAccessTokenAsync(Address, code);
+    }
+
+    /// <summary>
+    /// A client factory as the package builds it, with DefaultURL set to the stand-in and an account whose access
+    /// token was stored after signing in.
+    /// </summary>
+    public async Task<DatadogClientFactory> CreateSignedInFactoryAsync()
+    {
+        var credentials = new MemoryCredentialStore();
+        var session = new MemorySessionContext { Account = new Account { OrganizationId = "org-1", OrganizationName = "Acme" } };
+        var factory = new DatadogClientFactory(NullLogger.Instance, new MemoryUserSettings { DefaultURL = Address }, session, credentials,
+                                               Policies.CreateRegistry());
+        using var authentication = factory.CreateAuthenticationClient(Address);
+        credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
+        return factory;
     }
 
     public void Dispose()

@@ -1,3 +1,4 @@
+using System.Net.Http;
 using Datadog.VisualStudio.Core.Exceptions;
 using Datadog.VisualStudio.Core.Models;
 using Microsoft.Extensions.Logging;
@@ -47,14 +48,25 @@ public abstract class DatadogClientBase : IDisposable
         client.Dispose();
     }
 
-    private Task<T> RunAsync<T>(Func<CancellationToken, Task<T>> action, bool usePolicy, CancellationToken cancellationToken)
+    /// <summary>
+    /// A request that got no answer or a server error throws HttpRequestException inside the client policy, which
+    /// may send it again; what still fails reaches the caller as DatadogClientException.
+    /// </summary>
+    private async Task<T> RunAsync<T>(Func<CancellationToken, Task<T>> action, bool usePolicy, CancellationToken cancellationToken)
     {
-        if (usePolicy && policyRegistry != null && policyRegistry.TryGet<IAsyncPolicy>(PolicyNames.ClientPolicy, out var policy))
+        try
         {
-            return policy.ExecuteAsync(action, cancellationToken);
-        }
+            if (usePolicy && policyRegistry != null && policyRegistry.TryGet<IAsyncPolicy>(PolicyNames.ClientPolicy, out var policy))
+            {
+                return await policy.ExecuteAsync(action, cancellationToken);
+            }
 
-        return action(cancellationToken);
+            return await action(cancellationToken);
+        }
+        catch (HttpRequestException e)
+        {
+            throw new DatadogClientException(e.Message, e.InnerException);
+        }
     }
 
     private async Task<TResponse> SendAsync<TResponse>(Func<Task<TResponse>> send, RestRequest request, CancellationToken cancellationToken)
@@ -69,6 +81,11 @@ public abstract class DatadogClientBase : IDisposable
                 ? $"Request '{request.Resource}' failed: {response.ErrorMessage}"
                 : $"Request '{request.Resource}' failed with status {(int)response.StatusCode} ({response.StatusCode}).";
             clientLogger?.LogDebug(response.ErrorException, message);
+
+            if (response.StatusCode == 0 || (int)response.StatusCode >= 500)
+            {
+                throw new HttpRequestException(message, response.ErrorException);
+            }
 
             throw new DatadogClientException(message, response.ErrorException);
         }
