@@ -43,8 +43,8 @@ public static class OAuthEndpoints
             var code = TokenStore.NewSecret();
             tokens.Codes[code] = (challenge, query["client_id"], redirectUri, query["scope"]);
             var separator = redirectUri.Contains('?') ? "&" : "?";
-            var org = ApiData.Text(data["org"]?["id"]);
-            var orgName = ApiData.Text(data["org"]?["name"]);
+            var org = ApiData.Text(data["org"]?["id"]) ?? string.Empty;
+            var orgName = ApiData.Text(data["org"]?["name"]) ?? string.Empty;
             return Results.Redirect($"{redirectUri}{separator}code={Uri.EscapeDataString(code)}&dd_oid={Uri.EscapeDataString(org)}&dd_org_name={Uri.EscapeDataString(orgName)}");
         });
 

@@ -6,6 +6,7 @@ using System.Web;
 using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Services.Impl;
+using Datadog.VisualStudio.Core.Settings;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Datadog.VisualStudio.Core.Tests;
@@ -106,15 +107,25 @@ public class ApiServerFixture : IDisposable
     }
 
     /// <summary>
-    /// A client factory as the package builds it, with DefaultURL set to the stand-in and an account whose access
-    /// token was stored after signing in.
+    /// A client factory as the package builds it, with settings whose DefaultURL is the stand-in and whose account
+    /// is the data file's organization ("org-1").
     /// </summary>
+    public DatadogClientFactory CreateFactory(ICredentialStore credentials)
+    {
+        var settings = new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
+        {
+            DefaultURL = Address,
+            Accounts = [new Account { OrganizationId = "org-1", OrganizationName = "Acme" }],
+            AccountId = "org-1",
+        };
+        return new DatadogClientFactory(NullLogger.Instance, settings, new SessionContext(settings), credentials, Policies.CreateRegistry());
+    }
+
+    /// <summary>That factory after signing in, the access token stored under the organization id as UserManager does.</summary>
     public async Task<DatadogClientFactory> CreateSignedInFactoryAsync()
     {
         var credentials = new MemoryCredentialStore();
-        var session = new MemorySessionContext { Account = new Account { OrganizationId = "org-1", OrganizationName = "Acme" } };
-        var factory = new DatadogClientFactory(NullLogger.Instance, new MemoryUserSettings { DefaultURL = Address }, session, credentials,
-                                               Policies.CreateRegistry());
+        var factory = CreateFactory(credentials);
         using var authentication = factory.CreateAuthenticationClient(Address);
         credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
         return factory;

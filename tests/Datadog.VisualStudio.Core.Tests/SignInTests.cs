@@ -1,16 +1,11 @@
 using Datadog.VisualStudio.Core.Services;
-using Datadog.VisualStudio.Core.Services.Impl;
-using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Datadog.VisualStudio.Core.Tests;
 
 [Collection(ApiServerCollection.Name)]
 public class SignInTests(ApiServerFixture server)
 {
-    private IAuthenticationClient CreateClient() =>
-        new DatadogClientFactory(NullLogger.Instance, new MemoryUserSettings { DefaultURL = server.Address }, new MemorySessionContext(),
-                                 new MemoryCredentialStore(), Policies.CreateRegistry())
-           .CreateAuthenticationClient(server.Address);
+    private IAuthenticationClient CreateClient() => server.CreateFactory(new MemoryCredentialStore()).CreateAuthenticationClient(server.Address);
 
     [Fact]
     public async Task ExchangesTheSignInCodeForTokensThatReadTheCurrentUser()
