@@ -1,0 +1,145 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Web;
+using Datadog.VisualStudio.Core.Models;
+using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Core.Services.Impl;
+using Datadog.VisualStudio.Core.Settings;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace Datadog.VisualStudio.Core.Tests;
+
+/// <summary>The tests that talk to the web API stand-in share one server.</summary>
+[CollectionDefinition(Name)]
+public class ApiServerCollection : ICollectionFixture<ApiServerFixture>
+{
+    public const string Name = "ApiServer";
+}
+
+/// <summary>
+/// Runs the web API stand-in (stubs/ApiServer) on a free loopback port for the tests that share it, with the data
+/// file that ships beside it or one the subclass names, and stops it when they are done.
+/// </summary>
+public class ApiServerFixture : IDisposable
+{
+    private readonly Process process;
+
+    public ApiServerFixture()
+        : this(null)
+    {
+    }
+
+    protected ApiServerFixture(string dataFile)
+    {
+        var server = typeof(ApiServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                                             .Single(attribute => attribute.Key == "ApiServerPath").Value;
+        dataFile ??= Path.Combine(Path.GetDirectoryName(server)!, "data.json");
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Address = $"http://127.0.0.1:{port}";
+
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            ArgumentList = { server, "--urls", Address, dataFile },
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        var listening = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var output = new System.Text.StringBuilder();
+        process = new Process { StartInfo = start, EnableRaisingEvents = true };
+        process.OutputDataReceived += (_, e) =>
+        {
+            output.AppendLine(e.Data);
+            if (e.Data?.Contains("Now listening on") == true)
+            {
+                listening.TrySetResult();
+            }
+        };
+        process.ErrorDataReceived += (_, e) => output.AppendLine(e.Data);
+        process.Exited += (_, _) => listening.TrySetException(new InvalidOperationException($"The API stand-in stopped:\n{output}"));
+        process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        if (!listening.Task.Wait(TimeSpan.FromSeconds(60)))
+        {
+            Dispose();
+            throw new TimeoutException($"The API stand-in did not start:\n{output}");
+        }
+    }
+
+    /// <summary>The address a user would set as DefaultURL to reach the stand-in.</summary>
+    public string Address { get; }
+
+    /// <summary>
+    /// Plays the browser of the sign-in dialog: opens the authorization address, follows the stand-in's redirects
+    /// and returns the code it hands to the redirect address.
+    /// </summary>
+    public async Task<string> AuthorizeAsync(string authorizationAddress)
+    {
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var address = new Uri(authorizationAddress);
+        while (true)
+        {
+            using var response = await browser.GetAsync(address);
+            var location = response.Headers.Location ?? throw new InvalidOperationException($"No redirect: {response.StatusCode}");
+            address = location.IsAbsoluteUri ? location : new Uri(address, location);
+            if (!address.AbsoluteUri.StartsWith(Address))
+            {
+                return HttpUtility.ParseQueryString(address.Query)["code"];
+            }
+        }
+    }
+
+    /// <summary>Signs in through the AuthenticationClient the way the sign-in dialog does, through SAML if given.</summary>
+    public async Task<AccessToken> SignInAsync(IAuthenticationClient authentication, string samlOrganizationId = null)
+    {
+        var code = await AuthorizeAsync(samlOrganizationId == null
+                                            ? authentication.GetAuthorizationAddress(Address, null)
+                                            : authentication.GetSamlAuthorizationAddress(Address, samlOrganizationId));
+        return await authentication.GetAccessTokenAsync(Address, code);
+    }
+
+    /// <summary>
+    /// A client factory as the package builds it, with settings whose DefaultURL is the stand-in and whose account
+    /// is the data file's organization ("org-1").
+    /// </summary>
+    public DatadogClientFactory CreateFactory(ICredentialStore credentials)
+    {
+        var settings = new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
+        {
+            DefaultURL = Address,
+            Accounts = [new Account { OrganizationId = "org-1", OrganizationName = "Acme" }],
+            AccountId = "org-1",
+        };
+        return new DatadogClientFactory(NullLogger.Instance, settings, new SessionContext(settings), credentials, Policies.CreateRegistry());
+    }
+
+    /// <summary>That factory after signing in, the access token stored under the organization id as UserManager does.</summary>
+    public async Task<DatadogClientFactory> CreateSignedInFactoryAsync()
+    {
+        var credentials = new MemoryCredentialStore();
+        var factory = CreateFactory(credentials);
+        using var authentication = factory.CreateAuthenticationClient(Address);
+        credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
+        return factory;
+    }
+
+    public void Dispose()
+    {
+        if (!process.HasExited)
+        {
+            process.Kill(entireProcessTree: true);
+            process.WaitForExit(10000);
+        }
+
+        process.Dispose();
+        GC.SuppressFinalize(this);
+    }
+}
