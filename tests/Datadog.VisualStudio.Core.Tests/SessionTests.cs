@@ -41,6 +41,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     {
         var (settings, session, manager, factory) = Create();
         var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        viewModel.Load();
         await viewModel.AddAccountCommand.ExecuteAsync(null);
         await viewModel.SaveAsync();
         credentials.GetAccessToken("org-1", out var token);
@@ -92,6 +93,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     {
         var (settings, session, manager, factory) = Create();
         var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        viewModel.Load();
         await viewModel.AddAccountCommand.ExecuteAsync(null);
         await viewModel.SaveAsync();
         credentials.GetRefreshToken("org-1", out var refreshToken);
