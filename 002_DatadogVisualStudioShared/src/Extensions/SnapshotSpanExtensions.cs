@@ -19,7 +19,8 @@ internal static class SnapshotSpanExtensions
         {
             var snapshot = span.Snapshot;
             var first = System.Math.Max(snapshot.GetLineNumberFromPosition(span.Start), lastLine + 1);
-            lastLine = snapshot.GetLineNumberFromPosition(span.End);
+            // The end is exclusive, so a span that ends where a line starts does not touch it.
+            lastLine = snapshot.GetLineNumberFromPosition(span.Length > 0 ? span.End.Position - 1 : span.End.Position);
 
             for (var lineNumber = first; lineNumber <= lastLine; lineNumber++)
             {
