@@ -226,6 +226,8 @@ namespace Datadog.VisualStudio.Core.Telemetry.Impl
 
             switch (actionType)
             {
+                case TelemetryActionType.Select:
+                case TelemetryActionType.User:
                 case TelemetryActionType.Custom:
                     result = "custom";
                     break;
