@@ -59,7 +59,7 @@ public class TelemetryClientTests
         using var intake = new HttpListener();
         intake.Prefixes.Add($"http://127.0.0.1:{port}/");
         intake.Start();
-        var settings = new FakeUserSettings { SendUsageStatistics = true };
+        var settings = new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json")) { SendUsageStatistics = true };
         var services = new ServiceCollection()
             .AddSingleton<ILogger>(NullLogger.Instance)
             .AddSingleton<IUserSettings>(settings)
