@@ -1,5 +1,6 @@
 using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Models.Logs;
+using Datadog.VisualStudio.Core.Models.StaticAnalysis;
 
 namespace Datadog.VisualStudio.Core.Services;
 
@@ -43,6 +44,10 @@ public interface IDatadogClient : IDisposable
     Task<IReadOnlyCollection<CodeInsight>> GetFileCodeInsightsAsync(GetFileCodeInsightsRequest payload);
 
     Task<CodeInsight> GetCodeInsightAsync(string id);
+
+    Task<DefaultRulesets> GetDefaultRulesetsAsync(string language);
+
+    Task<StaticAnalysisRuleset> GetStaticAnalysisRulesetAsync(string name);
 
     Task<RemoteRepositoriesResponse> GetRemoteRepositoriesAsync(RemoteRepositoriesRequest payload);
 

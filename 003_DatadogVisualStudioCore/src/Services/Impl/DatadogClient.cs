@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Datadog.VisualStudio.Core.Exceptions;
 using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Models.Logs;
+using Datadog.VisualStudio.Core.Models.StaticAnalysis;
 using Microsoft.Extensions.Logging;
 using Polly;
 using Polly.Registry;
@@ -471,6 +472,18 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
                      .AddHeader("ucap-version", "2");
 
         var response = await ExecuteAsync<Response<CodeInsight>>(request);
+        return response.Data;
+    }
+
+    public async Task<DefaultRulesets> GetDefaultRulesetsAsync(string language)
+    {
+        var response = await ExecuteAsync<Response<DefaultRulesets>>(new RestRequest($"/api/v2/static-analysis/default-rulesets/{language}"));
+        return response.Data;
+    }
+
+    public async Task<StaticAnalysisRuleset> GetStaticAnalysisRulesetAsync(string name)
+    {
+        var response = await ExecuteAsync<Response<StaticAnalysisRuleset>>(new RestRequest($"/api/v2/static-analysis/rulesets/{name}"));
         return response.Data;
     }
 
