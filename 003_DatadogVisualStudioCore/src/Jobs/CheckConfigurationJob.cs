@@ -5,7 +5,7 @@ using Quartz;
 namespace Datadog.VisualStudio.Core.Jobs;
 
 /// <summary>
-/// Reloads the static analysis rules when the configuration file changed.
+/// Picks up changes to the solution's static analysis configuration.
 /// </summary>
 [DisallowConcurrentExecution]
 public class CheckConfigurationJob : IJob

@@ -5,7 +5,7 @@ using Quartz;
 namespace Datadog.VisualStudio.Core.Jobs;
 
 /// <summary>
-/// Restarts the static analyzer when it stopped answering.
+/// Keeps the static analyzer process running while Visual Studio runs.
 /// </summary>
 [DisallowConcurrentExecution]
 public class StaticAnalyzerKeepAliveJob : IJob
