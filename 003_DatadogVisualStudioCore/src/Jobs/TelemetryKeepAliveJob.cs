@@ -5,7 +5,7 @@ using Quartz;
 namespace Datadog.VisualStudio.Core.Jobs;
 
 /// <summary>
-/// Keeps the telemetry session open while Visual Studio runs.
+/// Keeps the telemetry session alive: updates the open views and sends what is pending.
 /// </summary>
 [DisallowConcurrentExecution]
 public class TelemetryKeepAliveJob : IJob
