@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Web;
 using CommunityToolkit.Mvvm.Messaging;
 using Datadog.VisualStudio.Core.Messages;
