@@ -81,9 +81,8 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     {
         var (_, session, manager, _) = Create();
 
-        Assert.True(await SendAndWaitForSignInAsync(new SignInRequestMessage()));
+        await SendAndWaitForSignInAsync(new SignInRequestMessage(), session, signedIn: true);
         GC.KeepAlive(manager);
-        Assert.True(session.IsSignedIn);
         Assert.Equal("Acme", session.Account.OrganizationName);
         Assert.True(new SessionContext(new UserSettings(NullLogger.Instance, settingsPath)).IsSignedIn);
     }
@@ -102,7 +101,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
             await client.RevokeRefreshTokenAsync(refreshToken.Password);
         }
 
-        Assert.False(await SendAndWaitForSignInAsync(new PackageInitializedMessage()));
+        await SendAndWaitForSignInAsync(new PackageInitializedMessage(), session, signedIn: false);
         Assert.True(session.Account.Expired);
         Assert.True(new UserSettings(NullLogger.Instance, settingsPath).Accounts[0].Expired);
     }
@@ -110,20 +109,26 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     public void Dispose() => File.Delete(settingsPath);
 
     /// <summary>
-    /// Sends the message to the recipients of this test (those of earlier tests are collected first) and gives the
-    /// UserSignInMessage that follows.
+    /// Sends the message to the recipients of this test (those of earlier tests are collected first) and waits for
+    /// the UserSignInMessage that tells the session's new state.
     /// </summary>
-    private static async Task<bool> SendAndWaitForSignInAsync<TMessage>(TMessage message)
+    private static async Task SendAndWaitForSignInAsync<TMessage>(TMessage message, SessionContext session, bool signedIn)
         where TMessage : class
     {
         GC.Collect();
         GC.WaitForPendingFinalizers();
-        var signedIn = new TaskCompletionSource<bool>();
-        WeakReferenceMessenger.Default.Register<UserSignInMessage>(signedIn, (_, received) => signedIn.TrySetResult(received.IsSignedIn));
+        var received = new TaskCompletionSource();
+        WeakReferenceMessenger.Default.Register<UserSignInMessage>(received, (_, sent) =>
+        {
+            if (sent.IsSignedIn == signedIn && session.IsSignedIn == signedIn)
+            {
+                received.TrySetResult();
+            }
+        });
         try
         {
             WeakReferenceMessenger.Default.Send(message);
-            return await signedIn.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await received.Task.WaitAsync(TimeSpan.FromSeconds(30));
         }
         finally
         {
