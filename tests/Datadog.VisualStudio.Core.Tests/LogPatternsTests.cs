@@ -1,0 +1,46 @@
+using Datadog.VisualStudio.Core.Logs;
+using Datadog.VisualStudio.Core.Models;
+using Datadog.VisualStudio.Core.Models.Logs;
+using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Datadog.VisualStudio.Core.Tests;
+
+[Collection(InsightsCollection.Name)]
+public class LogPatternsTests(InsightsFixture fixture)
+{
+    [Fact]
+    public async Task AFilesLogStatementsFindTheLogPatternsOfTheirService()
+    {
+        using var services = await fixture.CreateServicesAsync();
+        services.GetRequiredService<ISessionContext>().Services = ["checkout"];
+        var logs = services.GetRequiredService<ILogsService>();
+        // As the editor's tagger reads logger.LogInformation("Order {Id} placed for customer {Customer}", …) and a second call.
+        var placed = new LogLineInfo { LogLevel = "info", LoggerName = "Shop.Orders.OrderService", MessageFormat = new([new TextFragment("Order "), Placeholder.Instance, new TextFragment(" placed for customer "), Placeholder.Instance]) };
+        var refunded = new LogLineInfo { LogLevel = "info", MessageFormat = new([new TextFragment("Refund sent")]) };
+
+        logs.CollectLogLineInfo(placed);
+        logs.CollectLogLineInfo(refunded);
+        SimilarClusters clusters = null;
+        await InsightsFixture.WaitUntilAsync(() => logs.FindCorrespondingClusterTemplates(placed, out clusters));
+
+        var patterns = services.GetRequiredService<LogPatternsAdornmentViewModel>();
+        Assert.True(patterns.Update(new LogLineTag(clusters)));
+        patterns.PopupCommand.Execute(null);
+        Assert.True(patterns.IsPopupVisible);
+        var cluster = Assert.Single(patterns.Clusters);
+        Assert.Equal("Order [wildcard]*[/wildcard] placed for customer [wildcard]*[/wildcard]", cluster.Template);
+        Assert.NotEmpty(cluster.Volume);
+
+        Assert.False(logs.FindCorrespondingClusterTemplates(refunded, out _));
+        var message = services.GetRequiredService<LogInsightAdornmentViewModel>();
+        Assert.True(message.Update(new LogMessageTag(refunded)));
+        message.NavigateCommand.Execute(null);
+        Assert.Contains("Refund", Uri.UnescapeDataString(Assert.Single(((FakeNavigator)services.GetRequiredService<INavigator>()).Visited)));
+    }
+
+    private sealed record LogLineTag(SimilarClusters SimilarClusters) : ILogLineAdornmentTag;
+
+    private sealed record LogMessageTag(LogLineInfo LogLine) : ILogMessageAdornmentTag;
+}
