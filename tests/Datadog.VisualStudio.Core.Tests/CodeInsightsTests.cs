@@ -19,7 +19,6 @@ public class CodeInsightsTests(InsightsFixture fixture)
     {
         using var services = await fixture.CreateServicesAsync();
         var manager = (CodeInsightsManager)services.GetRequiredService<ICodeInsightsManager>();
-        await services.GetRequiredService<IJobScheduler>().StartAsync();
 
         manager.Receive(new RefreshCodeInsightsMessage());
         await InsightsFixture.WaitUntilAsync(() => manager.CodeInsights.Count > 0);
@@ -61,13 +60,13 @@ public class CodeInsightsTests(InsightsFixture fixture)
         var manager = services.GetRequiredService<ICodeInsightsManager>();
         var dismissed = services.GetRequiredService<IDismissedInsightsService>();
         var toolWindow = services.GetRequiredService<CodeInsightsViewModel>();
+        services.GetRequiredService<ISessionContext>().CodeInsightsScope = CodeInsightScope.EntireSolution;
         await manager.UpdateCacheAsync(fixture.OrderService, new HostEnvironment("prod", "prod", true), Timeframe.Default(), []);
         var insight = Assert.Single(manager.GetCodeInsights(fixture.OrderService, 0, 50, CodeInsightVisibility.Editor));
 
         await toolWindow.DismissCommand.ExecuteAsync(insight);
         File.AppendAllLines(Path.Combine(((FakeVisualStudio)services.GetRequiredService<IVisualStudioService>()).UserDirectory, "dismissed-insights.txt"),
                             ["ins-long-gone\t2020-01-01T00:00:00.0000000Z"]);
-        await services.GetRequiredService<IJobScheduler>().StartAsync();
         await services.GetRequiredService<IJobScheduler>().TriggerJobAsync<CleanupDismissedInsightsJob>();
         await InsightsFixture.WaitUntilAsync(() => dismissed.GetDismissedCodeInsightsAsync().Result.Count == 1);
 

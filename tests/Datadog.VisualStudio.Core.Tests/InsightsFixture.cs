@@ -44,15 +44,15 @@ public class InsightsFixture() : ApiServerFixture(CreateRepositoryAndData(out re
     public string OrderService => Path.Combine(RepositoryPath, "src", "Shop", "Orders", "OrderService.cs");
 
     /// <summary>
-    /// Core's services joined as the package joins them, signed in to the stand-in, with the shop's solution open
-    /// and the production environment chosen; Visual Studio's part is played by the fakes.
+    /// Core's services joined as the package joins them, signed in to the stand-in, with the shop's solution open,
+    /// the production environment chosen and the job scheduler started; Visual Studio's part is played by the fakes.
     /// </summary>
     public async Task<ServiceProvider> CreateServicesAsync()
     {
         var credentials = new MemoryCredentialStore();
         var policies = Policies.CreateRegistry();
         var services = new ServiceCollection()
-            .AddSingleton<ILogger>(NullLogger.Instance)
+            .AddSingleton<Microsoft.Extensions.Logging.ILogger>(NullLogger.Instance)
             .AddSingleton<Services.ILogger, NullOutputLogger>()
             .AddSingleton<IUserSettings>(new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
             {
@@ -111,6 +111,7 @@ public class InsightsFixture() : ApiServerFixture(CreateRepositoryAndData(out re
         ((SessionContext)session).Receive(new SolutionChangedMessage(true));
         session.Environment = new HostEnvironment("prod", "prod", true);
         session.Timeframe = Timeframe.Default();
+        await services.GetRequiredService<IJobScheduler>().StartAsync();
         return services;
     }
 

@@ -29,7 +29,7 @@ public class ProfilerTests(InsightsFixture fixture)
         profiler.GoToSelectedTopFunction();
 
         Assert.Equal(("prod", "checkout", "cpu"), (profiler.SelectedEnvironment.Slug, profiler.SelectedService, profiler.SelectedProfileType.Id));
-        Assert.Equal(["OrderService.ValidateCart", "OrderService.PlaceOrder"], profiler.TopFunctions.Select(function => profiler.Profile.GetFrameName(function.Frames.First())));
+        Assert.Equal(["OrderService.ValidateCart", "OrderService.PlaceOrder", "Monitor.Enter"], profiler.TopFunctions.Select(function => profiler.Profile.GetFrameName(function.Frames.First())));
         Assert.Equal(["OrderService.PlaceOrder"], profiler.CallerHierarchy.Single().Frames.Select(profiler.Profile.GetFrameName));
         Assert.Empty(profiler.CalleeHierarchy.Single().Frames);
         Assert.Equal(["OrderService.ValidateCart"], symbols.Visited);

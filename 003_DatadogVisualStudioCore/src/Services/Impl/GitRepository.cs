@@ -85,8 +85,8 @@ public sealed class GitRepository : IGitRepository
     {
         var changes = repository.Diff.Compare<TreeChanges>(
             repository.Lookup<Commit>(commit)?.Tree,
-            DiffTargets.WorkingDirectory,
-            paths,
+            DiffTargets.Index | DiffTargets.WorkingDirectory,
+            paths.Select(GitPath),
             null,
             new CompareOptions { Similarity = SimilarityOptions.Renames });
         return changes.Renamed.ToDictionary(change => change.OldPath, change => change.Path);
@@ -101,9 +101,14 @@ public sealed class GitRepository : IGitRepository
     /// True when the files under the given paths differ between the commit and the working tree.
     /// </summary>
     public bool HasChanges(IEnumerable<string> paths, string commit) =>
-        repository.Diff.Compare<TreeChanges>(repository.Lookup<Commit>(commit)?.Tree, DiffTargets.WorkingDirectory, paths).Count > 0;
+        repository.Diff.Compare<TreeChanges>(repository.Lookup<Commit>(commit)?.Tree, DiffTargets.Index | DiffTargets.WorkingDirectory, paths.Select(GitPath)).Count > 0;
 
     public void Dispose() => repository.Dispose();
+
+    /// <summary>
+    /// Callers may hand in a directory in Windows form, as Path.GetDirectoryName gives it there.
+    /// </summary>
+    private static string GitPath(string path) => path.Replace('\\', '/');
 
     private static string TrimGit(string url) => url?.Trim().TrimEnd('/').Replace(".git", string.Empty);
 }
