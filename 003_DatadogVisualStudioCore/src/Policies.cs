@@ -19,15 +19,12 @@ public static class Policies
         // Network failures and 5xx answers reach the policies as HttpRequestException (see DatadogClientBase).
         return new PolicyRegistry
         {
-            // Environments and profile types change seldom; a code insights search is kept while the user moves
-            // between files.
+            // Environments, profile types and git lookups change seldom; a code insights search is kept while the
+            // user moves between files.
             [PolicyNames.AsyncCachePolicy] = Policy.CacheAsync(cache, TimeSpan.FromMinutes(10)),
             [PolicyNames.CodeInsightsAsyncCache] = Policy.CacheAsync(cache, TimeSpan.FromMinutes(1)),
-            [PolicyNames.CachePolicy] = Policy.Cache(cache, TimeSpan.FromMinutes(10)),
             [PolicyNames.ClientPolicy] = Policy.Handle<HttpRequestException>()
                                                .WaitAndRetryAsync(2, attempt => TimeSpan.FromMilliseconds(500 * attempt)),
-            [PolicyNames.TelemetryPolicy] = Policy.Handle<HttpRequestException>()
-                                                  .WaitAndRetryAsync(3, attempt => TimeSpan.FromSeconds(attempt)),
         };
     }
 }
