@@ -12,7 +12,16 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Datadog.VisualStudio.Core.Tests;
 
-[Collection(ApiServerCollection.Name)]
+/// <summary>
+/// Sign-in is told to every recipient in the process, so these tests run while no other test does.
+/// </summary>
+[CollectionDefinition(Name, DisableParallelization = true)]
+public class SessionCollection : ICollectionFixture<ApiServerFixture>
+{
+    public const string Name = "Session";
+}
+
+[Collection(SessionCollection.Name)]
 public class SessionTests(ApiServerFixture server) : IDisposable
 {
     private readonly string settingsPath = Path.Combine(Path.GetTempPath(), $"settings-{Guid.NewGuid():N}.json");
