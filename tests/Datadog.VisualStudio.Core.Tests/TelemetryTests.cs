@@ -97,7 +97,7 @@ public class TelemetryClientTests
         Assert.DoesNotContain("Off", body);
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

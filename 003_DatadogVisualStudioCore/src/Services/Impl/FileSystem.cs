@@ -43,7 +43,7 @@ public class FileSystem : IFileSystem
 
     public string FindFile(string searchDirectory, string searchPattern, bool topDirectory = true) =>
         Directory.Exists(searchDirectory)
-            ? Directory.EnumerateFiles(searchDirectory, searchPattern, topDirectory ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories).FirstOrDefault()
+            ? searchPattern.Split(',').SelectMany(pattern => Directory.EnumerateFiles(searchDirectory, pattern, topDirectory ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories)).FirstOrDefault()
             : null;
 
     public string FindFile(IList<string> searchDirectories, string searchPattern, bool topDirectory = true) =>

@@ -171,6 +171,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
 
         var restart = server.IsOwned;
         await StopAsync();
+        fileSystem.TryDeleteFile(server.Path);
         await fileSystem.ExtractZipAsync(zip, fileSystem.GetDirectoryName(server.Path));
         fileSystem.TryDeleteFile(zip);
         if (restart)
