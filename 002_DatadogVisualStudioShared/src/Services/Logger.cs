@@ -2,15 +2,17 @@ using System;
 using System.Threading.Tasks;
 
 using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Shared.Logger;
 
 using Community.VisualStudio.Toolkit;
 
 namespace Datadog.VisualStudio.Shared.Services
 {
     /// <summary>
-    /// A simple logging service to write to the "Datadog" pane in the output window.
+    /// A simple logging service to write to the "Datadog" pane in the output window. It is also the
+    /// output of the extension's Microsoft.Extensions.Logging loggers.
     /// </summary>
-    internal class Logger : ILogger
+    internal class Logger : ILogger, ILoggerOutput
     {
         private static Guid paneGuid = new("D331A2FE-EC1C-4CCE-BE8C-6B11DF1D3095");
         private const string paneTitle = "Datadog";
@@ -65,6 +67,10 @@ namespace Datadog.VisualStudio.Shared.Services
             message = string.IsNullOrEmpty(message) ? exception?.ToString() : message + Environment.NewLine + exception;
             return LogAsync(message);
         }
+
+        Task ILoggerOutput.InitializeAsync() => EnsurePaneAsync();
+
+        Task ILoggerOutput.WriteAsync(string message) => LogAsync(message);
 
         private static async Task EnsurePaneAsync()
         {
