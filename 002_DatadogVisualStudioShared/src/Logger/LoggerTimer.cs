@@ -1,5 +1,5 @@
 using System;
-using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Datadog.VisualStudio.Shared.Logger;
 

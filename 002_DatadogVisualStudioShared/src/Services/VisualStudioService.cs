@@ -55,6 +55,7 @@ internal class VisualStudioService : IVisualStudioService
 
     public async Task<bool> IsSolutionOpenAsync()
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var solution = await GetSolutionAsync();
         return ErrorHandler.Succeeded(solution.GetProperty((int)__VSPROPID.VSPROPID_IsSolutionOpen, out var isOpen)) && isOpen is true;
     }
@@ -112,6 +113,7 @@ internal class VisualStudioService : IVisualStudioService
 
     public async Task OpenSolutionAsync(string file)
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var solution = await GetSolutionAsync();
         ErrorHandler.ThrowOnFailure(solution.OpenSolutionFile(0, file));
     }
@@ -146,6 +148,7 @@ internal class VisualStudioService : IVisualStudioService
     /// </summary>
     public async Task<string> GetSolutionUserDirectoryAsync()
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var solution = await GetSolutionAsync();
         ErrorHandler.ThrowOnFailure(solution.GetSolutionInfo(out _, out _, out var userOptionsFile));
         return string.IsNullOrEmpty(userOptionsFile) ? null : Path.GetDirectoryName(userOptionsFile);
@@ -153,6 +156,7 @@ internal class VisualStudioService : IVisualStudioService
 
     public async Task ShowStatusBarMessageAsync(string message)
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var statusBar = await GetStatusBarAsync();
         statusBar.SetText(message);
     }
@@ -202,6 +206,7 @@ internal class VisualStudioService : IVisualStudioService
     /// </summary>
     public async Task<string> GetProjectNameAsync(string fileName, CancellationToken cancellationToken)
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         foreach (var project in await GetProjectsAsync())
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -221,6 +226,7 @@ internal class VisualStudioService : IVisualStudioService
     /// </summary>
     public async Task<IReadOnlyCollection<SolutionItemInfo>> GetSolutionItemsAsync()
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var items = new List<SolutionItemInfo>();
         foreach (var project in await GetProjectsAsync())
         {
@@ -240,6 +246,7 @@ internal class VisualStudioService : IVisualStudioService
     /// </summary>
     public async Task ShowStatusBarProgressAsync(string message, int progress, int total)
     {
+        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         var statusBar = await GetStatusBarAsync();
         var inProgress = progress < total;
         statusBar.Progress(ref statusBarProgressCookie, inProgress ? 1 : 0, message, (uint)Math.Max(progress, 0), (uint)Math.Max(total, 0));
@@ -327,13 +334,11 @@ internal class VisualStudioService : IVisualStudioService
 
     private static async Task<IVsSolution> GetSolutionAsync()
     {
-        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         return await VS.GetServiceAsync<SVsSolution, IVsSolution>();
     }
 
     private static async Task<IVsStatusbar> GetStatusBarAsync()
     {
-        await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         return await VS.GetServiceAsync<SVsStatusbar, IVsStatusbar>();
     }
 

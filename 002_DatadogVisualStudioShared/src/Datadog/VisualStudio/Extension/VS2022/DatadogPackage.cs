@@ -1,14 +1,237 @@
+using System;
+using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Community.VisualStudio.Toolkit.DependencyInjection;
+using Community.VisualStudio.Toolkit.DependencyInjection.Core;
+using CommunityToolkit.Mvvm.Messaging;
+using Datadog.VisualStudio.Core;
+using Datadog.VisualStudio.Core.CodeInsights;
+using Datadog.VisualStudio.Core.CodeInsights.Impl;
+using Datadog.VisualStudio.Core.Jobs;
+using Datadog.VisualStudio.Core.Logs;
+using Datadog.VisualStudio.Core.Logs.Impl;
+using Datadog.VisualStudio.Core.Managers;
+using Datadog.VisualStudio.Core.Managers.Impl;
+using Datadog.VisualStudio.Core.Messages;
+using Datadog.VisualStudio.Core.Scheduler;
+using Datadog.VisualStudio.Core.Scheduler.Impl;
+using Datadog.VisualStudio.Core.Services;
+using Datadog.VisualStudio.Core.Services.Impl;
+using Datadog.VisualStudio.Core.Settings;
+using Datadog.VisualStudio.Core.StaticAnalysis;
+using Datadog.VisualStudio.Core.StaticAnalysis.Impl;
+using Datadog.VisualStudio.Core.Telemetry;
+using Datadog.VisualStudio.Core.Telemetry.Impl;
+using Datadog.VisualStudio.Core.ViewModels;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
+using Datadog.VisualStudio.Core.Views;
+using Datadog.VisualStudio.Extension.VS2022.Helpers;
+using Datadog.VisualStudio.Shared.ActionBars;
+using Datadog.VisualStudio.Shared.CodeLens;
+using Datadog.VisualStudio.Shared.Editor.CodeInsights;
+using Datadog.VisualStudio.Shared.Editor.Logs;
+using Datadog.VisualStudio.Shared.Logger;
+using Datadog.VisualStudio.Shared.Services;
+using Datadog.VisualStudio.Shared.Views;
+using Datadog.VisualStudio.Shared.Views.ToolWindows;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.TeamFoundation.Git.Extensibility;
+using Polly.Registry;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
+using Task = System.Threading.Tasks.Task;
 
 namespace Datadog.VisualStudio.Extension.VS2022;
 
 /// <summary>
-/// The package Visual Studio loads. Its registrations, tool windows and start-up commands are
-/// added with the command table (issue 11); until then it only gives the extension its package
-/// type and GUID.
+/// The package Visual Studio loads, in the background once its shell is up. It builds the container
+/// of every service the extension resolves, registers the commands (the command table places them),
+/// the tool windows and the options page, turns Visual Studio's events into the extension's
+/// messages, listens for the CodeLens process, and runs the start-up commands: the job scheduler,
+/// the static analyzer, the first-run setup and a link passed on the command line (/Datadog).
 /// </summary>
+[PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
+[InstalledProductRegistration(Vsix.Name, Vsix.Description, Vsix.Version)]
+[ProvideMenuResource("Menus.ctmenu", 1)]
 [Guid(PackageGuids.DatadogPackageString)]
+[ProvideAutoLoad(VSConstants.UICONTEXT.ShellInitialized_string, PackageAutoLoadFlags.BackgroundLoad)]
+[ProvideService(typeof(SToolkitServiceProvider<DatadogPackage>), IsAsyncQueryable = true)]
+[ProvideToolWindow(typeof(MainToolWindow.MainToolWindowPane), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids80.SolutionExplorer)]
+[ProvideToolWindow(typeof(CodeInsightsToolWindow.CodeInsightsToolWindowPane), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids80.ErrorList)]
+[ProvideToolWindow(typeof(CodeInsightToolWindow.CodeInsightToolWindowPane), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids80.ErrorList)]
+[ProvideToolWindow(typeof(ContinuousProfilerToolWindowPane), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids80.SolutionExplorer)]
+[ProvideToolWindow(typeof(ProfilingToolWindow.ProfilingToolWindowPane), Style = VsDockStyle.MDI, MultiInstances = true)]
+[ProvideOptionPage(typeof(UserSettingsPage), Vsix.Name, "General", 0, 0, true)]
+[ProvideAppCommandLine(CommandLineSwitch, typeof(DatadogPackage), Arguments = "1", DemandLoad = 1)]
 public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
 {
+    /// <summary>
+    /// The switch CommandLineOptionsCommand reads: /Datadog &lt;link&gt;.
+    /// </summary>
+    private const string CommandLineSwitch = "Datadog";
+
+    /// <summary>
+    /// Run at load, in this order: InitializeJobScheduler, InitializeStaticAnalyzer,
+    /// FirstTimeInstallation, CommandLineOptions.
+    /// </summary>
+    private static readonly int[] StartupCommands = { 258, 528, 259, 261 };
+
+    private IGitExt3 git;
+    private VisualStudioEvents events;
+
+    protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
+    {
+        git = (IGitExt3)await GetServiceAsync(typeof(IGitExt3));
+        await base.InitializeAsync(cancellationToken, progress);
+
+        CodeInsightsToolWindow.Initialize(this);
+        CodeInsightToolWindow.Initialize(this);
+        ProfilingToolWindow.Initialize(this);
+        ContinuousProfilerToolWindow.Initialize(this);
+        MainToolWindow.Initialize(this);
+
+        await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+        var services = (IToolkitServiceProvider<DatadogPackage>)await GetServiceAsync(typeof(SToolkitServiceProvider<DatadogPackage>));
+        XamlResourceHelper.LoadXamlResourceDictionaries(services.GetRequiredService<ILogger>());
+
+        // Created now so it receives the document messages from the start.
+        services.GetRequiredService<IDocumentManager>();
+        events = new VisualStudioEvents();
+        await events.AdviseAsync(this);
+        Task.Run(() => CodeLensConnectionHandler.StartListeningAsync(DisposalToken)).Forget();
+
+        var commandService = (OleMenuCommandService)await GetServiceAsync(typeof(IMenuCommandService));
+        foreach (var id in StartupCommands)
+        {
+            commandService.FindCommand(new CommandID(PackageGuids.DatadogPackage, id))?.Invoke();
+        }
+
+        var userSettings = services.GetRequiredService<IUserSettings>();
+        if (!userSettings.DoNotShowSignInMessage && !services.GetRequiredService<ISessionContext>().IsSignedIn)
+        {
+            services.GetRequiredService<ISignInActionBar>().ShowAsync().Forget();
+        }
+
+        if (await services.GetRequiredService<IVisualStudioService>().IsSolutionOpenAsync())
+        {
+            WeakReferenceMessenger.Default.Send(new SolutionChangedMessage(true));
+        }
+
+        WeakReferenceMessenger.Default.Send(new PackageInitializedMessage());
+    }
+
+    protected override void InitializeServices(IServiceCollection services)
+    {
+        // Logging: Microsoft.Extensions.Logging loggers writing to the Datadog output pane.
+        services.AddSingleton<Shared.Services.Logger>();
+        services.AddSingleton<Core.Services.ILogger>(provider => provider.GetRequiredService<Shared.Services.Logger>());
+        services.AddSingleton<ILoggerOutput>(provider => provider.GetRequiredService<Shared.Services.Logger>());
+        services.AddSingleton<ILoggerTimer, LoggerTimer>();
+        services.AddLogging(logging => logging.Services.AddSingleton<ILoggerProvider, OutputWindowLoggerProvider>());
+        services.AddSingleton<ILogger>(provider => provider.GetRequiredService<ILoggerFactory>().CreateLogger(Vsix.Name));
+
+        // Visual Studio.
+        services.AddSingleton(_ => git);
+        services.AddSingleton<IDispatcher, MainThreadDispatcher>();
+        services.AddSingleton<INavigator, Navigator>();
+        services.AddSingleton<IVisualStudioService, VisualStudioService>();
+        services.AddSingleton<IViewFactory>(provider => new ViewFactory(provider));
+        services.AddSingleton<IDialogService, DialogService>();
+        services.AddSingleton<IGitService, GitService>();
+        services.AddSingleton<ISourceLocator, SourceLocator>();
+        services.AddSingleton<ISymbolLocator, SymbolLocator>();
+        services.AddSingleton<ISymbolResolver, SymbolResolver>();
+
+        // Core services.
+        services.AddSingleton<IReadOnlyPolicyRegistry<string>>(Policies.CreateRegistry());
+        services.AddSingleton<IUserSettings, UserSettings>();
+        services.AddSingleton<ISessionContext, SessionContext>();
+        services.AddSingleton<ICredentialStore, CredentialStore>();
+        services.AddSingleton<IUserManager, UserManager>();
+        services.AddSingleton<IDatadogClientFactory, DatadogClientFactory>();
+        services.AddSingleton<IFileSystem, FileSystem>();
+        services.AddSingleton<IClipboardService, ClipboardService>();
+        services.AddSingleton<IDismissedInsightsService, DismissedInsightsService>();
+        services.AddSingleton<ISolutionManager, ServiceManager>();
+        services.AddSingleton<IDocumentManager, DocumentManager>();
+        services.AddSingleton<IOpenFileManager, OpenFileManager>();
+        services.AddSingleton<ICodeInsightsManager, CodeInsightsManager>();
+        services.AddSingleton<ICodeInsightsMapper, CodeInsightMapper>();
+        services.AddSingleton<ICodeInsightsProvider, CodeInsightsProvider>();
+        services.AddSingleton<ITargetMapper, TargetMapper>();
+        services.AddSingleton<IStackTraceMapper, StackTraceMapper>();
+        services.AddSingleton<IStaticAnalysisConfigProvider, StaticAnalysisConfigProvider>();
+        services.AddSingleton<ITelemetryEventGenerator, TelemetryEventGenerator>();
+        services.AddSingleton<ITelemetryClient, TelemetryClient>();
+        services.AddSingleton<Quartz.Spi.IJobFactory, JobFactory>();
+        services.AddSingleton<IJobScheduler, JobScheduler>();
+        services.AddTransient<ILogsService, LogsService>();
+
+        // Jobs, created by the scheduler's job factory.
+        services.AddTransient<StatusBarJob>();
+        services.AddTransient<TelemetryKeepAliveJob>();
+        services.AddTransient<StaticAnalyzerKeepAliveJob>();
+        services.AddTransient<CheckConfigurationJob>();
+        services.AddTransient<GetCodeInsightsJob>();
+        services.AddTransient<CheckForUpdatesJob>();
+        services.AddTransient<CleanupDismissedInsightsJob>();
+
+        // View models: one for each tool window, new ones for dialogs and adornments.
+        services.AddSingleton<IMainViewModel, MainViewModel>();
+        services.AddSingleton<ICodeInsightsViewModel, CodeInsightsViewModel>();
+        services.AddSingleton<IContinuousProfilerViewModel, ContinuousProfilerViewModel>();
+        services.AddSingleton<IStatusBarViewModel, StatusBarViewModel>();
+        services.AddSingleton<IOpenCodeInsightViewModel, OpenCodeInsightViewModel>();
+        services.AddSingleton<UserSettingsViewModel>();
+        services.AddTransient<IAddCodeInsightViewModel, AddCodeInsightViewModel>();
+        services.AddTransient<LinkedServicesViewModel>();
+        services.AddTransient<ProfilingViewModel>();
+        services.AddTransient<StaticAnalysisConfigViewModel>();
+        services.AddTransient<CodeInsightsAdornmentViewModel>();
+        services.AddTransient<LogPatternsAdornmentViewModel>();
+        services.AddTransient<LogInsightAdornmentViewModel>();
+
+        // Views: the tool-window contents and the options page once, dialogs new each time.
+        services.AddSingleton<ICodeInsightsView, CodeInsightsView>();
+        services.AddSingleton<IMainView, MainView>();
+        services.AddSingleton<IContinuousProfilerView, ContinuousProfilerView>();
+        services.AddSingleton<UserSettingsView>();
+        services.AddTransient<IOpenCodeInsightView, OpenCodeInsightView>();
+        services.AddTransient<IProfilingView, ProfilingView>();
+        services.AddTransient<IStatusBarView, StatusBarView>();
+        services.AddTransient<IAddCodeInsightView, AddCodeInsightView>();
+        services.AddTransient<ILinkedServicesView, LinkedServicesView>();
+        services.AddTransient<ISelectSymbolView, SelectSymbolView>();
+        services.AddTransient<IAuthenticationView, AuthenticationView>();
+        services.AddTransient<ICloneRepositoryView, CloneRepositoryView>();
+        services.AddTransient<IOpenFileVersionView, OpenFileVersionView>();
+        services.AddTransient<IOpenFilePendingChangesView, OpenFilePendingChangesView>();
+
+        // Action bars and editor taggers (one tagger for each text buffer).
+        services.AddTransient<ITelemetryActionBar, TelemetryActionBar>();
+        services.AddSingleton<Func<ITelemetryActionBar>>(provider => provider.GetRequiredService<ITelemetryActionBar>);
+        services.AddTransient<ISignInActionBar, SignInActionBar>();
+        services.AddTransient<IStaticAnalysisActionBar, StaticAnalysisActionBar>();
+        services.AddTransient<ICodeInsightsTagger, CodeInsightsTagger>();
+        services.AddTransient<ILogsTagger, LogsTagger>();
+
+        // Commands that keep state between runs.
+        services.AddSingleton<Shared.Commands.ScanSolutionCommand>();
+        services.AddSingleton<Shared.Commands.SetGroupByCommand>();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            events?.Dispose();
+        }
+
+        base.Dispose(disposing);
+    }
 }
