@@ -21,7 +21,7 @@ public class CodeInsightsTests(InsightsFixture fixture)
         var manager = (CodeInsightsManager)services.GetRequiredService<ICodeInsightsManager>();
 
         manager.Receive(new RefreshCodeInsightsMessage());
-        await InsightsFixture.WaitUntilAsync(() => manager.CodeInsights.Count > 0);
+        await InsightsFixture.WaitUntilAsync(() => manager.CodeInsights.Count > 0 && !manager.IsLoading);
 
         Assert.Equal(["ins-error-1", "ins-vuln-1"], manager.CodeInsights.Select(insight => insight.Id).Order());
         var insight = Assert.Single(manager.GetCodeInsights(fixture.OrderService, 41, 41, CodeInsightVisibility.Editor));
@@ -41,7 +41,7 @@ public class CodeInsightsTests(InsightsFixture fixture)
         var adornment = services.GetRequiredService<CodeInsightsAdornmentViewModel>();
 
         ((DocumentManager)services.GetRequiredService<Managers.IDocumentManager>()).Receive(new DocumentOpenedMessage(fixture.OrderService));
-        await InsightsFixture.WaitUntilAsync(() => manager.GetCodeInsights(fixture.OrderService, 0, 50, CodeInsightVisibility.Editor).Count > 0);
+        await InsightsFixture.WaitUntilAsync(() => toolWindow.CodeInsights.Count > 0);
         var shown = manager.GetCodeInsights(fixture.OrderService, 0, 50, CodeInsightVisibility.Editor);
         adornment.Update(new InsightsTag(shown));
         adornment.SelectCodeInsightCommand.Execute(shown.First());

@@ -25,7 +25,11 @@ using Quartz.Spi;
 
 namespace Datadog.VisualStudio.Core.Tests;
 
-[CollectionDefinition(Name)]
+/// <summary>
+/// Run apart from the other tests, whose sign-in and settings messages would reach these services through the
+/// shared messenger.
+/// </summary>
+[CollectionDefinition(Name, DisableParallelization = true)]
 public class InsightsCollection : ICollectionFixture<InsightsFixture>
 {
     public const string Name = "Insights";

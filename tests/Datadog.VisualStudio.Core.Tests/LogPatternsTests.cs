@@ -20,10 +20,14 @@ public class LogPatternsTests(InsightsFixture fixture)
         var placed = new LogLineInfo { LogLevel = "info", LoggerName = "Shop.Orders.OrderService", MessageFormat = new([new TextFragment("Order "), Placeholder.Instance, new TextFragment(" placed for customer "), Placeholder.Instance]) };
         var refunded = new LogLineInfo { LogLevel = "info", MessageFormat = new([new TextFragment("Refund sent")]) };
 
-        logs.CollectLogLineInfo(placed);
-        logs.CollectLogLineInfo(refunded);
+        // The tagger reports its statements on every pass over the file.
         SimilarClusters clusters = null;
-        await InsightsFixture.WaitUntilAsync(() => logs.FindCorrespondingClusterTemplates(placed, out clusters));
+        await InsightsFixture.WaitUntilAsync(() =>
+        {
+            logs.CollectLogLineInfo(placed);
+            logs.CollectLogLineInfo(refunded);
+            return logs.FindCorrespondingClusterTemplates(placed, out clusters);
+        });
 
         var patterns = services.GetRequiredService<LogPatternsAdornmentViewModel>();
         Assert.True(patterns.Update(new LogLineTag(clusters)));
