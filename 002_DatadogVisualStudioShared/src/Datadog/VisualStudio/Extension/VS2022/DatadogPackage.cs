@@ -98,8 +98,9 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         var services = (IToolkitServiceProvider<DatadogPackage>)await GetServiceAsync(typeof(SToolkitServiceProvider<DatadogPackage>));
         XamlResourceHelper.LoadXamlResourceDictionaries(services.GetRequiredService<ILogger>());
 
-        // Created now so it receives the document messages from the start.
+        // Created now so they receive the document, sign-in request and start-up messages from the start.
         services.GetRequiredService<IDocumentManager>();
+        services.GetRequiredService<IUserManager>();
         events = new VisualStudioEvents();
         await events.AdviseAsync(this);
         Task.Run(() => CodeLensConnectionHandler.StartListeningAsync(DisposalToken)).Forget();
