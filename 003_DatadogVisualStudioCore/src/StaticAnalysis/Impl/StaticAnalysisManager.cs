@@ -193,7 +193,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
             return;
         }
 
-        var file = await configProvider.GetConfigurationFileNameAsync();
+        var file = await FindConfigurationAsync();
         var version = file == null ? null : $"{file}|{fileSystem.GetFileLastWriteTime(file).Ticks}";
         if (cache.Initialized && version == configurationVersion)
         {
@@ -230,7 +230,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
                 return;
             }
 
-            var file = await configProvider.GetConfigurationFileNameAsync();
+            var file = await FindConfigurationAsync();
             if (file != null)
             {
                 var current = Encode(fileSystem.ReadAllText(file));
@@ -389,10 +389,25 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
     private async Task UpdateConfigurationAsync(Func<string, Task<string>> update)
     {
         await EnsureReadyAsync();
-        var file = await configProvider.GetConfigurationFileNameAsync() ?? await configProvider.CreateConfigurationFileNameAsync();
+        var file = await FindConfigurationAsync() ?? await configProvider.CreateConfigurationFileNameAsync();
         var updated = await update(Encode(fileSystem.FileExists(file) ? fileSystem.ReadAllText(file) : string.Empty));
         fileSystem.WriteAllText(file, Encoding.UTF8.GetString(Convert.FromBase64String(updated)));
         await CheckConfigurationAsync();
+    }
+
+    /// <summary>
+    /// Without an open repository there is no configuration file.
+    /// </summary>
+    private async Task<string> FindConfigurationAsync()
+    {
+        try
+        {
+            return await configProvider.GetConfigurationFileNameAsync();
+        }
+        catch (RepositoryNotFoundException)
+        {
+            return null;
+        }
     }
 
     private async Task DisableAsync()
