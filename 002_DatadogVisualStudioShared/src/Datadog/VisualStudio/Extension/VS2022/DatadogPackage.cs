@@ -165,6 +165,10 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         services.AddSingleton<ITargetMapper, TargetMapper>();
         services.AddSingleton<IStackTraceMapper, StackTraceMapper>();
         services.AddSingleton<IStaticAnalysisConfigProvider, StaticAnalysisConfigProvider>();
+        services.AddSingleton<IStaticAnalysisCache, StaticAnalysisCache>();
+        services.AddSingleton<IStaticAnalyzerServer, StaticAnalyzerServer>();
+        services.AddSingleton<IStaticAnalyzerClient, StaticAnalyzerClient>();
+        services.AddSingleton<IStaticAnalysisManager, StaticAnalysisManager>();
         services.AddSingleton<ITelemetryEventGenerator, TelemetryEventGenerator>();
         services.AddSingleton<ITelemetryClient, TelemetryClient>();
         services.AddSingleton<Quartz.Spi.IJobFactory, JobFactory>();
@@ -216,6 +220,7 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         services.AddSingleton<Func<ITelemetryActionBar>>(provider => provider.GetRequiredService<ITelemetryActionBar>);
         services.AddTransient<ISignInActionBar, SignInActionBar>();
         services.AddTransient<IStaticAnalysisActionBar, StaticAnalysisActionBar>();
+        services.AddSingleton<Func<IStaticAnalysisActionBar>>(provider => provider.GetRequiredService<IStaticAnalysisActionBar>);
         services.AddTransient<ICodeInsightsTagger, CodeInsightsTagger>();
         services.AddTransient<ILogsTagger, LogsTagger>();
 
