@@ -49,10 +49,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     public async Task DeletingAnAccountRevokesItsTokensAndSignsTheSessionOut()
     {
         var (settings, session, manager, factory) = Create();
-        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
-        viewModel.Load();
-        await viewModel.AddAccountCommand.ExecuteAsync(null);
-        await viewModel.SaveAsync();
+        var viewModel = await AddAccountAsync(settings, manager);
         credentials.GetAccessToken("org-1", out var token);
         using var signedIn = factory.CreateSecuredClient();
 
@@ -100,10 +97,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     public async Task AnAccountWhoseRefreshTokenIsRefusedExpiresAtStart()
     {
         var (settings, session, manager, factory) = Create();
-        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
-        viewModel.Load();
-        await viewModel.AddAccountCommand.ExecuteAsync(null);
-        await viewModel.SaveAsync();
+        await AddAccountAsync(settings, manager);
         credentials.GetRefreshToken("org-1", out var refreshToken);
         using (var client = factory.CreateAuthenticationClient(server.Address))
         {
@@ -113,6 +107,20 @@ public class SessionTests(ApiServerFixture server) : IDisposable
         await SendAndWaitForSignInAsync(new PackageInitializedMessage(), session, signedIn: false);
         Assert.True(session.Account.Expired);
         Assert.True(new UserSettings(NullLogger.Instance, settingsPath).Accounts[0].Expired);
+    }
+
+    [Fact]
+    public async Task ARefusedAccessTokenIsRefreshedAndTheCallSentAgain()
+    {
+        var (settings, _, manager, factory) = Create();
+        await AddAccountAsync(settings, manager);
+        credentials.SaveAccessToken("org-1", "unknown");
+
+        using var client = factory.CreateSecuredClient();
+
+        Assert.Equal("user-1", (await client.GetUserAsync()).Id);
+        Assert.True(credentials.GetAccessToken("org-1", out var token));
+        Assert.NotEqual("unknown", token.Password);
     }
 
     public void Dispose() => File.Delete(settingsPath);
@@ -143,6 +151,16 @@ public class SessionTests(ApiServerFixture server) : IDisposable
         {
             WeakReferenceMessenger.Default.UnregisterAll(signedIn);
         }
+    }
+
+    /// <summary>Adds the stand-in's account on the settings page and saves, as a user signs in.</summary>
+    private async Task<UserSettingsViewModel> AddAccountAsync(UserSettings settings, UserManager manager)
+    {
+        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
+        viewModel.Load();
+        await viewModel.AddAccountCommand.ExecuteAsync(null);
+        await viewModel.SaveAsync();
+        return viewModel;
     }
 
     private (UserSettings, SessionContext, UserManager, DatadogClientFactory) Create()

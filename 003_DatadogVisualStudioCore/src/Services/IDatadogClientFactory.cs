@@ -1,3 +1,5 @@
+using Datadog.VisualStudio.Core.Models;
+
 namespace Datadog.VisualStudio.Core.Services;
 
 public interface IDatadogClientFactory
@@ -8,4 +10,10 @@ public interface IDatadogClientFactory
     /// </summary>
     IDatadogClient CreateSecuredClient();
     IAuthenticationClient CreateAuthenticationClient(string address);
+
+    /// <summary>
+    /// Exchanges the account's stored refresh token for new tokens and stores them; returns the new access token,
+    /// or null. Given the access token the site refused, a stored one that differs from it is returned instead.
+    /// </summary>
+    Task<string> RefreshAccessTokenAsync(Account account, string rejectedToken = null);
 }

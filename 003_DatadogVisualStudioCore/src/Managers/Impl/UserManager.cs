@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Web;
 using CommunityToolkit.Mvvm.Messaging;
 using Datadog.VisualStudio.Core.Messages;
@@ -105,36 +104,10 @@ public class UserManager : IUserManager, IRecipient<SignInRequestMessage>, IReci
     }
 
     /// <summary>
-    /// When the site refuses the refresh token, the account is marked expired and the settings are
-    /// saved, so the session signs out and the sign-in bar asks to sign in again. A request that got
-    /// no answer (an inner exception) leaves the account as it is.
+    /// A refused refresh token marks the account expired (see IDatadogClientFactory.RefreshAccessTokenAsync).
     /// </summary>
-    public async void Receive(PackageInitializedMessage message)
-    {
-        var account = userSettings.Accounts?.Find(stored => stored.OrganizationId == userSettings.AccountId);
-        if (account is null || !credentialStore.GetRefreshToken(account.OrganizationId, out var refreshToken))
-        {
-            return;
-        }
-
-        try
-        {
-            using var client = clientFactory.CreateAuthenticationClient(userSettings.DefaultURL);
-            var token = await client.RefreshAccessTokenAsync(refreshToken.Password);
-            credentialStore.SaveAccessToken(account.OrganizationId, token.Token);
-            credentialStore.SaveRefreshToken(account.OrganizationId, token.RefreshToken);
-        }
-        catch (HttpRequestException ex) when (ex.InnerException is null)
-        {
-            logger.LogWarning(ex, "The sign-in to '{Organization}' has expired.", account.OrganizationName);
-            account.Expired = true;
-            await userSettings.SaveAsync();
-        }
-        catch (Exception ex)
-        {
-            logger.LogError(ex, "Failed to refresh the access token of '{Organization}'.", account.OrganizationName);
-        }
-    }
+    public async void Receive(PackageInitializedMessage message) =>
+        await clientFactory.RefreshAccessTokenAsync(userSettings.Accounts?.Find(stored => stored.OrganizationId == userSettings.AccountId));
 
     private async Task RevokeAsync(string key)
     {

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http;
 using Datadog.VisualStudio.Core.Exceptions;
 using Datadog.VisualStudio.Core.Models;
@@ -20,6 +21,7 @@ public abstract class DatadogClientBase : IDisposable
     protected readonly IReadOnlyPolicyRegistry<string> policyRegistry;
     private readonly RestClient client;
     private readonly ILogger clientLogger;
+    private string accessToken;
 
     protected DatadogClientBase(string address, ICredential credential, IReadOnlyPolicyRegistry<string> policyRegistry, string userAgent, ILogger logger)
     {
@@ -29,9 +31,14 @@ public abstract class DatadogClientBase : IDisposable
 
         if (!string.IsNullOrEmpty(credential?.Password))
         {
-            client.Authenticator = new JwtAuthenticator(credential.Password);
+            client.Authenticator = new JwtAuthenticator(accessToken = credential.Password);
         }
     }
+
+    /// <summary>
+    /// Given the access token the site refused, returns the token to send instead, or null when there is none.
+    /// </summary>
+    public Func<string, Task<string>> RefreshAccessToken { get; init; }
 
     /// <summary>
     /// Sends the request and reads the answer as T. With usePolicy, the request runs through the
@@ -50,7 +57,8 @@ public abstract class DatadogClientBase : IDisposable
 
     /// <summary>
     /// A request that got no answer or a server error throws HttpRequestException inside the client policy, which
-    /// may send it again; what still fails reaches the caller as DatadogClientException.
+    /// may send it again; one whose token was refused is sent once more with a refreshed token. What still fails
+    /// reaches the caller as DatadogClientException.
     /// </summary>
     private async Task<T> RunAsync<T>(Func<CancellationToken, Task<T>> action, bool usePolicy, CancellationToken cancellationToken)
     {
@@ -73,6 +81,12 @@ public abstract class DatadogClientBase : IDisposable
         where TResponse : RestResponse
     {
         var response = await send();
+        if (response.StatusCode == HttpStatusCode.Unauthorized && RefreshAccessToken != null && await RefreshAccessToken(accessToken) is { } refreshed)
+        {
+            client.Authenticator = new JwtAuthenticator(accessToken = refreshed);
+            response = await send();
+        }
+
         cancellationToken.ThrowIfCancellationRequested();
 
         if (!response.IsSuccessful)
