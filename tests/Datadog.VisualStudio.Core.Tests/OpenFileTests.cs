@@ -26,7 +26,7 @@ public class OpenFileTests
         Assert.Equal(oldCommit, repository.Head.Tip.Sha);
         Assert.Single(repository.Stashes);
         Assert.Equal("class Orders { }", File.ReadAllText(Path.Combine(path, "Orders.cs")));
-        Assert.Equal([$"{Path.Combine(path, "Orders.cs")}:2"], visualStudio.Opened);
+        Assert.Equal([$"{Path.Combine(path, "Orders.cs")}:1"], visualStudio.Opened);
     }
 
     [Fact]

@@ -79,8 +79,8 @@ internal class VisualStudioService : IVisualStudioService
     }
 
     /// <summary>
-    /// Opens the file, in the preview tab when asked, and puts the caret on the one-based line when
-    /// it is above 0.
+    /// Opens the file, in the preview tab when asked, and puts the caret on the zero-based line (the
+    /// lines of SourceLocation) when it is not negative.
     /// </summary>
     public async Task OpenFileAsync(string file, int line = 0, bool preview = false)
     {
@@ -98,13 +98,13 @@ internal class VisualStudioService : IVisualStudioService
             document = await VS.Documents.OpenAsync(file);
         }
 
-        if (line <= 0 || document?.TextView is not { } view)
+        if (line < 0 || document?.TextView is not { } view)
         {
             return;
         }
 
         var snapshot = view.TextBuffer.CurrentSnapshot;
-        var start = snapshot.GetLineFromLineNumber(Math.Min(line, snapshot.LineCount) - 1).Start;
+        var start = snapshot.GetLineFromLineNumber(Math.Min(line, snapshot.LineCount - 1)).Start;
         view.Caret.MoveTo(start);
         view.ViewScroller.EnsureSpanVisible(new SnapshotSpan(start, 0), EnsureSpanVisibleOptions.AlwaysCenter);
     }

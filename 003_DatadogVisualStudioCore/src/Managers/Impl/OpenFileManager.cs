@@ -40,17 +40,20 @@ public class OpenFileManager : IOpenFileManager
             throw new ArgumentException("The request names no file.", nameof(request));
         }
 
+        // The link's line is one-based (0 when it has none); Visual Studio's are zero-based.
+        var line = request.Line - 1;
+
         // Without a repository the file is a path on this machine.
         if (string.IsNullOrEmpty(request.Origin))
         {
-            await visualStudio.OpenFileAsync(request.File, request.Line);
+            await visualStudio.OpenFileAsync(request.File, line);
             return;
         }
 
         using var repository = await git.GetActiveRepositoryAsync(request.Origin) ?? await CloneAsync(request.Origin);
         if (string.IsNullOrEmpty(request.Commit) || repository.IsCurrentCommit(request.Commit))
         {
-            await visualStudio.OpenFileAsync(repository.GetLocalFilePath(request.File), request.Line);
+            await visualStudio.OpenFileAsync(repository.GetLocalFilePath(request.File), line);
             return;
         }
 
@@ -58,15 +61,15 @@ public class OpenFileManager : IOpenFileManager
         switch (version.Result)
         {
             case OpenFileVersionDialogResult.Preview:
-                await PreviewAsync(repository, request);
+                await PreviewAsync(repository, request, line);
                 break;
             case OpenFileVersionDialogResult.Checkout:
                 await CheckoutAsync(repository, request.Commit);
-                await visualStudio.OpenFileAsync(repository.GetLocalFilePath(request.File), request.Line);
+                await visualStudio.OpenFileAsync(repository.GetLocalFilePath(request.File), line);
                 break;
             default:
-                var location = await sourceLocator.GetLocationAsync(repository, request.Commit, request.File, request.Line - 1);
-                await visualStudio.OpenFileAsync(location?.FilePath ?? repository.GetLocalFilePath(request.File), location?.Line + 1 ?? request.Line);
+                var location = await sourceLocator.GetLocationAsync(repository, request.Commit, request.File, line);
+                await visualStudio.OpenFileAsync(location?.FilePath ?? repository.GetLocalFilePath(request.File), location?.Line ?? line);
                 break;
         }
     }
@@ -83,13 +86,13 @@ public class OpenFileManager : IOpenFileManager
     /// <summary>
     /// The file as it was at the commit, in a read-only temporary file.
     /// </summary>
-    private async Task PreviewAsync(IGitRepository repository, OpenFileRequest request)
+    private async Task PreviewAsync(IGitRepository repository, OpenFileRequest request, int line)
     {
         var content = await repository.GetCachedCommitContentAsync(request.File, request.Commit);
         var tempFile = Path.ChangeExtension(fileSystem.GetTempFileName(), Path.GetExtension(request.File));
         fileSystem.WriteAllText(tempFile, content);
         fileSystem.MakeReadOnly(tempFile);
-        await visualStudio.PreviewFileAsync(tempFile, request.Line);
+        await visualStudio.PreviewFileAsync(tempFile, line);
     }
 
     private async Task CheckoutAsync(IGitRepository repository, string commit)
