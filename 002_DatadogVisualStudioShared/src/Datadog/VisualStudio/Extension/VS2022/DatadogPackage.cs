@@ -82,6 +82,7 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
 
     private IGitExt3 git;
     private VisualStudioEvents events;
+    private IToolkitServiceProvider<DatadogPackage> services;
 
     protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
     {
@@ -95,7 +96,7 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         MainToolWindow.Initialize(this);
 
         await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
-        var services = (IToolkitServiceProvider<DatadogPackage>)await GetServiceAsync(typeof(SToolkitServiceProvider<DatadogPackage>));
+        services = (IToolkitServiceProvider<DatadogPackage>)await GetServiceAsync(typeof(SToolkitServiceProvider<DatadogPackage>));
         XamlResourceHelper.LoadXamlResourceDictionaries(services.GetRequiredService<ILogger>());
 
         // Created now so they receive the document, sign-in request and start-up messages from the start.
@@ -236,6 +237,19 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         {
             ThreadHelper.ThrowIfNotOnUIThread();
             events?.Dispose();
+
+            // Visual Studio is closing: background refreshes stop, and the telemetry session ends
+            // with what it still holds sent, waiting two seconds at most.
+            if (services?.GetService<ISessionContext>() is SessionContext session)
+            {
+                session.IsShuttingDown = true;
+            }
+
+            if (services?.GetService<ITelemetryClient>() is { } telemetry)
+            {
+                telemetry.StopSession();
+                JoinableTaskFactory.Run(() => Task.WhenAny(telemetry.FlushAsync(), Task.Delay(2000)));
+            }
         }
 
         base.Dispose(disposing);
