@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
@@ -201,7 +200,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
         }
 
         var rules = new List<StaticAnalysisRule>();
-        var current = file == null ? null : Encode(fileSystem.ReadAllText(file));
+        var current = file == null ? null : fileSystem.ReadAllText(file).ToBase64();
         if (current != null)
         {
             foreach (var name in await client.GetRulesetsAsync(current))
@@ -233,7 +232,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
             var file = await FindConfigurationAsync();
             if (file != null)
             {
-                var current = Encode(fileSystem.ReadAllText(file));
+                var current = fileSystem.ReadAllText(file).ToBase64();
                 if (!await client.CanOnboardAsync(current))
                 {
                     return;
@@ -282,7 +281,7 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
             return Array.Empty<StaticAnalysisViolation>();
         }
 
-        var request = new StaticAnalysisRequest(fileName: fileName, language: GetLanguageName(language), code: Encode(text), encoding: encoding, configuration: configuration, rules: rules, options: new StaticAnalysisRequestOptions());
+        var request = new StaticAnalysisRequest(fileName: fileName, language: GetLanguageName(language), code: text.ToBase64(), encoding: encoding, configuration: configuration, rules: rules, options: new StaticAnalysisRequestOptions());
         var response = await client.AnalyzeAsync(request, cancellationToken);
         if (response.Errors?.Count > 0)
         {
@@ -390,8 +389,8 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
     {
         await EnsureReadyAsync();
         var file = await FindConfigurationAsync() ?? await configProvider.CreateConfigurationFileNameAsync();
-        var updated = await update(Encode(fileSystem.FileExists(file) ? fileSystem.ReadAllText(file) : string.Empty));
-        fileSystem.WriteAllText(file, Encoding.UTF8.GetString(Convert.FromBase64String(updated)));
+        var updated = await update((fileSystem.FileExists(file) ? fileSystem.ReadAllText(file) : string.Empty).ToBase64());
+        fileSystem.WriteAllText(file, updated.FromBase64());
         await CheckConfigurationAsync();
     }
 
@@ -443,6 +442,4 @@ public class StaticAnalysisManager : IStaticAnalysisManager, IDisposable
         userSettings.StaticAnalysisExcludedLanguages?.Contains(language.ToString()) == true;
 
     private static string GetLanguageName(LanguageEnumeration language) => language.ToString().ToLowerInvariant();
-
-    private static string Encode(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 }
