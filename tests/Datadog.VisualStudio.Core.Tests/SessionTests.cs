@@ -149,7 +149,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
         }
         finally
         {
-            WeakReferenceMessenger.Default.UnregisterAll(signedIn);
+            WeakReferenceMessenger.Default.UnregisterAll(received);
         }
     }
 
