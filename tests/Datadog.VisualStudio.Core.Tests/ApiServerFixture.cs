@@ -31,21 +31,16 @@ public class ApiServerFixture : IDisposable
     {
     }
 
+    private static readonly string ServerPath = typeof(ApiServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                                                                        .Single(attribute => attribute.Key == "ApiServerPath").Value;
+
     protected ApiServerFixture(string dataFile)
     {
-        var server = typeof(ApiServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-                                             .Single(attribute => attribute.Key == "ApiServerPath").Value;
-        dataFile ??= Path.Combine(Path.GetDirectoryName(server)!, "data.json");
-
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Address = $"http://127.0.0.1:{port}";
+        Address = $"http://127.0.0.1:{FreePort()}";
 
         var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
         {
-            ArgumentList = { server, "--urls", Address, dataFile },
+            ArgumentList = { ServerPath, "--urls", Address, dataFile ?? ExampleDataFile },
             RedirectStandardOutput = true,
             RedirectStandardError = true,
             UseShellExecute = false,
@@ -77,6 +72,9 @@ public class ApiServerFixture : IDisposable
     /// <summary>The address a user would set as DefaultURL to reach the stand-in.</summary>
     public string Address { get; }
 
+    /// <summary>The example data that ships beside the stand-in.</summary>
+    protected static string ExampleDataFile => Path.Combine(Path.GetDirectoryName(ServerPath)!, "data.json");
+
     /// <summary>
     /// Plays the browser of the sign-in dialog: opens the authorization address, follows the stand-in's redirects
     /// and returns the code it hands to the redirect address.
@@ -106,29 +104,44 @@ public class ApiServerFixture : IDisposable
         return await authentication.GetAccessTokenAsync(Address, code);
     }
 
-    /// <summary>
-    /// A client factory as the package builds it, with settings whose DefaultURL is the stand-in and whose account
-    /// is the data file's organization ("org-1").
-    /// </summary>
+    /// <summary>Settings whose DefaultURL is the stand-in and whose account is the data file's organization ("org-1").</summary>
+    public UserSettings CreateSettings() => new(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
+    {
+        DefaultURL = Address,
+        Accounts = [new Account { OrganizationId = "org-1", OrganizationName = "Acme" }],
+        AccountId = "org-1",
+    };
+
+    /// <summary>A client factory as the package builds it, with those settings.</summary>
     public DatadogClientFactory CreateFactory(ICredentialStore credentials)
     {
-        var settings = new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
-        {
-            DefaultURL = Address,
-            Accounts = [new Account { OrganizationId = "org-1", OrganizationName = "Acme" }],
-            AccountId = "org-1",
-        };
+        var settings = CreateSettings();
         return new DatadogClientFactory(NullLogger.Instance, settings, new SessionContext(settings), credentials, Policies.CreateRegistry());
     }
 
-    /// <summary>That factory after signing in, the access token stored under the organization id as UserManager does.</summary>
+    /// <summary>Signs in through the factory, the access token stored under the organization id as UserManager does.</summary>
+    public async Task SignInAsync(IDatadogClientFactory factory, ICredentialStore credentials)
+    {
+        using var authentication = factory.CreateAuthenticationClient(Address);
+        credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
+    }
+
+    /// <summary>That factory after signing in.</summary>
     public async Task<DatadogClientFactory> CreateSignedInFactoryAsync()
     {
         var credentials = new MemoryCredentialStore();
         var factory = CreateFactory(credentials);
-        using var authentication = factory.CreateAuthenticationClient(Address);
-        credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
+        await SignInAsync(factory, credentials);
         return factory;
+    }
+
+    internal static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public void Dispose()

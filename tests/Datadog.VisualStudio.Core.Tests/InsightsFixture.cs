@@ -1,4 +1,3 @@
-using System.Reflection;
 using Datadog.VisualStudio.Core.CodeInsights;
 using Datadog.VisualStudio.Core.CodeInsights.Impl;
 using Datadog.VisualStudio.Core.Jobs;
@@ -55,16 +54,12 @@ public class InsightsFixture() : ApiServerFixture(CreateRepositoryAndData(out re
     {
         var credentials = new MemoryCredentialStore();
         var policies = Policies.CreateRegistry();
+        var settings = CreateSettings();
+        settings.SendUsageStatistics = false;
         var services = new ServiceCollection()
             .AddSingleton<Microsoft.Extensions.Logging.ILogger>(NullLogger.Instance)
             .AddSingleton<Services.ILogger, NullOutputLogger>()
-            .AddSingleton<IUserSettings>(new UserSettings(NullLogger.Instance, Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.json"))
-            {
-                DefaultURL = Address,
-                Accounts = [new Account { OrganizationId = "org-1", OrganizationName = "Acme" }],
-                AccountId = "org-1",
-                SendUsageStatistics = false,
-            })
+            .AddSingleton<IUserSettings>(settings)
             .AddSingleton<ICredentialStore>(credentials)
             .AddSingleton<IReadOnlyPolicyRegistry<string>>(policies)
             .AddSingleton<ISessionContext, SessionContext>()
@@ -106,10 +101,7 @@ public class InsightsFixture() : ApiServerFixture(CreateRepositoryAndData(out re
             .AddTransient<LogInsightAdornmentViewModel>()
             .BuildServiceProvider();
 
-        using (var authentication = services.GetRequiredService<IDatadogClientFactory>().CreateAuthenticationClient(Address))
-        {
-            credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
-        }
+        await SignInAsync(services.GetRequiredService<IDatadogClientFactory>(), credentials);
 
         var session = services.GetRequiredService<ISessionContext>();
         ((SessionContext)session).Receive(new SolutionChangedMessage(true));
@@ -144,9 +136,8 @@ public class InsightsFixture() : ApiServerFixture(CreateRepositoryAndData(out re
         var commit = repository.Commit("Shop", author, author);
         repository.Network.Remotes.Add("origin", "https://github.com/acme/shop.git");
 
-        var server = typeof(ApiServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(attribute => attribute.Key == "ApiServerPath").Value;
         var data = Path.Combine(Directory.CreateTempSubdirectory().FullName, "data.json");
-        File.WriteAllText(data, File.ReadAllText(Path.Combine(Path.GetDirectoryName(server), "data.json")).Replace("4f2a9c1", commit.Sha));
+        File.WriteAllText(data, File.ReadAllText(ExampleDataFile).Replace("4f2a9c1", commit.Sha));
         return data;
     }
 }

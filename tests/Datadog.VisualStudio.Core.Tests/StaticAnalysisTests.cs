@@ -138,7 +138,7 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
         Assert.False(await manager.UpdateAsync(Versions("1.2.0", "0.1.0", "0.0.9")));
 
         using var download = new HttpListener();
-        var address = $"http://127.0.0.1:{TelemetryClientTests.FreePort()}/";
+        var address = $"http://127.0.0.1:{ApiServerFixture.FreePort()}/";
         download.Prefixes.Add(address);
         download.Start();
         var served = ServeZipAsync(download, "0.3.0");
@@ -187,7 +187,7 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
         var settings = new UserSettings(NullLogger.Instance, Path.Combine(repository, "settings.json"))
         {
             StaticAnalyzerPath = AnalyzerPath,
-            StaticAnalyzerPort = TelemetryClientTests.FreePort(),
+            StaticAnalyzerPort = ApiServerFixture.FreePort(),
         };
         return new StaticAnalysisManager(NullLogger.Instance, settings, server, client, new StaticAnalysisCache(),
                                          new StaticAnalysisConfigProvider(new Git(repository), fileSystem), fileSystem, () => actionBar);

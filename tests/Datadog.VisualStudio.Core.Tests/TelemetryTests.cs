@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using Datadog.VisualStudio.Core.Jobs;
@@ -55,7 +54,7 @@ public class TelemetryClientTests
     [Fact]
     public async Task KeepAliveSendsBatchToIntakeOnlyWithConsent()
     {
-        var port = FreePort();
+        var port = ApiServerFixture.FreePort();
         using var intake = new HttpListener();
         intake.Prefixes.Add($"http://127.0.0.1:{port}/");
         intake.Start();
@@ -95,14 +94,5 @@ public class TelemetryClientTests
         Assert.Equal(("Scan", "custom"), (sent.GetProperty("action").GetProperty("name").GetString(), sent.GetProperty("action").GetProperty("type").GetString()));
         Assert.Single(events, e => e.GetProperty("type").GetString() == "error");
         Assert.DoesNotContain("Off", body);
-    }
-
-    internal static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }
