@@ -27,10 +27,7 @@ public class SchedulerTests
         await scheduler.ScheduleAsync<IntervalJob>(0, 1);
         await scheduler.RunOnceAsync<OnceJob>();
         await scheduler.TriggerJobAsync<OnceJob>(new Dictionary<string, object> { ["service"] = "svc" });
-        for (var waited = 0; waited < 5000 && runs.Count(run => run == nameof(IntervalJob)) < 3; waited += 100)
-        {
-            await Task.Delay(100);
-        }
+        await InsightsFixture.WaitUntilAsync(() => runs.Count(run => run == nameof(IntervalJob)) >= 3 && runs.Count(run => run != nameof(IntervalJob)) == 2);
 
         Assert.True(scheduler.IsInitialized);
         Assert.True(runs.Count(run => run == nameof(IntervalJob)) >= 3);

@@ -116,10 +116,7 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
         File.WriteAllText(ConfigFile, "rulesets:\n- csharp-best-practices\n");
         await StartAsync();
         await client.ShutdownAsync();
-        while (await client.IsServerAvailableAsync())
-        {
-            await Task.Delay(100);
-        }
+        await InsightsFixture.WaitUntilAsync(() => !client.IsServerAvailableAsync().Result);
 
         Assert.Null(await manager.TryAnalyzeAsync("Orders.cs", Code, LanguageEnumeration.CSharp, "utf-8", default));
 
