@@ -148,8 +148,6 @@ public sealed class SearchQuery
         }
     }
 
-    public IReadOnlyList<string> Values(string field) => fields.TryGetValue(field, out var values) ? values : [];
-
     /// <summary>A field the query does not name, or names with *, matches any value.</summary>
     public bool Matches(string field, string value) =>
         !fields.TryGetValue(field, out var values) || values.Contains("*") ||

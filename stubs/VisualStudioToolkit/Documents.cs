@@ -22,7 +22,7 @@ public sealed class DocumentService
     {
         await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
         return VsShellUtilities.IsDocumentOpen(ServiceProvider.GlobalProvider, file, Guid.Empty, out _, out _, out var frame)
-            ? new DocumentView(file, frame)
+            ? new DocumentView(frame)
             : null;
     }
 
@@ -37,7 +37,7 @@ public sealed class DocumentService
         }
 
         ErrorHandler.ThrowOnFailure(frame.Show());
-        return new DocumentView(file, frame);
+        return new DocumentView(frame);
     }
 }
 
@@ -46,11 +46,9 @@ public sealed class DocumentView
     // The editor's IVsUserData key for the IWpfTextViewHost behind a legacy text view.
     private static readonly Guid WpfTextViewHostKey = new("8C40265E-9FDB-4F54-A0FD-EBB72B7D0476");
 
-    internal DocumentView(string filePath, IVsWindowFrame windowFrame)
+    internal DocumentView(IVsWindowFrame windowFrame)
     {
         ThreadHelper.ThrowIfNotOnUIThread();
-        FilePath = filePath;
-        WindowFrame = windowFrame;
         var key = WpfTextViewHostKey;
         if (VsShellUtilities.GetTextView(windowFrame) is IVsUserData userData
             && ErrorHandler.Succeeded(userData.GetData(ref key, out var host)))
@@ -58,10 +56,6 @@ public sealed class DocumentView
             TextView = (host as IWpfTextViewHost)?.TextView;
         }
     }
-
-    public string FilePath { get; }
-
-    public IVsWindowFrame WindowFrame { get; }
 
     /// <summary>Null when the document is not shown in a text editor.</summary>
     public IWpfTextView TextView { get; }

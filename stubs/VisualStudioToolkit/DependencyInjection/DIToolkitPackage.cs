@@ -14,8 +14,8 @@ public abstract class DIToolkitPackage : ToolkitPackage
 }
 
 /// <summary>
-/// On load: registers the package itself, every <c>[Command(Inject = true)]</c> class and what
-/// <see cref="InitializeServices"/> adds; builds the container and proffers it as
+/// On load: registers the package as the <see cref="DIToolkitPackage"/> the commands take, every
+/// <c>[Command(Inject = true)]</c> class and what <see cref="InitializeServices"/> adds; builds the container and proffers it as
 /// <see cref="SToolkitServiceProvider{TPackage}"/>; then, on the main thread, creates every <c>[Command]</c> class of
 /// the package's assembly through the container and adds it to the menu command service.
 /// </summary>
@@ -38,7 +38,6 @@ public abstract class DIToolkitPackage<TPackage> : DIToolkitPackage
 
         var services = new ServiceCollection();
         services.AddSingleton<DIToolkitPackage>(this);
-        services.AddSingleton(typeof(TPackage), this);
         foreach (var command in commandTypes.Where(command => command.Attribute.Inject))
         {
             services.AddSingleton(command.Type);
