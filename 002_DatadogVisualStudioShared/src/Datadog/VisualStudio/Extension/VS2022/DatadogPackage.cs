@@ -196,7 +196,6 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         services.AddTransient<IAddCodeInsightViewModel, AddCodeInsightViewModel>();
         services.AddTransient<LinkedServicesViewModel>();
         services.AddTransient<ProfilingViewModel>();
-        services.AddTransient<StaticAnalysisConfigViewModel>();
         services.AddTransient<CodeInsightsAdornmentViewModel>();
         services.AddTransient<LogPatternsAdornmentViewModel>();
         services.AddTransient<LogInsightAdornmentViewModel>();
