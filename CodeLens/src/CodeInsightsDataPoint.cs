@@ -63,7 +63,7 @@ namespace Datadog.VisualStudio.CodeLens
             return new CodeLensDataPointDescriptor
             {
                 Description = count == 1 ? "1 code insight" : $"{count} code insights",
-                TooltipText = "Datadog code insights",
+                TooltipText = "Code insights",
                 IntValue = count
             };
         }
