@@ -8,6 +8,8 @@ public static class VisualStudioCommands
     public const string GoTo = "Edit.GoTo";
     public const string AddService = "Datadog.AddService";
     public const string RemoveService = "Datadog.RemoveService";
+    public const string Options = "Datadog.Options";
+    public const string CodeInsightsToolWindow = "Datadog.CodeInsightsToolWindow";
 
     /// <summary>
     /// These names are passed as strings, so a typo here only shows up when the command is looked

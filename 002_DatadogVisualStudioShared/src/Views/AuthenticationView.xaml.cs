@@ -42,6 +42,9 @@ namespace Datadog.VisualStudio.Shared.Views
             // under the user's temp folder.
             var env = await CoreWebView2Environment.CreateAsync(null, Path.GetTempPath());
             await webView.EnsureCoreWebView2Async(env);
+            // Set only now: a Source set earlier would start the control's own initialization,
+            // and the call above would then throw.
+            webView.Source = new Uri(Address);
         }
 
         private void OnNavigationStarting(object sender, EventArgs args)

@@ -34,6 +34,8 @@ public partial class MainViewModel : ObservableRecipient, IMainViewModel,
     private bool isSolutionOpen;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(NavigateToServiceCommand))]
+    [NotifyCanExecuteChangedFor(nameof(ProfileCommand))]
     private ServiceDefinitionViewModel? selectedServiceDefinition;
 
     [ObservableProperty]
@@ -91,6 +93,9 @@ public partial class MainViewModel : ObservableRecipient, IMainViewModel,
 
     [RelayCommand(CanExecute = nameof(CanNavigateToService))]
     private void NavigateToService() { navigator.TryNavigateToService(SelectedServiceDefinition?.Name); }
+
+    [RelayCommand(CanExecute = nameof(CanProfile))]
+    private void Profile() { Messenger.Send(new ShowProfilesMessage(SelectedServiceDefinition!.Name)); }
 
     public void Receive(PackageInitializedMessage message)
     {
