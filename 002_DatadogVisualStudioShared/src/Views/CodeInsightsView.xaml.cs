@@ -10,6 +10,7 @@ using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Telemetry;
 using Datadog.VisualStudio.Core.Util;
 using Datadog.VisualStudio.Core.ViewModels;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
 using Datadog.VisualStudio.Shared.Views.Converters;
 using Microsoft.Extensions.Logging;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
@@ -274,6 +275,13 @@ public sealed partial class CodeInsightsView : UserControl, ICodeInsightsView
                 e.Handled = true;
             }
         }
+    }
+
+    private void OnTreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+    {
+        // TreeView.SelectedItem cannot be bound, so the selection reaches the view model here; a
+        // group header selects nothing.
+        (viewModel as CodeInsightsViewModel)?.SetSelectedCodeInsightCommand.Execute(e.NewValue);
     }
 
     private void RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
