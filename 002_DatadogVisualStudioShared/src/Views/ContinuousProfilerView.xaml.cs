@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using Datadog.VisualStudio.Core.ViewModels;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
 using Datadog.VisualStudio.Core.Views;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Telemetry;
@@ -63,6 +64,31 @@ namespace Datadog.VisualStudio.Shared.Views
             if (this.DataContext is IContinuousProfilerViewModel vm)
             {
                 vm.GoToSelectedTopFunction();
+            }
+        }
+
+        /// <summary>
+        /// No view model member chains the pickers, so each selection runs the next step: a new view
+        /// model gets its timeframes, an environment or timeframe the services, a service its
+        /// profile analytics (versions), an analytics entry its profile types and a profile type
+        /// the profile. Each step clears the selections after it, and returns early while one it
+        /// needs is empty.
+        /// </summary>
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) => RunCommand(vm => vm.GetTimeframesCommand);
+
+        private void EnvironmentOrTimeframeSelectionChanged(object sender, SelectionChangedEventArgs e) => RunCommand(vm => vm.GetServicesCommand);
+
+        private void ServiceSelectionChanged(object sender, SelectionChangedEventArgs e) => RunCommand(vm => vm.GetProfileAnalyticsCommand);
+
+        private void ProfileAnalyticsSelectionChanged(object sender, SelectionChangedEventArgs e) => RunCommand(vm => vm.GetProfileTypesCommand);
+
+        private void ProfileTypeSelectionChanged(object sender, SelectionChangedEventArgs e) => RunCommand(vm => vm.GetProfileCommand);
+
+        private void RunCommand(Func<ContinuousProfilerViewModel, ICommand> command)
+        {
+            if (this.DataContext is ContinuousProfilerViewModel vm)
+            {
+                command(vm).Execute(null);
             }
         }
 
