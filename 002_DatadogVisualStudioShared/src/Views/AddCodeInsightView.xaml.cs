@@ -1,4 +1,6 @@
+using System.Windows;
 using Datadog.VisualStudio.Core.ViewModels;
+using Datadog.VisualStudio.Core.ViewModels.Impl;
 using Datadog.VisualStudio.Core.Views;
 using Microsoft.VisualStudio.PlatformUI;
 
@@ -10,6 +12,19 @@ public sealed partial class AddCodeInsightView : DialogWindow, IAddCodeInsightVi
     {
         this.InitializeComponent();
         this.DataContext = viewModel;
+    }
+
+    /// <summary>
+    /// OK adds the insight and then closes the dialog, which a command binding alone would leave
+    /// open.
+    /// </summary>
+    private void OnOk(object sender, RoutedEventArgs e)
+    {
+        if (this.DataContext is AddCodeInsightViewModel viewModel)
+        {
+            viewModel.AddCommand.Execute(null);
+            this.DialogResult = true;
+        }
     }
 
     /// <summary>

@@ -29,6 +29,14 @@ public sealed partial class LinkedServicesView : DialogWindow, ILinkedServicesVi
         }
     }
 
+    /// <summary>
+    /// The filter reads the box's text, so the list is filtered again as it changes.
+    /// </summary>
+    private void FilterTextChanged(object sender, TextChangedEventArgs e)
+    {
+        ((CollectionViewSource)Resources["src"]).View.Refresh();
+    }
+
     private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         // A double-click adds the selected service, only when the add command can execute.

@@ -7,7 +7,7 @@ using Datadog.VisualStudio.Core.Views;
 
 namespace Datadog.VisualStudio.Shared.Views
 {
-    public sealed partial class SelectSymbolView : ISelectSymbolView
+    public sealed partial class SelectSymbolView : ISelectSymbolView, INotifyPropertyChanged
     {
         private object selectedItem;
         private IEnumerable<object> items;
