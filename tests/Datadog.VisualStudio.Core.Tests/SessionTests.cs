@@ -83,6 +83,24 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     }
 
     [Fact]
+    public async Task AfterAResetThePageListsNoAccountAndOkLeavesTheSessionSignedOut()
+    {
+        var (settings, session, manager, _) = Create();
+        var viewModel = await AddAccountAsync(settings, manager);
+
+        // The accounts as ResetSettingsCommand stores them.
+        settings.AccountId = null;
+        settings.Accounts = null;
+        await settings.SaveAsync();
+        viewModel.Load();
+        await viewModel.SaveAsync();
+
+        Assert.Empty(viewModel.Accounts ?? []);
+        Assert.Null(viewModel.SelectedAccount);
+        Assert.False(session.IsSignedIn);
+    }
+
+    [Fact]
     public async Task ASignInRequestSignsTheSessionIn()
     {
         var (_, session, manager, _) = Create();

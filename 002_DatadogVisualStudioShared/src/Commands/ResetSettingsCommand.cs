@@ -31,9 +31,8 @@ namespace Datadog.VisualStudio.Shared.Commands
             userSettings.StaticAnalyzerPath = null;
             userSettings.StaticAnalyzerPort = null;
             userSettings.AccountId = null;
-            // Accounts is cleared before it is set to null, which means it must not already be
-            // null here or the call throws.
-            userSettings.Accounts.Clear();
+            // Accounts is already null after an earlier reset.
+            userSettings.Accounts?.Clear();
             userSettings.Accounts = null;
 
             await userSettings.SaveAsync();

@@ -218,7 +218,10 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 StaticAnalyzerUpdatesEnabled = userSettings.StaticAnalyzerUpdatesEnabled;
 
                 // Stored lists are copied into new collections, so edits reach userSettings only
-                // through SaveAsync. A null stored list leaves the current collection unchanged.
+                // through SaveAsync. A null stored language list leaves the current collection
+                // unchanged; a null stored account list (after a reset) lists and selects none.
+                Accounts = null;
+                SelectedAccount = null;
                 if (userSettings.Accounts != null)
                 {
                     var accounts = new ObservableCollection<Account>();
