@@ -26,6 +26,7 @@ using ILogger = Microsoft.Extensions.Logging.ILogger;
 public class DatadogClient : DatadogClientBase, IDatadogClient
 {
     protected readonly ILogger logger;
+    private readonly string address;
 
     /// <summary>
     /// This semaphore is used to limit the number of concurrent requests to the profile types endpoint and avoid querying
@@ -40,7 +41,14 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         : base(address, credential, policyRegistry, userAgent, logger)
     {
         this.logger = logger;
+        this.address = address;
     }
+
+    /// <summary>
+    /// The organization signed in to. With the address it keys the cached environments, so each
+    /// site and organization reads its own.
+    /// </summary>
+    public string OrganizationId { get; init; }
 
     public async Task<User> GetUserAsync()
     {
@@ -342,7 +350,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
                                                      // on top of the cached environment list.
                                                      return environments?.FirstOrDefault(e => e.IsDefault)
                                                          ?? environments?.FirstOrDefault();
-                                                 }, new Context("default-environment"));
+                                                 }, new Context($"default-environment:{address}:{OrganizationId}"));
     }
 
     /// <summary>
@@ -389,7 +397,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
                                               }
 
                                               return environments;
-                                          }, new Context("environments"));
+                                          }, new Context($"environments:{address}:{OrganizationId}"));
 
     /// <summary>
     /// Same endpoint as GetEnvironmentsAsync, but uncached and unfiltered, returning every host

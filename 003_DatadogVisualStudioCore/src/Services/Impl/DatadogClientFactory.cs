@@ -38,6 +38,7 @@ public class DatadogClientFactory(
         return new DatadogClient(userSettings.DefaultURL, logger, credential, policyRegistry, userAgent)
         {
             RefreshAccessToken = rejectedToken => RefreshAccessTokenAsync(account, rejectedToken),
+            OrganizationId = account?.OrganizationId,
         };
     }
 
