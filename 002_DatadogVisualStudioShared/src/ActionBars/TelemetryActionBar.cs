@@ -110,9 +110,16 @@ internal class TelemetryActionBar : BaseActionBar, ITelemetryActionBar
         }
     }
 
+    /// <summary>
+    /// Closing accepts only while consent is unanswered, so an answer given on the options page
+    /// (Manage settings...) stands.
+    /// </summary>
     protected override void OnClose()
     {
-        AcceptAsync().Forget();
+        if (userSettings.SendUsageStatistics is null)
+        {
+            AcceptAsync().Forget();
+        }
     }
 
     /// <summary>
