@@ -22,11 +22,14 @@ public abstract class BaseDICommand
     /// <summary>The command the package adds to the menu command service.</summary>
     public OleMenuCommand Command { get; }
 
-    /// <summary>Runs <see cref="ExecuteAsync"/> on the package's joinable task factory; a failure is logged.</summary>
+    /// <summary>
+    /// Runs <see cref="ExecuteAsync"/> on the package's joinable task factory; a failure is logged. Visual Studio
+    /// reads an OutValue answer when this returns, so a command whose arguments carry one runs to its end first.
+    /// </summary>
     protected virtual void Execute(object sender, EventArgs e)
     {
         var args = e as OleMenuCmdEventArgs ?? new OleMenuCmdEventArgs(null, IntPtr.Zero);
-        _ = Package.JoinableTaskFactory.RunAsync(async () =>
+        var task = Package.JoinableTaskFactory.RunAsync(async () =>
         {
             try
             {
@@ -37,6 +40,10 @@ public abstract class BaseDICommand
                 await ex.LogAsync();
             }
         });
+        if (args.OutValue != IntPtr.Zero)
+        {
+            task.Join();
+        }
     }
 
     protected virtual Task ExecuteAsync(OleMenuCmdEventArgs e) => Task.CompletedTask;
