@@ -74,7 +74,19 @@ public class SessionContext : ISessionContext,
         }
     }
 
-    public void Receive(SolutionChangedMessage message) => IsSolutionOpen = message.IsSolutionOpen;
+    /// <summary>
+    /// The linked services are the solution's own (the package reads them from the solution as it
+    /// opens), so they are cleared when it closes.
+    /// </summary>
+    public void Receive(SolutionChangedMessage message)
+    {
+        IsSolutionOpen = message.IsSolutionOpen;
+        if (!message.IsSolutionOpen)
+        {
+            Services = [];
+            IsDirty = false;
+        }
+    }
 
     public void Receive(PackageInitializedMessage message) => IsInitializing = false;
 

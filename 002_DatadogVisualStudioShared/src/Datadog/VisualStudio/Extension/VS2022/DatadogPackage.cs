@@ -26,6 +26,7 @@ using Datadog.VisualStudio.Core.Telemetry.Impl;
 using Datadog.VisualStudio.Core.ViewModels;
 using Datadog.VisualStudio.Core.ViewModels.Impl;
 using Datadog.VisualStudio.Core.Views;
+using Datadog.VisualStudio.Extension.VS2022.Attributes;
 using Datadog.VisualStudio.Extension.VS2022.Helpers;
 using Datadog.VisualStudio.Shared.ActionBars;
 using Datadog.VisualStudio.Shared.CodeLens;
@@ -43,6 +44,8 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.TeamFoundation.Git.Extensibility;
 using Polly.Registry;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
+using IPropertyBag = Microsoft.VisualStudio.OLE.Interop.IPropertyBag;
+using IStream = Microsoft.VisualStudio.OLE.Interop.IStream;
 using Task = System.Threading.Tasks.Task;
 
 namespace Datadog.VisualStudio.Extension.VS2022;
@@ -53,6 +56,7 @@ namespace Datadog.VisualStudio.Extension.VS2022;
 /// the tool windows and the options page, turns Visual Studio's events into the extension's
 /// messages, listens for the CodeLens process, and runs the start-up commands: the job scheduler,
 /// the static analyzer, the first-run setup and a link passed on the command line (/Datadog).
+/// It keeps the solution's linked services in the solution file (<see cref="IVsPersistSolutionProps"/>).
 /// </summary>
 [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
 [InstalledProductRegistration(Vsix.Name, Vsix.Description, Vsix.Version)]
@@ -67,8 +71,17 @@ namespace Datadog.VisualStudio.Extension.VS2022;
 [ProvideToolWindow(typeof(ProfilingToolWindow.ProfilingToolWindowPane), Style = VsDockStyle.MDI, MultiInstances = true)]
 [ProvideOptionPage(typeof(UserSettingsPage), Vsix.Name, "General", 0, 0, true)]
 [ProvideAppCommandLine(CommandLineSwitch, typeof(DatadogPackage), Arguments = "1", DemandLoad = 1)]
-public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
+[ProvideSolutionProperties(SolutionPropertiesKey)]
+public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersistSolutionProps
 {
+    /// <summary>
+    /// The solution file's section that holds the solution's linked services, as the property
+    /// <see cref="ServicesProperty"/>: "name;name".
+    /// </summary>
+    private const string SolutionPropertiesKey = "DatadogLinkedServices";
+
+    private const string ServicesProperty = "Services";
+
     /// <summary>
     /// The switch CommandLineOptionsCommand reads: /Datadog &lt;link&gt;.
     /// </summary>
@@ -229,6 +242,55 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>
         services.AddSingleton<Shared.Commands.ScanSolutionCommand>();
         services.AddSingleton<Shared.Commands.SetGroupByCommand>();
     }
+
+    /// <summary>
+    /// The solution has properties while it has linked services, dirty while the session is.
+    /// </summary>
+    public int QuerySaveSolutionProps(IVsHierarchy pHierarchy, VSQUERYSAVESLNPROPS[] pqsspSave)
+    {
+        var session = services.GetRequiredService<ISessionContext>();
+        pqsspSave[0] = pHierarchy != null ? VSQUERYSAVESLNPROPS.QSP_HasNoProps
+            : session.IsDirty ? VSQUERYSAVESLNPROPS.QSP_HasDirtyProps
+            : session.Services?.Count > 0 ? VSQUERYSAVESLNPROPS.QSP_HasNoDirtyProps
+            : VSQUERYSAVESLNPROPS.QSP_HasNoProps;
+        return VSConstants.S_OK;
+    }
+
+    /// <summary>
+    /// Saved in the solution's pre-load section, so the services are read into the session before
+    /// the solution's opening is sent on (SolutionChangedMessage).
+    /// </summary>
+    public int SaveSolutionProps(IVsHierarchy pHierarchy, IVsSolutionPersistence pPersistence) =>
+        pHierarchy == null ? pPersistence.SavePackageSolutionProps(1, null, this, SolutionPropertiesKey) : VSConstants.S_OK;
+
+    public int WriteSolutionProps(IVsHierarchy pHierarchy, string pszKey, IPropertyBag pPropBag)
+    {
+        ThreadHelper.ThrowIfNotOnUIThread();
+        var session = services.GetRequiredService<ISessionContext>();
+        object value = string.Join(";", session.Services ?? []);
+        pPropBag.Write(ServicesProperty, ref value);
+        session.IsDirty = false;
+        return VSConstants.S_OK;
+    }
+
+    public int ReadSolutionProps(IVsHierarchy pHierarchy, string pszProjectName, string pszProjectMk, string pszKey, int fPreLoad, IPropertyBag pPropBag)
+    {
+        ThreadHelper.ThrowIfNotOnUIThread();
+        pPropBag.Read(ServicesProperty, out var value, null, 0, null);
+        services.GetRequiredService<ISessionContext>().Services = (value as string ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        return VSConstants.S_OK;
+    }
+
+    public int OnProjectLoadFailure(IVsHierarchy pStubHierarchy, string pszProjectName, string pszProjectMk, string pszKey) => VSConstants.S_OK;
+
+    // The package keeps no user options (.suo).
+    public int SaveUserOptions(IVsSolutionPersistence pPersistence) => VSConstants.S_OK;
+
+    public int LoadUserOptions(IVsSolutionPersistence pPersistence, uint grfLoadOpts) => VSConstants.S_OK;
+
+    public int WriteUserOptions(IStream pOptionsStream, string pszKey) => VSConstants.S_OK;
+
+    public int ReadUserOptions(IStream pOptionsStream, string pszKey) => VSConstants.S_OK;
 
     protected override void Dispose(bool disposing)
     {
