@@ -52,6 +52,7 @@ public class ProfileTests
 
         Assert.Equal(60, root.TotalValue);
         Assert.Equal(["OrderService.PlaceOrder:30", "OrderService.Save:10"], root.Frames.Select(f => $"{Profile.GetFrameName(f)}:{f.TotalValue}"));
+        Assert.Equal(50, root.Frames[0].Percentage);
         var caller = Assert.Single(root.Frames[1].Frames);
         Assert.Equal("OrderService.PlaceOrder", Profile.GetFrameName(caller));
         Assert.Equal(10, caller.TotalValue);

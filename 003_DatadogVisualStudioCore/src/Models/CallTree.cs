@@ -29,6 +29,12 @@ public static class CallTree
             ? MergeCallers(profile, root, calls.Select(call => (call.Ancestors, call.Ancestors.Count, call.Frame.TotalValue)))
             : MergeCallees(profile, root, calls.Select(call => call.Frame));
 
+        // Each frame's share of the function's whole time, which the call-tree grids show.
+        foreach (var frame in root.Flatten())
+        {
+            frame.Percentage = 100.0 * frame.TotalValue / root.TotalValue;
+        }
+
         return new[] { root };
     }
 

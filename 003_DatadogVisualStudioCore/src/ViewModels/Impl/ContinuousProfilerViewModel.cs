@@ -294,10 +294,10 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
                     IsLoadingServices = false;
                     IsLoadingProfileAnalytics = false;
                     IsLoadingProfileTypes = false;
-                    // The service is set before the list. The view may keep a selection that is
-                    // not in its items until the list arrives.
-                    SelectedService = service;
+                    // The list is set before the service, as for the other pickers: a view drops a
+                    // selection that is not in its items.
                     Services = services;
+                    SelectedService = service;
                 });
 
             telemetry.StopAction(action);
