@@ -30,6 +30,10 @@ public class CodeInsightsTests(InsightsFixture fixture)
         Assert.True(target.CanGoToTarget);
         Assert.True(target.StackTrace.Frames[0].CanGoToSource);
         Assert.Empty(manager.GetCodeInsights(fixture.OrderService, 0, 40, CodeInsightVisibility.Editor));
+
+        // The vulnerability's target names the ssh form of the https remote and no commit: the working-tree file at its line.
+        var vulnerability = manager.CodeInsights.Single(insight => insight.Id == "ins-vuln-1").Attributes.Targets[0];
+        Assert.Equal(new SourceLocation(Path.Combine(fixture.RepositoryPath, "src", "Shop", "Payments", "PaymentStore.cs"), 16), vulnerability.Location);
     }
 
     [Fact]
@@ -74,6 +78,8 @@ public class CodeInsightsTests(InsightsFixture fixture)
         Assert.Empty(manager.GetCodeInsights(fixture.OrderService, 0, 50, CodeInsightVisibility.Editor));
         Assert.False(toolWindow.Filter(insight));
 
+        // A refresh while it is dismissed leaves it out of the editor's index; restoring brings it back at once.
+        await manager.UpdateCacheAsync(fixture.OrderService, new HostEnvironment("prod", "prod", true), Timeframe.Default(), []);
         await toolWindow.RestoreCommand.ExecuteAsync(insight);
 
         Assert.Empty(await dismissed.GetDismissedCodeInsightsAsync());

@@ -36,12 +36,17 @@ public class LogPatternsTests(InsightsFixture fixture)
         var cluster = Assert.Single(patterns.Clusters);
         Assert.Equal("Order [wildcard]*[/wildcard] placed for customer [wildcard]*[/wildcard]", cluster.Template);
         Assert.NotEmpty(cluster.Volume);
+        patterns.NavigateCommand.Execute(cluster.SearchQueryString);
 
         Assert.False(logs.FindCorrespondingClusterTemplates(refunded, out _));
         var message = services.GetRequiredService<LogInsightAdornmentViewModel>();
         Assert.True(message.Update(new LogMessageTag(refunded)));
         message.NavigateCommand.Execute(null);
-        Assert.Contains("Refund", Uri.UnescapeDataString(Assert.Single(((FakeNavigator)services.GetRequiredService<INavigator>()).Visited)));
+
+        // Both links are the signed-in site's log explorer, which the navigator resolves.
+        var visited = ((FakeNavigator)services.GetRequiredService<INavigator>()).Visited;
+        Assert.All(visited, link => Assert.StartsWith("logs?", link));
+        Assert.Contains("Refund", Uri.UnescapeDataString(visited[1]));
     }
 
     private sealed record LogLineTag(SimilarClusters SimilarClusters) : ILogLineAdornmentTag;

@@ -27,6 +27,7 @@ public class ProfilerTests(InsightsFixture fixture)
         await profiler.InitializeCalleeHierarchyCommand.ExecuteAsync(top);
         profiler.SelectedTopFunction = top;
         profiler.GoToSelectedTopFunction();
+        await InsightsFixture.WaitUntilAsync(() => symbols.Visited.Count > 0);
 
         Assert.Equal(("prod", "checkout", "cpu"), (profiler.SelectedEnvironment.Slug, profiler.SelectedService, profiler.SelectedProfileType.Id));
         Assert.Equal(["OrderService.ValidateCart", "OrderService.PlaceOrder", "Monitor.Enter"], profiler.TopFunctions.Select(function => profiler.Profile.GetFrameName(function.Frames.First())));

@@ -136,8 +136,12 @@ public class FakeSymbolLocator(params string[] methods) : ISymbolLocator
 
     public Task<SourceLocation> GetLocationAsync(string assemblyName, string className, string methodName, string methodSignature) => Task.FromResult<SourceLocation>(null);
 
-    public Task<bool> CanGoToSourceAsync(string assemblyName, string className, string methodName, string methodSignature) =>
-        Task.FromResult(methods.Contains($"{className}.{methodName}"));
+    /// <summary>Asynchronous, as Roslyn's lookup is.</summary>
+    public async Task<bool> CanGoToSourceAsync(string assemblyName, string className, string methodName, string methodSignature)
+    {
+        await Task.Yield();
+        return methods.Contains($"{className}.{methodName}");
+    }
 
     public Task GoToSourceAsync(string assemblyName, string className, string methodName, string methodSignature) => Visit($"{className}.{methodName}");
 

@@ -473,6 +473,9 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
             Ensure.NotNull(codeInsight, nameof(RestoreCodeInsightAsync));
 
             await this.dismissedInsightsService.RestoreAsync(codeInsight);
+
+            // Reindexed at once, as a cache update while it was dismissed left it out of the index.
+            IndexCodeInsights();
             Messenger.Send<CodeInsightsChangedMessage>();
         }
 

@@ -36,9 +36,9 @@ public class TargetMapper(ILogger logger, ISourceLocator sourceLocator, ISymbolL
             // Line is one-based. For example, Line 5 maps to 4, while 1, 0 or null map to 0.
             var zeroBasedLineNumber = target.Line > 1 ? target.Line - 1 : (int?)0;
 
-            // At the current commit the local file is used directly. Older commits go through the
-            // throttled source locator.
-            if (repo.IsCurrentCommit(target.Commit))
+            // Without a commit or at the current commit the local file is used directly. Older
+            // commits go through the throttled source locator.
+            if (string.IsNullOrEmpty(target.Commit) || repo.IsCurrentCommit(target.Commit))
             {
                 var filePath = repo.GetLocalFilePath(target.FilePath);
                 target.Location = new SourceLocation(filePath, zeroBasedLineNumber);

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Datadog.VisualStudio.Core.Models;
 using LibGit2Sharp;
 using Polly;
@@ -48,8 +49,8 @@ public sealed class GitRepository : IGitRepository
         Commands.Checkout(repository, commit, new CheckoutOptions { CheckoutModifiers = force ? CheckoutModifiers.Force : CheckoutModifiers.None }));
 
     /// <summary>
-    /// Compares without ".git" and case, so "https://host/org/repo" matches a remote
-    /// "https://host/org/repo.git".
+    /// Compares without scheme, user, ".git" and case, so "https://host/org/repo" matches a remote
+    /// "https://host/org/repo.git" and its ssh form "git@host:org/repo.git".
     /// </summary>
     public bool HasRemote(string origin) =>
         !string.IsNullOrEmpty(origin) &&
@@ -110,5 +111,9 @@ public sealed class GitRepository : IGitRepository
     /// </summary>
     private static string GitPath(string path) => path.Replace('\\', '/');
 
-    private static string TrimGit(string url) => url?.Trim().TrimEnd('/').Replace(".git", string.Empty);
+    /// <summary>
+    /// Gives "host/org/repo" for either form.
+    /// </summary>
+    private static string TrimGit(string url) =>
+        url == null ? null : Regex.Replace(url.Trim().TrimEnd('/').Replace(".git", string.Empty), @"^([a-z+]+://)?([^@/]+@)?([^/:]+)[:/]", "$3/", RegexOptions.IgnoreCase);
 }

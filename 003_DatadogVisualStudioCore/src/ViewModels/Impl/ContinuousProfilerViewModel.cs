@@ -158,7 +158,7 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
         }
     }
 
-    public void GoToSelectedTopFunction()
+    public async void GoToSelectedTopFunction()
     {
         try
         {
@@ -168,9 +168,8 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
             var frame = topFunction?.Frames?.FirstOrDefault() ?? throw new FrameNotFoundException();
 
             // The can-go-to-source state must be worked out for this frame first, because
-            // CanExecute reads the result of the last frame checked. Execute is synchronous here,
-            // so the async part is not awaited before CanExecute runs.
-            EnsureCanGoToSourceCommand.Execute(frame);
+            // CanExecute reads the result of the last frame checked.
+            await EnsureCanGoToSourceCommand.ExecuteAsync(frame);
 
             if (GoToSourceCommand.CanExecute(frame))
             {

@@ -63,12 +63,7 @@ public partial class LogInsightAdornmentViewModel : ObservableObject, IAdornment
             }
 
             var queryString = LogsQueryBuilder.Build(session.Environment?.Slug, session.Services, LogLine.LogLevel, LogLine.MessageFormat, LogLine.LoggerName, session.Timeframe);
-            var uriBuilder = new UriBuilder("https://app.monitoring.example")
-            {
-                Path = "logs",
-                Query = queryString,
-            };
-            navigator.TryNavigate(uriBuilder.Uri);
+            navigator.TryNavigateToDatadog("logs?" + queryString);
 
             // Recorded only after navigation was attempted; if building the query or URI throws,
             // no click event is sent.

@@ -92,13 +92,7 @@ public partial class LogPatternsAdornmentViewModel : ObservableObject, IAdornmen
             // Reads SimilarClusters without a null check; a null value throws, is caught and
             // logged, and no page opens.
             var queryString = LogsQueryBuilder.BuildQueryString(searchQueryString, SimilarClusters.Timeframe, "pattern");
-            var uriBuilder = new UriBuilder("https://app.monitoring.example")
-            {
-                Path = "logs",
-                Query = queryString,
-            };
-
-            navigator.TryNavigate(uriBuilder.Uri);
+            navigator.TryNavigateToDatadog("logs?" + queryString);
         }
         catch (Exception e)
         {
