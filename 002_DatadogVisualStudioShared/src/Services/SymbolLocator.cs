@@ -22,7 +22,7 @@ namespace Datadog.VisualStudio.Shared.Services
 {
     /// <summary>
     /// Finds members either by a resolver-formatted name or by project, class, method and parameter
-    /// signature, and either reports the declaring file and 1-based line or navigates the editor
+    /// signature, and either reports the declaring file and zero-based line or navigates the editor
     /// there.
     /// </summary>
     internal class SymbolLocator : ISymbolLocator
@@ -63,12 +63,11 @@ namespace Datadog.VisualStudio.Shared.Services
 
 #pragma warning disable VSTHRD010 // Invoke single-threaded types on Main thread
 
-            // Roslyn lines are zero-based; adding one gives the editor's 1-based line number, so
-            // Roslyn line 9 is reported as line 10.
+            // Roslyn lines are zero-based, as SourceLocation lines are.
             return new SourceLocation
             {
                 FilePath = location.SourceTree?.FilePath,
-                Line = location.GetLineSpan().StartLinePosition.Line + 1
+                Line = location.GetLineSpan().StartLinePosition.Line
             };
 #pragma warning restore VSTHRD010 // Invoke single-threaded types on Main thread
         }
@@ -88,7 +87,7 @@ namespace Datadog.VisualStudio.Shared.Services
 
             // Text buffers, views and the selection broker must be used on the UI thread.
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-            var line = documentView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(location.GetLineSpan().StartLinePosition.Line + 1);
+            var line = documentView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(location.GetLineSpan().StartLinePosition.Line);
             documentView.TextView?.ViewScroller.EnsureSpanVisible(line.Extent);
 
             var broker = documentView.TextView?.GetMultiSelectionBroker();
@@ -132,7 +131,7 @@ namespace Datadog.VisualStudio.Shared.Services
             // SourceNotFoundException.
             var location = symbol.Locations.FirstOrDefault(location => location.IsInSource) ?? throw new SourceNotFoundException();
             var lineSpan = location.GetLineSpan();
-            var line = lineSpan.StartLinePosition.Line + 1;
+            var line = lineSpan.StartLinePosition.Line;
             return new SourceLocation(lineSpan.Path, line);
         }
 

@@ -261,7 +261,7 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis
 
             // Check if we're allowed to perform further operations
             // before trying to caching the analysis result.
-            if (disposed || !enabled || cancellationToken.IsCancellationRequested || violations.Count == 0)
+            if (disposed || !enabled || cancellationToken.IsCancellationRequested)
             {
                 return;
             }

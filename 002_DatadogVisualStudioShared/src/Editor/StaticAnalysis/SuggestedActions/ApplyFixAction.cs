@@ -72,9 +72,8 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis.SuggestedActions
 
             try
             {
-                // Example: a 50-character buffer allows offsets 0 to 49. An offset of 50, the end
-                // of the buffer, counts as invalid.
-                documentLastPosition = textBuffer.CurrentSnapshot.Length == 0 ? 0 : textBuffer.CurrentSnapshot.Length - 1;
+                // Example: a 50-character buffer allows offsets 0 to 50, the end of the buffer.
+                documentLastPosition = textBuffer.CurrentSnapshot.Length;
 
                 faultyEditsExists = fix.Edits.Any(edit =>
                 {
