@@ -35,12 +35,18 @@ public class ProfilerTests(InsightsFixture fixture)
         Assert.Empty(profiler.CalleeHierarchy.Single().Frames);
         Assert.Equal(["OrderService.ValidateCart"], symbols.Visited);
 
-        // The profiling view opened on the same service and function.
+        // The profiling view opened on the same service and function, before any timeframe was chosen.
+        services.GetRequiredService<ISessionContext>().Timeframe = null;
         var profiling = services.GetRequiredService<ProfilingViewModel>();
         await profiling.InitializeAsync("checkout", "prod", "cpu", top.Key);
 
         Assert.Equal(profiler.TopFunctions.Select(function => function.Key), profiling.TopFunctions.Select(function => function.Key));
         Assert.True(profiling.TopFunctions.First().CanGoToSource);
         Assert.Equal(profiler.CallerHierarchy.Single().TotalValue, profiling.CallerHierarchy.Single().TotalValue);
+
+        // A new profile leaves no call tree of the old one.
+        await profiler.GetProfileCommand.ExecuteAsync(null);
+        Assert.NotSame(top, profiler.TopFunctions.First());
+        Assert.Null(profiler.CallerHierarchy ?? profiler.CalleeHierarchy);
     }
 }

@@ -169,6 +169,10 @@ namespace Datadog.VisualStudio.Shared.Services
                 throw new Exception("Symbol not found.");
             }
 
+            // This is required since the picker below is a window and the following call can change
+            // the active document
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+
             // The user picks only when several overloads match; cancelling the picker ends
             // navigation silently.
             var symbol = symbols.Length == 1 ? symbols[0] : ShowSelectSymbolDialog(symbols);
@@ -177,8 +181,6 @@ namespace Datadog.VisualStudio.Shared.Services
                 return;
             }
 
-            // This is required since the following call can change the active document
-            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
             await workspace.TryGoToDefinitionAsync(symbol, project, CancellationToken.None);
         }
 

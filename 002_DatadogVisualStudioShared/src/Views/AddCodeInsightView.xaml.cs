@@ -1,4 +1,6 @@
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using Datadog.VisualStudio.Core.ViewModels;
 using Datadog.VisualStudio.Core.ViewModels.Impl;
 using Datadog.VisualStudio.Core.Views;
@@ -22,6 +24,9 @@ public sealed partial class AddCodeInsightView : DialogWindow, IAddCodeInsightVi
     {
         if (this.DataContext is AddCodeInsightViewModel viewModel)
         {
+            // Enter presses OK while a text box still holds its edit, which reaches the view model
+            // only on lost focus.
+            (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
             viewModel.AddCommand.Execute(null);
             this.DialogResult = true;
         }

@@ -68,11 +68,11 @@ namespace Datadog.VisualStudio.Shared.Views
         }
 
         /// <summary>
-        /// No view model member chains the pickers, so each selection runs the next step: a new view
-        /// model gets its timeframes, an environment or timeframe the services, a service its
-        /// profile analytics (versions), an analytics entry its profile types and a profile type
-        /// the profile. Each step clears the selections after it, and returns early while one it
-        /// needs is empty.
+        /// Each step of the view model selects the next picker's value, and each selection runs the
+        /// next step here: a new view model gets its timeframes, an environment or timeframe the
+        /// services, a service its profile analytics (versions), an analytics entry its profile
+        /// types and a profile type the profile. Each step clears the selections after it, and
+        /// returns early while one it needs is empty.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) => RunCommand(vm => vm.GetTimeframesCommand);
 

@@ -61,7 +61,7 @@ public sealed partial class ProfilingView : IProfilingView
         }
     }
 
-    private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    private async void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         try
         {
@@ -69,9 +69,9 @@ public sealed partial class ProfilingView : IProfilingView
             {
                 var selectedMethod = viewModel.SelectedTopFunction?.Frames?.FirstOrDefault();
 
-                // This runs before the CanExecute check, so that check sees its effect.
+                // Awaited before the CanExecute check, so that check sees its effect.
                 // selectedMethod is null when no function is selected or it has no frames.
-                viewModel.EnsureCanGoToSourceCommand.Execute(selectedMethod);
+                await viewModel.EnsureCanGoToSourceCommand.ExecuteAsync(selectedMethod);
                 if (viewModel.GoToSourceCommand.CanExecute(selectedMethod))
                 {
                     viewModel.GoToSourceCommand.Execute(selectedMethod);

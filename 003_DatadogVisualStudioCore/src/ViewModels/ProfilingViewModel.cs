@@ -145,12 +145,13 @@ namespace Datadog.VisualStudio.Core.ViewModels
 
                 ServiceName = service;
                 IsSolutionOpen = session.IsSolutionOpen;
-                SelectedTimeframe = session.Timeframe.Token;
+                SelectedTimeframe = session.Timeframe?.Token;
 
                 if (string.IsNullOrEmpty(SelectedTimeframe) || !Timeframe.TryParse(SelectedTimeframe, out var timeframe))
                 {
                     // If the session context does not have a valid timeframe, use the default one.
                     timeframe = Timeframe.Default();
+                    SelectedTimeframe = timeframe.Token;
                 }
 
                 // Set initial values, then query the API to get the real values.
@@ -509,6 +510,15 @@ namespace Datadog.VisualStudio.Core.ViewModels
             {
                 logger.Log(e, $"Failed to ensure top function '{topFunction.Key}' can go to source.");
             }
+        }
+
+        /// <summary>
+        /// The call trees belong to the profile they were built from.
+        /// </summary>
+        partial void OnProfileChanged(Profile? value)
+        {
+            CallerHierarchy = null;
+            CalleeHierarchy = null;
         }
 
         public void Dispose()

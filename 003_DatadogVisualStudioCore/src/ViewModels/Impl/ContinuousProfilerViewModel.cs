@@ -140,9 +140,9 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
                         SelectedEnvironment ??= environments.FirstOrDefault();
                     }
 
-                    // Raising change notification without changing the value lets the view react
-                    // to the timeframe again, for example by running GetTimeframes or GetServices,
-                    // even though the timeframe itself is unchanged.
+                    // Raised so bindings read the timeframe again. The view runs the services step
+                    // from the environment set above: an unchanged timeframe raises no
+                    // SelectionChanged.
                     OnPropertyChanged(nameof(SelectedTimeframe));
                 });
 
@@ -180,6 +180,15 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
         {
             logger.LogError(ex, "Failed to go to source code of selected top function.");
         }
+    }
+
+    /// <summary>
+    /// The call trees belong to the profile they were built from.
+    /// </summary>
+    partial void OnProfileChanged(Profile value)
+    {
+        CallerHierarchy = null;
+        CalleeHierarchy = null;
     }
 
     public void Dispose()
@@ -413,8 +422,9 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
                     SelectedProfileType = profileType;
                 });
 
-            // Selecting a type here does not on its own start a fetch, so the profile is loaded
-            // explicitly. GetProfileAsync handles its own errors, so this action is still stopped
+            // The view also runs GetProfileCommand when the type is selected; the profile is
+            // loaded here as well for callers without a view, and IsBusy keeps the two from
+            // overlapping. GetProfileAsync handles its own errors, so this action is still stopped
             // as a success.
             await GetProfileAsync();
             telemetry.StopAction(action);
@@ -642,8 +652,8 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
 
             if (callHierarchy != null && callHierarchy.Count > 0)
             {
-                // Dispatcher processing is held back while every root node expands, so the tree
-                // view does not re-render after each change.
+                // Dispatcher processing is held back while every root node expands, so the call
+                // tree grid does not re-render after each change.
                 using (dispatcher.DisableProcessing())
                 {
                     foreach (var frame in callHierarchy)

@@ -33,7 +33,11 @@ public partial class LogInsightAdornmentViewModel : ObservableObject, IAdornment
         this.telemetry = telemetry;
     }
 
-    public LogLineInfo LogLine { get; set; }
+    /// <summary>
+    /// Replaced in place when the tagger updates a cached adornment, so it notifies.
+    /// </summary>
+    [ObservableProperty]
+    private LogLineInfo logLine;
 
     /// <summary>
     /// Returns false and leaves LogLine unchanged when the tag does not carry a log message, so one
@@ -65,8 +69,8 @@ public partial class LogInsightAdornmentViewModel : ObservableObject, IAdornment
             var queryString = LogsQueryBuilder.Build(session.Environment?.Slug, session.Services, LogLine.LogLevel, LogLine.MessageFormat, LogLine.LoggerName, session.Timeframe);
             navigator.TryNavigateToDatadog("logs?" + queryString);
 
-            // Recorded only after navigation was attempted; if building the query or URI throws,
-            // no click event is sent.
+            // Recorded only after navigation was attempted; if building the query throws, no click
+            // event is sent.
             telemetry.AddAction("ViewLogs", "Editor", TelemetryActionType.Click, null);
         }
         catch (Exception e)

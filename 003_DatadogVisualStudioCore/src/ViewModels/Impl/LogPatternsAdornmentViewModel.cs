@@ -36,7 +36,11 @@ public partial class LogPatternsAdornmentViewModel : ObservableObject, IAdornmen
 
     public string Volume { get; set; }
 
-    public SimilarClusters SimilarClusters { get; set; }
+    /// <summary>
+    /// Replaced in place when the tagger fetches the clusters again, so it notifies, and Clusters with it.
+    /// </summary>
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(Clusters))]
+    private SimilarClusters similarClusters;
 
     public bool Update(IAdornmentTag tag)
     {
