@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using Datadog.VisualStudio.Core;
 using Datadog.VisualStudio.Core.Services;
 using Datadog.VisualStudio.Core.Settings;
@@ -42,9 +43,13 @@ internal class Navigator : INavigator
         }
     }
 
+    /// <summary>
+    /// A repository's ssh form, git@host:org/repo.git, opens as its https address,
+    /// https://host/org/repo.git.
+    /// </summary>
     public bool TryNavigate(string url)
     {
-        return Uri.TryCreate(url, UriKind.Absolute, out var uri) && TryNavigate(uri);
+        return Uri.TryCreate(url == null ? null : Regex.Replace(url, @"^[\w.-]+@([^/:]+):", "https://$1/"), UriKind.Absolute, out var uri) && TryNavigate(uri);
     }
 
     /// <summary>
@@ -73,7 +78,7 @@ internal class Navigator : INavigator
 
     /// <summary>
     /// The commit's page on the repository host, e.g. https://host/org/repo/commit/sha for the remote
-    /// https://host/org/repo.git.
+    /// https://host/org/repo.git or git@host:org/repo.git.
     /// </summary>
     public bool TryNavigateToCommit(string repositoryUrl, string commit)
     {

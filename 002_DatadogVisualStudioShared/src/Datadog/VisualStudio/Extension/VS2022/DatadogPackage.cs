@@ -14,6 +14,7 @@ using Datadog.VisualStudio.Core.Logs.Impl;
 using Datadog.VisualStudio.Core.Managers;
 using Datadog.VisualStudio.Core.Managers.Impl;
 using Datadog.VisualStudio.Core.Messages;
+using Datadog.VisualStudio.Core.Models;
 using Datadog.VisualStudio.Core.Scheduler;
 using Datadog.VisualStudio.Core.Scheduler.Impl;
 using Datadog.VisualStudio.Core.Services;
@@ -56,7 +57,8 @@ namespace Datadog.VisualStudio.Extension.VS2022;
 /// the tool windows and the options page, turns Visual Studio's events into the extension's
 /// messages, listens for the CodeLens process, and runs the start-up commands: the job scheduler,
 /// the static analyzer, the first-run setup and a link passed on the command line (/Datadog).
-/// It keeps the solution's linked services in the solution file (<see cref="IVsPersistSolutionProps"/>).
+/// It keeps the solution's linked services, environment, timeframe, scope, group-by and filters in
+/// the solution file (<see cref="IVsPersistSolutionProps"/>).
 /// </summary>
 [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
 [InstalledProductRegistration(Vsix.Name, Vsix.Description, Vsix.Version)]
@@ -76,11 +78,17 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersis
 {
     /// <summary>
     /// The solution file's section that holds the solution's linked services, as the property
-    /// <see cref="ServicesProperty"/>: "name;name".
+    /// <see cref="ServicesProperty"/>: "name;name", and beside them the toolbar's choices.
     /// </summary>
     private const string SolutionPropertiesKey = "DatadogLinkedServices";
 
     private const string ServicesProperty = "Services";
+    private const string EnvironmentSlugProperty = "EnvironmentSlug";
+    private const string EnvironmentNameProperty = "EnvironmentName";
+    private const string TimeframeProperty = "Timeframe";
+    private const string ScopeProperty = "Scope";
+    private const string GroupByProperty = "GroupBy";
+    private const string FiltersProperty = "Filters";
 
     /// <summary>
     /// The switch CommandLineOptionsCommand reads: /Datadog &lt;link&gt;.
@@ -244,20 +252,25 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersis
     }
 
     /// <summary>
-    /// The solution has properties while it has linked services, dirty while the session is.
+    /// The solution has properties while it has linked services or a choice other than the
+    /// session's unset or default one, dirty while the session is.
     /// </summary>
     public int QuerySaveSolutionProps(IVsHierarchy pHierarchy, VSQUERYSAVESLNPROPS[] pqsspSave)
     {
         var session = services.GetRequiredService<ISessionContext>();
         pqsspSave[0] = pHierarchy != null ? VSQUERYSAVESLNPROPS.QSP_HasNoProps
             : session.IsDirty ? VSQUERYSAVESLNPROPS.QSP_HasDirtyProps
-            : session.Services?.Count > 0 ? VSQUERYSAVESLNPROPS.QSP_HasNoDirtyProps
+            : session.Services?.Count > 0 || HasChoices(session) ? VSQUERYSAVESLNPROPS.QSP_HasNoDirtyProps
             : VSQUERYSAVESLNPROPS.QSP_HasNoProps;
         return VSConstants.S_OK;
     }
 
+    private static bool HasChoices(ISessionContext session) =>
+        session.Environment != null || session.Timeframe != null || session.CodeInsightsScope != CodeInsightScope.None
+        || session.CodeInsightsGroupBy != Consts.DefaultCodeInsightsGroupBy || session.CodeInsightsExclusionList != CodeInsightsExclusionList.Default;
+
     /// <summary>
-    /// Saved in the solution's pre-load section, so the services are read into the session before
+    /// Saved in the solution's pre-load section, so the values are read into the session before
     /// the solution's opening is sent on (SolutionChangedMessage).
     /// </summary>
     public int SaveSolutionProps(IVsHierarchy pHierarchy, IVsSolutionPersistence pPersistence) =>
@@ -267,18 +280,67 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersis
     {
         ThreadHelper.ThrowIfNotOnUIThread();
         var session = services.GetRequiredService<ISessionContext>();
-        object value = string.Join(";", session.Services ?? []);
-        pPropBag.Write(ServicesProperty, ref value);
+        Write(ServicesProperty, string.Join(";", session.Services ?? []));
+        Write(EnvironmentSlugProperty, session.Environment?.Slug);
+        Write(EnvironmentNameProperty, session.Environment?.Name);
+        Write(TimeframeProperty, session.Timeframe?.Token);
+        Write(ScopeProperty, session.CodeInsightsScope.ToString());
+        Write(GroupByProperty, session.CodeInsightsGroupBy);
+        Write(FiltersProperty, session.CodeInsightsExclusionList.ToString());
         session.IsDirty = false;
         return VSConstants.S_OK;
+
+        // A value the session does not hold is left out.
+        void Write(string property, object value)
+        {
+            if (value != null)
+            {
+                pPropBag.Write(property, ref value);
+            }
+        }
     }
 
     public int ReadSolutionProps(IVsHierarchy pHierarchy, string pszProjectName, string pszProjectMk, string pszKey, int fPreLoad, IPropertyBag pPropBag)
     {
         ThreadHelper.ThrowIfNotOnUIThread();
-        pPropBag.Read(ServicesProperty, out var value, null, 0, null);
-        services.GetRequiredService<ISessionContext>().Services = (value as string ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        var session = services.GetRequiredService<ISessionContext>();
+        session.Services = (Read(ServicesProperty) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
+        // A value that is absent or does not parse leaves the session's own. Nothing is sent: the
+        // solution's opening, sent after this, refreshes the insights with them, and the combos
+        // show them when next polled.
+        if (Read(EnvironmentSlugProperty) is { Length: > 0 } slug && Read(EnvironmentNameProperty) is { Length: > 0 } name)
+        {
+            session.Environment = new HostEnvironment(name, slug, false);
+        }
+
+        if (Timeframe.TryParse(Read(TimeframeProperty), out var timeframe))
+        {
+            session.Timeframe = timeframe;
+        }
+
+        if (Enum.TryParse(Read(ScopeProperty), out CodeInsightScope scope))
+        {
+            session.CodeInsightsScope = scope;
+        }
+
+        if (Read(GroupByProperty) is { } groupBy && Consts.GroupByOptions.ContainsKey(groupBy))
+        {
+            session.CodeInsightsGroupBy = groupBy;
+        }
+
+        if (Enum.TryParse(Read(FiltersProperty), out CodeInsightsExclusionList filters))
+        {
+            session.CodeInsightsExclusionList = filters;
+        }
+
         return VSConstants.S_OK;
+
+        string Read(string property)
+        {
+            pPropBag.Read(property, out var value, null, 0, null);
+            return value as string;
+        }
     }
 
     public int OnProjectLoadFailure(IVsHierarchy pStubHierarchy, string pszProjectName, string pszProjectMk, string pszKey) => VSConstants.S_OK;
