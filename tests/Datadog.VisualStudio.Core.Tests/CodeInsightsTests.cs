@@ -115,12 +115,18 @@ public class CodeInsightsTests(InsightsFixture fixture)
     {
         using var services = await fixture.CreateServicesAsync();
         var visualStudio = (FakeVisualStudio)services.GetRequiredService<IVisualStudioService>();
+        var git = (FakeGitService)services.GetRequiredService<IGitService>();
         var viewModel = services.GetRequiredService<OpenCodeInsightViewModel>();
         viewModel.CodeInsightId = "ins-error-1";
         viewModel.OrganizationId = "ORG-1";
+        git.IsSolutionOpen = false;
 
+        // The insight is read before its solution is open, so its target is mapped once the solution opens.
         await viewModel.InitializeAsync();
+        git.IsSolutionOpen = true;
+        viewModel.Receive(new SolutionChangedMessage(true));
         var target = viewModel.CodeInsight.Attributes.Targets[0];
+        await InsightsFixture.WaitUntilAsync(() => target.CanGoToTarget);
         await viewModel.GoToTargetCommand.ExecuteAsync(target);
         viewModel.CopyStackTraceCommand.Execute(null);
 

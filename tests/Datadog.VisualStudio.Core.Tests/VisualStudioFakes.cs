@@ -100,8 +100,11 @@ public class FakeGitService(IReadOnlyPolicyRegistry<string> policies, params str
 
     public Task<IGitRepository> CloneAsync(string origin, string path) => throw new NotSupportedException();
 
+    /// <summary>False while the solution is not yet open: there are no active repositories then.</summary>
+    public bool IsSolutionOpen { get; set; } = true;
+
     public Task<IReadOnlyCollection<IGitRepository>> GetActiveRepositoriesAsync() =>
-        Task.FromResult<IReadOnlyCollection<IGitRepository>>(paths.Select(Open).ToList());
+        Task.FromResult<IReadOnlyCollection<IGitRepository>>(IsSolutionOpen ? paths.Select(Open).ToList() : []);
 
     public IReadOnlyCollection<RepositoryMetadata> GetActiveRepositoriesMetadata() => paths.Select(path =>
     {

@@ -443,8 +443,8 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
             {
                 telemetry.AddAction("DismissCodeInsight", ViewName, TelemetryActionType.Click);
                 await codeInsightsManager.DismissCodeInsightAsync(insight);
-                // Only a dismiss triggers a view refresh; a restore relies on the manager's own
-                // change notification.
+                // Only a dismiss triggers a view refresh; after a restore the row and panel follow
+                // the insight's IsDismissed notification, and the manager reindexes it.
                 Messenger.Send<RefreshCodeInsightsViewMessage>();
             }
             catch (Exception e)

@@ -65,6 +65,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
         private readonly IClipboardService clipboard;
         private readonly ISymbolLocator symbolLocator;
         private readonly ISourceLocator sourceLocator;
+        private readonly ITargetMapper targetMapper;
         private readonly IVisualStudioService visualStudio;
         private readonly ICodeInsightsManager codeInsightsManager;
 
@@ -81,7 +82,8 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
             ISymbolLocator symbolLocator,
             ISourceLocator sourceLocator,
             IVisualStudioService visualStudio,
-            ICodeInsightsManager codeInsightsManager)
+            ICodeInsightsManager codeInsightsManager,
+            ITargetMapper targetMapper)
         {
             this.git = git;
             this.logger = logger;
@@ -96,6 +98,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
             this.sourceLocator = sourceLocator;
             this.telemetry = telemetry;
             this.codeInsightsManager = codeInsightsManager;
+            this.targetMapper = targetMapper;
 
             // Registers this instance for the messages it implements. Dispose sets it back to
             // false to unregister.
@@ -107,7 +110,8 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
 
         public string OrganizationId { get; set; }
 
-        public string OrganizationName { get; set; }
+        [ObservableProperty]
+        private string organizationName;
 
         private bool CanSignIn()
         {
@@ -193,7 +197,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
 
             try
             {
-                await visualStudio.OpenFileAsync(target.Location.FilePath, target.Location.Line ?? 1);
+                await visualStudio.OpenFileAsync(target.Location.FilePath, target.Location.Line ?? 0);
                 telemetry.AddAction("GoToTarget", ViewName, TelemetryActionType.Click);
             }
             catch (Exception ex)
@@ -572,9 +576,13 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                     var repository = await repositoryTask;
                     if (repository is not null)
                     {
-                        // Fills in the target's flag from the chosen repository. A commit is
-                        // copied only when the target has none.
-                        target.CanGoToTarget = await repository.CanGoToBlameAsync(target.RepositoryURL);
+                        // Maps the target's location and flag in the chosen repository when it has
+                        // the target's remote. A commit is copied only when the target has none.
+                        if (await repository.CanGoToBlameAsync(target.RepositoryURL))
+                        {
+                            await targetMapper.TryMapTargetAsync(target, repository);
+                        }
+
                         if (string.IsNullOrEmpty(target.Commit) && repository.TryGetCommit(out var commit))
                         {
                             target.Commit = commit;
