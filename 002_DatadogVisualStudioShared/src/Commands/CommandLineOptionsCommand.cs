@@ -61,16 +61,15 @@ internal class CommandLineOptionsCommand : BaseDICommand
                 }
                 else
                 {
-                    // The exception is built but never thrown or logged, so unknown hosts are
-                    // ignored silently.
-                    _ = new CommandLineException($"Command name '{uri.Host}' not found.");
+                    // Thrown into the catch below, so an unknown host is logged.
+                    throw new CommandLineException($"Command name '{uri.Host}' not found.");
                 }
             }
             else
             {
-                // Not thrown, so a link that is not a valid absolute URI ends the command without
-                // any effect.
-                _ = new CommandLineException($"Invalid command uri '{uriText}'.");
+                // Thrown into the catch below, so a link that is not a valid absolute URI is
+                // logged.
+                throw new CommandLineException($"Invalid command uri '{uriText}'.");
             }
         }
         catch (Exception ex)

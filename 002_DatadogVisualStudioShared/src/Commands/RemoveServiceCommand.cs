@@ -73,7 +73,7 @@ internal class RemoveServiceCommand : BaseDICommand
             // Clearing the selection afterwards makes a repeat run stop at the name check.
             this.viewModel.SelectedServiceDefinition = null;
 
-            telemetry.AddAction("RemoveService", "Add Service");
+            telemetry.AddAction("RemoveService", "Services");
         }
         catch (Exception ex)
         {

@@ -28,6 +28,7 @@ internal class SinkManager : IDisposable
     internal void Clear()
     {
         sink.RemoveAllSnapshots();
+        snapshots.Clear();
     }
 
     internal void UpdateSink(IEnumerable<TableEntriesSnapshot> newSnapshots)

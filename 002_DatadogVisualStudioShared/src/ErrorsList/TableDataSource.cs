@@ -141,17 +141,17 @@ internal sealed class TableDataSource : ITableDataSource
     /// </summary>
     public void Clear(params string[] URLs)
     {
-        foreach (var url in URLs)
-        {
-            if (_snapshots.ContainsKey(url))
-            {
-                _snapshots[url]?.Dispose();
-                _snapshots.Remove(url);
-            }
-        }
-
         lock (_managers)
         {
+            foreach (var url in URLs)
+            {
+                if (_snapshots.ContainsKey(url))
+                {
+                    _snapshots[url]?.Dispose();
+                    _snapshots.Remove(url);
+                }
+            }
+
             foreach (var manager in _managers)
             {
                 manager.RemoveSnapshots(URLs);
@@ -166,15 +166,15 @@ internal sealed class TableDataSource : ITableDataSource
     /// </summary>
     public void Clear()
     {
-        foreach (var key in _snapshots.Keys)
-        {
-            _snapshots[key]?.Dispose();
-        }
-
-        _snapshots.Clear();
-
         lock (_managers)
         {
+            foreach (var key in _snapshots.Keys)
+            {
+                _snapshots[key]?.Dispose();
+            }
+
+            _snapshots.Clear();
+
             foreach (var manager in _managers)
             {
                 manager.Clear();

@@ -18,6 +18,7 @@ namespace Datadog.VisualStudio.Shared.Services
         private const string paneTitle = "Datadog";
 
         private static OutputWindowPane? pane;
+        private static Task? paneTask;
 
         public void Log(Exception exception)
         {
@@ -43,7 +44,7 @@ namespace Datadog.VisualStudio.Shared.Services
                 // instances.
                 if (pane == null)
                 {
-                    await EnsurePaneAsync();
+                    await EnsurePaneOnceAsync();
                 }
 
                 // If the pane could not be found or created this stays null, and the await throws
@@ -68,9 +69,15 @@ namespace Datadog.VisualStudio.Shared.Services
             return LogAsync(message);
         }
 
-        Task ILoggerOutput.InitializeAsync() => EnsurePaneAsync();
+        Task ILoggerOutput.InitializeAsync() => EnsurePaneOnceAsync();
 
         Task ILoggerOutput.WriteAsync(string message) => LogAsync(message);
+
+        /// <summary>
+        /// Calls made while a lookup runs share it, so only one pane is created; once a lookup has
+        /// ended without a pane, the next call looks again.
+        /// </summary>
+        private static Task EnsurePaneOnceAsync() => paneTask = paneTask is { IsCompleted: false } ? paneTask : EnsurePaneAsync();
 
         private static async Task EnsurePaneAsync()
         {

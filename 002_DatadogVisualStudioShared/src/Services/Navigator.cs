@@ -10,8 +10,8 @@ using ILogger = Microsoft.Extensions.Logging.ILogger;
 namespace Datadog.VisualStudio.Shared.Services;
 
 /// <summary>
-/// Opens addresses in the system browser. Paths of the web application are taken relative to the
-/// site the user signs in to (the DefaultURL setting).
+/// Opens http and https addresses in the system browser. Paths of the web application are taken
+/// relative to the site the user signs in to (the DefaultURL setting).
 /// </summary>
 internal class Navigator : INavigator
 {
@@ -26,7 +26,7 @@ internal class Navigator : INavigator
 
     public bool TryNavigate(Uri uri)
     {
-        if (uri is not { IsAbsoluteUri: true })
+        if (uri is not { IsAbsoluteUri: true } || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
         {
             return false;
         }

@@ -111,7 +111,7 @@ public class SourceLocator : ISourceLocator
             }
 
             var lineCountInCommit = commitContent.CountLines();
-            if (zeroBasedLineNumber > lineCountInCommit)
+            if (zeroBasedLineNumber >= lineCountInCommit)
             {
                 // Line does not exist in commit
                 return null;

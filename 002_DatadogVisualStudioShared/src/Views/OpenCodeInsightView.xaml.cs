@@ -44,9 +44,9 @@ namespace Datadog.VisualStudio.Shared.Views
                 return;
             }
 
-            // Only absolute URIs reach the shell. A relative link such as "docs/page" is logged
-            // and not opened.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out _))
+            // Only absolute http and https URIs reach the shell. A relative link such as
+            // "docs/page" or one of another scheme such as "file:" is logged and not opened.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
             {
                 logger.LogError("Invalid URL address: '{url}'.", url);
                 return;

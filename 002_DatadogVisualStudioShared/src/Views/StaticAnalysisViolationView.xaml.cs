@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -33,6 +34,12 @@ namespace Datadog.VisualStudio.Shared.Views
 
         private void OpenHyperlink(string url)
         {
+            // Only http and https links are opened; any other scheme, such as "file:", is ignored.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+            {
+                return;
+            }
+
             try
             {
                 // .NET Framework starts processes through the shell by default, so a URL opens in
