@@ -73,16 +73,16 @@ internal abstract class AbstractAdornmentTagger<TData, TAdornment> : ITagger<Int
             {
                 return;
             }
-
-            // Runs synchronously and blocks until the update has run on the UI thread, while still
-            // holding the lock.
-            ThreadHelper.JoinableTaskFactory.Run(
-                async delegate
-                {
-                    await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-                    AsyncUpdate();
-                });
         }
+
+        // Runs synchronously and blocks until the update has run on the UI thread; the lock is
+        // released first, since AsyncUpdate takes it on the UI thread.
+        ThreadHelper.JoinableTaskFactory.Run(
+            async delegate
+            {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                AsyncUpdate();
+            });
     }
 
     private void AsyncUpdate()

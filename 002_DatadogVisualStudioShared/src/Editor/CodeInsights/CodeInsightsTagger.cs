@@ -51,6 +51,7 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
         _buffer = (ITextBuffer2)buffer;
         _filePath = buffer.GetFileName();
         _enabled = _userSettings.ShowCodeInsights;
+        CreateTrackingSpans();
 
         RegisterEvents();
 
@@ -62,8 +63,8 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
     /// </summary>
     public IEnumerable<ITagSpan<CodeInsightsTag>> GetTags(NormalizedSnapshotSpanCollection spans)
     {
-        // Stays empty until insights are loaded by a settings change or an insights-changed
-        // message; Initialize does not build the spans.
+        // Stays empty while no insights are loaded for the file; Initialize, a settings change and
+        // an insights-changed message build the spans.
         if (_disposed || !_enabled || spans == null || spans.Count == 0 || _trackingSpans == null)
         {
             yield break;
@@ -105,8 +106,8 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
 
         ClearTrackingSpans();
 
-        // Unregistering a non-inserted property removes it from all buffers
-        _buffer.Properties.RemoveProperty(GetType());
+        // The provider stores the tagger under the interface type, so it is removed by that key
+        _buffer.Properties.RemoveProperty(typeof(ICodeInsightsTagger));
     }
 
     /// <summary>
@@ -178,7 +179,7 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
             {
                 spansToRemove.AddRange(
                     _trackingSpans
-                       .Where(span => change.OldSpan.Contains(span.Key.GetSpan(args.After)))
+                       .Where(span => change.OldSpan.Contains(span.Key.GetSpan(args.Before)))
                        .Select(span => span.Key));
             }
         }
@@ -221,6 +222,8 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
         {
             CreateTrackingSpans();
         }
+
+        TagsChanged?.Invoke(this, new SnapshotSpanEventArgs(new SnapshotSpan(_buffer.CurrentSnapshot, 0, _buffer.CurrentSnapshot.Length)));
     }
 
     private void OnCodeInsightsChanged(object recipient, CodeInsightsChangedMessage message)

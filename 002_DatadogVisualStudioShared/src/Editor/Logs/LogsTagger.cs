@@ -69,11 +69,11 @@ internal class LogsTagger : ILogsTagger
 
         try
         {
-            // Unregistering a non-inserted property removes it from all buffers
-            this.buffer.Properties.RemoveProperty(this.GetType());
-            this.buffer = null;
+            // The provider stores the tagger under the interface type, so it is removed by that key
+            this.buffer.Properties.RemoveProperty(typeof(ILogsTagger));
 
             UnregisterEvents();
+            this.buffer = null;
 
             this.logsService.Dispose();
         }
@@ -146,10 +146,10 @@ internal class LogsTagger : ILogsTagger
         logLineInfo.LogLevel = logLevel;
 
         // Extract message
-        var argument = memberAccessExpression.Parent.ChildNodes().ElementAt(1).ChildNodes().FirstOrDefault()
+        var argument = (memberAccessExpression.Parent as InvocationExpressionSyntax)?.ArgumentList.ChildNodes().FirstOrDefault()
                            ?.ChildNodes().FirstOrDefault() as ExpressionSyntax;
         // Walks invocation, argument list, first argument, then its expression; a call with no
-        // arguments yields null and GetFragments adds nothing.
+        // arguments, or a method group that is not invoked, yields null and GetFragments adds nothing.
         var fragments = new List<ILogMessageElement>();
         GetFragments(argument, fragments);
 

@@ -68,6 +68,9 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis
 
         public IEnumerable<ITagSpan<StaticAnalysisViolationTag>> GetTags(NormalizedSnapshotSpanCollection spans)
         {
+            // The list is swapped, never changed, so one read gives a stable set to enumerate.
+            var violationTrackingSpans = this.violationTrackingSpans;
+
             // No tags while disabled, after disposal, or before any analysis has produced spans.
             if (spans == null || spans.Count == 0 || !enabled || disposed || violationTrackingSpans == null || violationTrackingSpans.Count == 0)
             {
@@ -114,7 +117,6 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis
 
                 if (violationTrackingSpans != null)
                 {
-                    violationTrackingSpans.Clear();
                     violationTrackingSpans = null;
                 }
 
@@ -382,15 +384,16 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis
                        textView.TextBuffer.CurrentSnapshot,
                        new Span(
                            0,
-                           textView.TextBuffer.CurrentSnapshot.Length == 0 ? 0 : textView.TextBuffer.CurrentSnapshot.Length - 1))));
+                           textView.TextBuffer.CurrentSnapshot.Length))));
         }
 
         private void ClearTrackingSpans()
         {
-            // Clears the cached tracking spans
+            // Clears the cached tracking spans by swapping in an empty list, since GetTags may be
+            // reading the old one on another thread
             if (violationTrackingSpans?.Count > 0)
             {
-                violationTrackingSpans.Clear();
+                violationTrackingSpans = new List<ViolationTrackingSpan>();
             }
         }
 

@@ -29,28 +29,31 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis.SuggestedActions
                 return;
             }
 
-            // Edits apply in listed order. Each offset is computed from the snapshot left by the
-            // previous edits.
+            // Edits go into one text edit, applied once. Each offset is computed from the snapshot
+            // before the fix, which stays current until Apply.
+            using var textEdit = textBuffer.CreateEdit();
             foreach (var edit in fix.Edits)
             {
                 // Edit types are matched exactly, and any other value is skipped.
                 if (edit.EditType == "ADD")
                 {
-                    textBuffer.Insert(GetOffset(textBuffer, edit.Start), edit.Content);
+                    textEdit.Insert(GetOffset(textBuffer, edit.Start), edit.Content);
                 }
 
                 if (edit.EditType == "UPDATE")
                 {
                     var span = Span.FromBounds(GetOffset(textBuffer, edit.Start), GetOffset(textBuffer, edit.End));
-                    textBuffer.Replace(span, edit.Content);
+                    textEdit.Replace(span, edit.Content);
                 }
 
                 if (edit.EditType == "REMOVE")
                 {
                     var span = Span.FromBounds(GetOffset(textBuffer, edit.Start), GetOffset(textBuffer, edit.End));
-                    textBuffer.Delete(span);
+                    textEdit.Delete(span);
                 }
             }
+
+            textEdit.Apply();
         }
 
         public override Microsoft.VisualStudio.Imaging.Interop.ImageMoniker IconMoniker => Microsoft.VisualStudio.Imaging.KnownMonikers.IntellisenseLightBulb;

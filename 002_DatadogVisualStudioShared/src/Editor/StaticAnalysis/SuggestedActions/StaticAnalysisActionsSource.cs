@@ -69,8 +69,10 @@ internal class StaticAnalysisActionsSource : ISuggestedActionsSource, ITelemetry
     {
         if (!disposed)
         {
-            // Unsubscribing before setting the flag lets a repeated Dispose do nothing.
+            // Unsubscribing and disposing the view's aggregator before setting the flag lets a
+            // repeated Dispose do nothing.
             tagAggregator.BatchedTagsChanged -= OnTagsChanged;
+            tagAggregator.Dispose();
             disposed = true;
         }
     }

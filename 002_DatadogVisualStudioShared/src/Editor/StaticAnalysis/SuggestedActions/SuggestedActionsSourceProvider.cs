@@ -35,7 +35,7 @@ internal class SuggestedActionsSourceProvider : ISuggestedActionsSourceProvider
             return null;
         }
 
-        // Each view gets its own aggregator, which the source unsubscribes from when disposed.
+        // Each view gets its own aggregator, which the source unsubscribes from and disposes when disposed.
         return new StaticAnalysisActionsSource(tagAggregatorFactory.CreateTagAggregator<StaticAnalysisViolationTag>(textView));
     }
 }

@@ -90,11 +90,16 @@ internal class SuppressRuleInSourceAction : BaseSuggestedAction
             var prevLine = textBuffer.CurrentSnapshot.GetLineFromLineNumber(line.LineNumber - 1);
             var prevLineText = prevLine.GetText();
             // A line above that already has a comment sign and the suppression marker gets this
-            // rule appended with a comma instead of a new comment line.
+            // rule appended with a comma instead of a new comment line; a bare marker already
+            // suppresses every rule and is left as it is.
             if (prevLineText.Contains(commentSign) && prevLineText.Contains(Comment))
             {
-                // Insert after "//" "no-dd-sa"
-                textBuffer.Insert(prevLine.End.Position, $",{violation.RuleName}");
+                // Insert after "//" "no-dd-sa:rule"
+                if (prevLineText.Contains($"{Comment}:"))
+                {
+                    textBuffer.Insert(prevLine.End.Position, $",{violation.RuleName}");
+                }
+
                 return;
             }
             else
