@@ -21,6 +21,12 @@ public static class LogEndpoints
 
         app.MapPost("/api/v2/logs-analytics/cluster", (JsonObject body) =>
         {
+            // The service takes 1 to 50 sample messages per cluster and rejects a query asking for another number.
+            if (body["options"]?["sampleLimit"]?.GetValue<int>() is < 1 or > 50)
+            {
+                return Results.BadRequest(new { errors = new[] { "sampleLimit must be between 1 and 50." } });
+            }
+
             var requestId = Guid.NewGuid().ToString();
             queries[requestId] = body;
             return Results.Json(new { requestId, status = "running" });

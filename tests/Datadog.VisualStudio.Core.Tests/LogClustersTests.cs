@@ -19,6 +19,7 @@ public class LogClustersTests(ApiServerFixture server)
             From = timeframe.Start,
             To = timeframe.End,
             EventLimit = 10000,
+            SampleLimit = 1,
             ClusteringFieldPaths = ["service", "status", "custom.logger.name"],
         }, CancellationToken.None);
 

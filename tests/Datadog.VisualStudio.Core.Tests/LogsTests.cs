@@ -16,12 +16,13 @@ public class LogsTests
             new() { MessageFormat = Format("Order ", 0, " placed by ", 1) },
             new() { MessageFormat = Format("Order ", 0, " placed by ", 1) },
             new() { MessageFormat = Format("Cache miss") },
+            new() { MessageFormat = Format("Path \"C:\\temp\" missing") },
         };
 
         var query = LogsQueryBuilder.Build(lines.Select(line => line.MessageFormat.TextFragments().ToList()).ToList(), "prod", ["checkout", "cart"]);
 
-        Assert.Equal(2, lines.Count);
-        Assert.Equal("status:* env:prod service:(\"checkout\" OR \"cart\") ((\"Order\" \"placed by\") OR (\"Cache miss\"))", query);
+        Assert.Equal(3, lines.Count);
+        Assert.Equal("status:* env:prod service:(\"checkout\" OR \"cart\") ((\"Order\" \"placed by\") OR (\"Cache miss\") OR (\"Path \\\"C:\\\\temp\\\" missing\"))", query);
     }
 
     [Fact]

@@ -26,6 +26,7 @@ public class TelemetryTests
             ApplicationId = "app-1",
             User = new UserContext("user-1"),
             GlobalAttributes = new Dictionary<string, object> { ["ide"] = "vs" },
+            OperatingSystem = new OperatingSystemContext(),
         };
         var generator = new TelemetryEventGenerator();
         var builder = new TelemetryBatchBuilder("\n", maxItemsPerBatch: 2, maxBatchSize: 64 * 1024);
@@ -42,6 +43,7 @@ public class TelemetryTests
         Assert.Equal([true, true, false], added);
         Assert.Equal("click", lines[0].GetProperty("action").GetProperty("type").GetString());
         Assert.Equal("vs", lines[0].GetProperty("context").GetProperty("ide").GetString());
+        Assert.Equal(Environment.OSVersion.Version.Major.ToString(), lines[0].GetProperty("os").GetProperty("major_version").GetString());
         Assert.Equal(@"Cannot read C:\Users\***\repo\app.cs", lines[1].GetProperty("error").GetProperty("message").GetString());
         Assert.Equal("a-1", lines[1].GetProperty("action").GetProperty("id")[0].GetString());
         builder.Reset();

@@ -10,11 +10,11 @@ namespace Datadog.VisualStudio.Core.Telemetry
     {
         public string Name { get; set; } = "Windows";
         /// <summary>
-        /// Both version properties default to the full Environment.OSVersion.Version.
+        /// Defaults to the full Environment.OSVersion.Version; MajorVersion to its major number alone.
         /// </summary>
         public Version Version { get; set;} = Environment.OSVersion.Version;
 
         [JsonPropertyName("major_version")]
-        public Version MajorVersion { get; set; } = Environment.OSVersion.Version;
+        public string MajorVersion { get; set; } = Environment.OSVersion.Version.Major.ToString();
     }
 }

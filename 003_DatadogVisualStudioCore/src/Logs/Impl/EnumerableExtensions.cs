@@ -12,7 +12,8 @@ public static class EnumerableExtensions
     /// </summary>
     public static IEnumerable<List<T>> Windowed<T>(this IEnumerable<T> source, int size)
     {
-        IEnumerator<T> enumerator = source.GetEnumerator();
+        // Disposed when the iteration ends or the caller stops early, releasing what the source holds.
+        using IEnumerator<T> enumerator = source.GetEnumerator();
 
         List<T> buffer = new List<T>(size);
 

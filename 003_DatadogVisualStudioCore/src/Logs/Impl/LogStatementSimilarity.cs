@@ -100,7 +100,7 @@ public static class LogStatementSimilarity
             return false;
         }
 
-        if (!regTextFormatToken.Text.EndsWith("."))
+        if (!regTextFormatToken.Text.EndsWith(".") && !regTextTemplateToken.Text.EndsWith("."))
         {
             return false;
         }

@@ -54,8 +54,9 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
             }
 
             // Only the plain text parts of the message are searched, each as a quoted phrase;
-            // wildcard parts are dropped.
-            var messageTokens = messageFormat.TextFragments().Select(fragment => $"\"{fragment}\"").ToList();
+            // wildcard parts are dropped. A backslash or double quote inside a part is escaped with a
+            // backslash, so it cannot end the phrase.
+            var messageTokens = messageFormat.TextFragments().Select(fragment => $"\"{fragment.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"").ToList();
             if (messageTokens is { Count: > 0 })
             {
                 builder.Append(string.Join(" ", messageTokens));
@@ -124,11 +125,21 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
                     builder.Append(" OR ");
                 }
 
-                builder.AppendFormat("({0})", string.Join(" ", format.Select(fragment => $"\"{fragment}\"")));
+                // A backslash or double quote inside a fragment is escaped with a backslash, so it cannot end the phrase.
+                builder.AppendFormat("({0})", string.Join(" ", format.Select(fragment => $"\"{fragment.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"")));
                 appended = true;
             }
 
-            builder.Append(")");
+            // With no clause appended, the opening "(" and the space before it are taken back, so no
+            // empty "()" is left.
+            if (appended)
+            {
+                builder.Append(")");
+            }
+            else
+            {
+                builder.Length -= 2;
+            }
 
             return StringBuilderCache.GetStringAndRelease(builder);
         }

@@ -28,7 +28,7 @@ public class LogsService : ILogsService, IDisposable
     /// <summary>
     /// The maximum number of sample messages returned per cluster. The minimum for this value is 1. The maximum is 50.
     /// </summary>
-    private const int MaxSampleLimit = 0;
+    private const int MaxSampleLimit = 1;
 
     /// <summary>
     /// The maximum amount of time buckets that we want our timespan to be handled potentially returned by our api. If our timespan is larger than this limit, the time buckets will be proportionally scaled in order to fit withing this limit.
@@ -85,8 +85,14 @@ public class LogsService : ILogsService, IDisposable
         }
 
         // Add returns false for a duplicate, which leaves the pending fetch on its current
-        // schedule.
-        if (collectedLogLines.Add(logLine))
+        // schedule. The set is locked because the timer thread reads it while building the query.
+        bool added;
+        lock (collectedLogLines)
+        {
+            added = collectedLogLines.Add(logLine);
+        }
+
+        if (added)
         {
             _lastLogLineDetectedTime = DateTime.Now;
 
@@ -220,7 +226,11 @@ public class LogsService : ILogsService, IDisposable
     {
         CancelTimer();
         logsData = null;
-        collectedLogLines.Clear();
+        lock (collectedLogLines)
+        {
+            collectedLogLines.Clear();
+        }
+
         _lastLogLineDetectedTime = DateTime.Now;
     }
 
@@ -257,6 +267,10 @@ public class LogsService : ILogsService, IDisposable
         {
             // ignore
         }
+        catch (ObjectDisposedException)
+        {
+            // A new line or a cache clear disposed this wait's token source; the wait it scheduled takes over.
+        }
     }
 
     private async Task GetLogClustersAsync(CancellationToken token)
@@ -273,7 +287,11 @@ public class LogsService : ILogsService, IDisposable
 
             // One entry per collected line. CollectLogLineInfo never adds a line whose
             // MessageFormat is null.
-            var msgFormats = collectedLogLines.Select(logLine => logLine.MessageFormat?.TextFragments().ToList()).ToList();
+            List<List<string>> msgFormats;
+            lock (collectedLogLines)
+            {
+                msgFormats = collectedLogLines.Select(logLine => logLine.MessageFormat?.TextFragments().ToList()).ToList();
+            }
 
             if (msgFormats.Count == 0)
             {

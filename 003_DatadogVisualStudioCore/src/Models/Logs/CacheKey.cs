@@ -44,8 +44,8 @@ namespace Datadog.VisualStudio.Core.Models.Logs {
       hash.Add(Account);
       hash.Add(Environment);
       hash.Add(Timeframe);
-      foreach (var logLine in LogLines)
-        hash.Add(logLine);
+      // Combined without regard to order, as Equals compares the log lines as a set.
+      hash.Add(LogLines.Aggregate(0, (lines, logLine) => lines ^ (logLine?.GetHashCode() ?? 0)));
       foreach (var service in Services)
         hash.Add(service);
       return hash.ToHashCode();

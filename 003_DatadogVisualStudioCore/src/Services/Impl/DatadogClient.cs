@@ -330,10 +330,11 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         }
 
         // One flame-graph request per service, all started at once. Task.WhenAll returns the
-        // profiles in the same order as Services.
+        // profiles in the same order as Services. No services give an empty result.
         var tasks = payload.Services?.Select(svc => GetProfileAsync(
                                                   new ProfileRequest(payload.ProfileTypeId, svc, payload.Environment,
-                                                                     payload.Limit, payload.From, payload.To)));
+                                                                     payload.Limit, payload.From, payload.To)))
+                    ?? Enumerable.Empty<Task<Profile>>();
 
         return Task.WhenAll(tasks);
     }
@@ -537,7 +538,8 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
             {
                 try
                 {
-                    await StopLogsQueryAsync(response.RequestId, queryType, cancellationToken);
+                    // The caller's token is already cancelled, so the stop request goes without it.
+                    await StopLogsQueryAsync(response.RequestId, queryType, CancellationToken.None);
                 }
                 catch (Exception e)
                 {
