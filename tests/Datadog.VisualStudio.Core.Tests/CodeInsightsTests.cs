@@ -55,6 +55,11 @@ public class CodeInsightsTests(InsightsFixture fixture)
         Assert.True(toolWindow.SelectedCodeInsight.IsSelected);
         await toolWindow.GoToSourceCommand.ExecuteAsync(null);
         Assert.Contains($"{fixture.OrderService}:41", ((FakeVisualStudio)services.GetRequiredService<IVisualStudioService>()).Opened);
+
+        // A select message without an insight clears the selection.
+        toolWindow.Receive(new SelectCodeInsightMessage(null));
+        Assert.Null(toolWindow.SelectedCodeInsight);
+        Assert.False(shown.First().IsSelected);
     }
 
     [Fact]

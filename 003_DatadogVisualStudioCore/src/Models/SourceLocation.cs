@@ -13,7 +13,7 @@ public record SourceLocation
     public int? Line { get; set; } = null;
 
     /// <summary>
-    /// File path relative to the repository root
+    /// Absolute path of the local file
     /// </summary>
     public string FilePath { get; set; } = null;
 

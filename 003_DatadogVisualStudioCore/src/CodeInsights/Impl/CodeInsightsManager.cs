@@ -196,11 +196,12 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
                                                        // Keep the initialization status of the existing code insights
                                                        updateValueFactory: (_, existingCodeInsight) =>
                                                        {
-                                                           // An insight still initializing keeps its current
-                                                           // attributes; replacing them mid-initialization
-                                                           // would restart the spinner work on an object
-                                                           // another caller is filling in.
-                                                           if (!existingCodeInsight.Initializing)
+                                                           // An insight that is selected or still initializing
+                                                           // keeps its current attributes; replacing them would
+                                                           // show the selected insight's spinner again, or restart
+                                                           // the work on an object another caller is filling in.
+                                                           if (!existingCodeInsight.IsSelected &&
+                                                               !existingCodeInsight.Initializing)
                                                            {
                                                                existingCodeInsight.Attributes = codeInsight.Attributes;
                                                                // Clearing Initialized marks the merged insight for
@@ -371,12 +372,10 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
                     }
                 }
 
-                // Clear even if the new map contains no code insights, to correctly handle the case where
-                // the user opened a new solution for which no information is available
-                _codeInsightsIndex?.Clear();
-
-                // The new map is built fully before being swapped in, so readers see either the
-                // old or the new index, never a half-filled one.
+                // Swap even if the new map contains no code insights, to correctly handle the case where
+                // the user opened a new solution for which no information is available.
+                // The new map is built fully before being swapped in, and the old one is left as it
+                // is, so readers see either the old or the new index, never a half-filled one.
                 _codeInsightsIndex = map;
             }
             catch (Exception e)

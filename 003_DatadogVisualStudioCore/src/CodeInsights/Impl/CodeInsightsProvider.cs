@@ -80,7 +80,7 @@ public class CodeInsightsProvider(
         // The key covers the file, environment, timeframe and services, so changing any of them
         // triggers a fresh fetch. Service order counts: ["a","b"] and ["b","a"] give different
         // keys. services must not be null, because string.Join throws on null.
-        var cacheKey = filePath + environment.Slug + timeframe.Start + timeframe.End + string.Join(string.Empty, services);
+        var cacheKey = filePath + environment.Slug + timeframe.Start + timeframe.End + string.Join(",", services);
         var codeInsights = await cachePolicy.ExecuteAsync(
                            _ => GetCodeInsightsAsync(filePath, environment, timeframe, services), new Context(cacheKey));
 
@@ -98,9 +98,9 @@ public class CodeInsightsProvider(
         string filePath, HostEnvironment environment, Timeframe timeframe, IReadOnlyCollection<string> services)
     {
         var repos = git.GetActiveRepositoriesMetadata();
-        // The first repository whose path prefixes the file wins, compared case-insensitively.
+        // The first repository whose folder contains the file wins, compared case-insensitively.
         // With nested repositories, list order decides which one is used.
-        var repo = repos?.FirstOrDefault(a => filePath.StartsWith(a.Path, StringComparison.OrdinalIgnoreCase));
+        var repo = repos?.FirstOrDefault(a => filePath.StartsWith(a.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
 
         if (repo == null)
         {
@@ -148,7 +148,7 @@ public class CodeInsightsProvider(
                                       .Where(
                                           dir => dir != null &&
                                                  dir != repo.Path &&
-                                                 dir.StartsWith(repo.Path))
+                                                 dir.StartsWith(repo.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                                       .Select(
                                           dir => dir.Substring(repo.Path.Length + 1)
                                                     .Replace("\\", "/")).ToList();

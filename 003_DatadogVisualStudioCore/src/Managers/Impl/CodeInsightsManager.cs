@@ -42,7 +42,7 @@ namespace Datadog.VisualStudio.Core.Managers.Impl {
         private readonly IEnumerable<ICodeInsightsProvider> providers;
         private readonly IDismissedInsightsService dismissedInsightsService;
         private readonly ConcurrentDictionary<string, CodeInsight> codeInsights = new();
-        private readonly Dictionary<string, HashSet<string>> indexByFile = new();
+        private Dictionary<string, HashSet<string>> indexByFile = new();
 
         public CodeInsightsManager(
             ILogger logger,
@@ -186,13 +186,13 @@ namespace Datadog.VisualStudio.Core.Managers.Impl {
             }
 
             // A file with no indexed insights yields an empty list rather than an exception.
-            if (!indexByFile.ContainsKey(absoluteFilePath)) {
+            if (!indexByFile.TryGetValue(absoluteFilePath, out var insightIds)) {
                 return new List<CodeInsight>();
             }
 
             // The index can hold ids that are no longer stored, so those ids are skipped. Results
             // are ordered highest priority first.
-            return indexByFile[absoluteFilePath]
+            return insightIds
                    .Where(id => !string.IsNullOrEmpty(id) && codeInsights.ContainsKey(id))
                    .Select(id => codeInsights[id])
                    .Where(insight => !insight.IsDismissed
@@ -313,9 +313,10 @@ namespace Datadog.VisualStudio.Core.Managers.Impl {
         }
 
         /// <summary>
-        /// The whole index is cleared and rebuilt. Only non-dismissed insights with located targets
-        /// are indexed. An insight with targets in two files is listed under both, and the HashSet
-        /// drops repeats within one file.
+        /// The whole index is rebuilt in a new map, which is then swapped in, so readers never see
+        /// it half-filled. Only non-dismissed insights with located targets are indexed. An insight
+        /// with targets in two files is listed under both, and the HashSet drops repeats within one
+        /// file.
         /// </summary>
         private void IndexCodeInsights() {
             var entries = codeInsights.Values
@@ -325,19 +326,21 @@ namespace Datadog.VisualStudio.Core.Managers.Impl {
                                       .Where(a => a.target.HasLocation)
                                       .Select(a => (a.insight.Id, a.target.Location.FilePath));
 
-            indexByFile.Clear();
+            var map = new Dictionary<string, HashSet<string>>();
 
             foreach (var (codeInsightId, filePath) in entries) {
-                AddOrUpdateIndexByFile(codeInsightId, filePath);
+                AddOrUpdateIndexByFile(map, codeInsightId, filePath);
             }
+
+            indexByFile = map;
         }
 
-        private void AddOrUpdateIndexByFile(string codeInsightId, string filePath) {
-            if (indexByFile.TryGetValue(filePath, out var lookup)) {
+        private void AddOrUpdateIndexByFile(Dictionary<string, HashSet<string>> map, string codeInsightId, string filePath) {
+            if (map.TryGetValue(filePath, out var lookup)) {
                 lookup.Add(codeInsightId);
             }
             else {
-                indexByFile.Add(filePath, new HashSet<string> {
+                map.Add(filePath, new HashSet<string> {
                     codeInsightId
                 });
             }

@@ -166,10 +166,10 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
         }
 
         /// <summary>
-        /// Sign-in is offered only when idle and signed out; the attributes on IsBusy, IsSignedIn
-        /// and IsInitializing re-query this check.
+        /// Sign-in is offered only when idle, initialized and signed out; the attributes on IsBusy,
+        /// IsSignedIn and IsInitializing re-query this check.
         /// </summary>
-        private bool CanSignIn() => !IsBusy && !IsSignedIn;
+        private bool CanSignIn() => !IsBusy && !IsSignedIn && !IsInitializing;
 
         /// <summary>
         /// Determines whether a code insight should be shown.
@@ -666,9 +666,8 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
             if (SelectedCodeInsight != null)
             {
                 SelectedCodeInsight.IsSelected = true;
+                InitializeCodeInsight(codeInsight);
             }
-
-            InitializeCodeInsight(codeInsight);
         }
 
         public void Receive(PackageInitializedMessage message)

@@ -551,9 +551,9 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 return;
             }
 
-            // Repository lookup is skipped only when the target is already navigable and has no
+            // Repository lookup is skipped only when the target is already navigable and has a
             // commit.
-            if (!target.CanGoToTarget || !string.IsNullOrEmpty(target.Commit))
+            if (!target.CanGoToTarget || string.IsNullOrEmpty(target.Commit))
             {
                 // Remote matching runs on the thread pool.
                 var repositoryTask = Task.Run(() =>
