@@ -18,7 +18,11 @@ public class LinkedServicesViewTests(InsightsFixture fixture)
         var closed = false;
         linked.CloseView = () => closed = true;
 
+        // Loaded twice, as on a refresh, with no list yet in the session.
         await linked.LoadAsync();
+        await linked.LoadAsync();
+        session.Services = null;
+        Assert.True(linked.AddServiceCommand.CanExecute("checkout"));
         linked.AddServiceCommand.Execute("checkout");
 
         Assert.Equal(["cart", "checkout"], linked.ServiceDefinitions.Where(service => service.Attributes.IsSuggested).Select(service => service.Attributes.Schema.Name).Order());
@@ -28,8 +32,12 @@ public class LinkedServicesViewTests(InsightsFixture fixture)
         Assert.Equal(["checkout"], session.Services);
         Assert.Equal(["checkout"], main.ServiceDefinitions.Select(service => service.Name));
 
+        var navigateChanged = false;
+        main.NavigateToServiceCommand.CanExecuteChanged += (_, _) => navigateChanged = true;
+
         // The Remove Service command the view model runs removes the selected service.
         main.SelectedServiceDefinition = main.ServiceDefinitions[0];
+        Assert.True(navigateChanged);
         await main.RemoveServiceCommand.ExecuteAsync(null);
         services.GetRequiredService<ISolutionManager>().RemoveService(main.SelectedServiceDefinition.Name);
 

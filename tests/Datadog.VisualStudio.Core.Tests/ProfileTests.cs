@@ -29,6 +29,11 @@ public class ProfileTests
         Assert.Equal(["OrderService.ValidateCart", "OrderService.PlaceOrder", "OrderService.Save"], top.Select(f => Profile.GetFrameName(f.Frames.First())));
         Assert.Equal([60L, 15L, 15L], top.Select(f => f.SelfValue));
         Assert.Equal(25, top[1].Percentage);
+
+        // A schema without the generics columns, and a row shorter than its schema.
+        var slim = new NetProfile { Schema = ["class", "method", "line"], Strings = ["OrderService", "Save"], Frames = [[0, 1]] };
+        Assert.Equal("OrderService.Save", slim.GetFrameName(new Frame { Key = 0 }));
+        Assert.Null(slim.GetString(new Frame { Key = 0 }, "line"));
     }
 
     [Fact]

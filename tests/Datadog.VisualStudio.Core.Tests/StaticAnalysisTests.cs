@@ -162,6 +162,13 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
         Assert.Equal(["Orders.cs", "run.py"], files.Select(file => file.FileName));
         Assert.Equal((3, 2, 1, 2, 3, 1), (scan.TotalIssues, scan.TotalCritical, scan.TotalWarnings, scan.TotalFilesWithIssues, scan.TotalAnalyzedFiles, scan.TotalErrors));
         Assert.Equal("Static code analysis found 3 issues (2 critical, 1 warnings) in 2 of 3 files. 1 files could not be analyzed.", scan.GetSummary());
+
+        // Files analyzed at the same time each keep their entry.
+        var parallel = new StaticAnalysisScan(1.0, 400000, default);
+        var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() => { for (var i = 0; i < 100000; i++) parallel.Collect("Orders.cs", "Shop", files[0].Violations); })).ToList();
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+        Assert.Equal(400000, parallel.Violations.Count);
     }
 
     public void Dispose()

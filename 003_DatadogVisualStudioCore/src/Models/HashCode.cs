@@ -11,7 +11,7 @@ namespace Datadog.VisualStudio.Core.Models
 
         public void Add<T>(T value)
         {
-            this.value = (this.value * 31) + value?.GetHashCode() ?? 0;
+            this.value = (this.value * 31) + (value?.GetHashCode() ?? 0);
         }
 
         public int ToHashCode() => value;

@@ -158,8 +158,8 @@ namespace Datadog.VisualStudio.Core.Models
         public virtual string GetFrameDescription(Frame frame) => GetString(frame, "package");
 
         /// <summary>
-        /// Returns null when the frame is out of range, the name is not in the schema, or the index
-        /// is past the end of Strings.
+        /// Returns null when the frame is out of range, the name is not in the schema or the frame's
+        /// row, or the index is past the end of Strings.
         /// </summary>
         public string GetString(Frame frame, string stringKey)
         {
@@ -197,6 +197,8 @@ namespace Datadog.VisualStudio.Core.Models
             return FrameExists(frame)
                 && !string.IsNullOrEmpty(stringKey)
                 && map.ContainsKey(stringKey)
+                && map[stringKey] >= 0
+                && map[stringKey] < Frames[frame.Key].Length
                 && Frames[frame.Key][map[stringKey]] < Strings.Length;
         }
 

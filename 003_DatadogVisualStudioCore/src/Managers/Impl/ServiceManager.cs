@@ -22,7 +22,7 @@ namespace Datadog.VisualStudio.Core.Managers.Impl
 
         public bool CanAddService(string service)
         {
-            return !string.IsNullOrEmpty(service) && !session.Services.Contains(service);
+            return !string.IsNullOrEmpty(service) && session.Services?.Contains(service) != true;
         }
 
         public void AddService(string service)

@@ -44,10 +44,13 @@ public record StaticAnalysisScan
 
         Interlocked.Add(ref totalIssues, violations.Count);
         Interlocked.Increment(ref totalFilesWithViolations);
-        _violations.Add(new StaticAnalysisFileViolations
+        lock (_violations)
         {
-            FileName = fileName, Violations = violations, ProjectName = projectName
-        });
+            _violations.Add(new StaticAnalysisFileViolations
+            {
+                FileName = fileName, Violations = violations, ProjectName = projectName
+            });
+        }
     }
 
     public CancellationToken CancellationToken { get; set; }

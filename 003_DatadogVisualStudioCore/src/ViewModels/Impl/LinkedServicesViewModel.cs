@@ -86,6 +86,8 @@ public partial class LinkedServicesViewModel : ObservableObject
     private async Task LoadServicesAsync()
     {
         logger.LogInformation("Loading services...");
+        // A second load, such as a refresh, replaces the entries instead of repeating them.
+        ServiceDefinitions.Clear();
         // Names come from both APM services and service definitions. The sets merge duplicates
         // into a single entry.
         var services = new HashSet<string>();

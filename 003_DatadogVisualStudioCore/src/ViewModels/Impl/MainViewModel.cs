@@ -141,15 +141,18 @@ public partial class MainViewModel : ObservableRecipient, IMainViewModel,
 
     public void Receive(ServiceRemovedMessage message)
     {
-        // Only the first entry with a matching name is removed. The lookup runs on the calling
-        // thread, and only the removal goes through the dispatcher.
-        var vm = ServiceDefinitions.FirstOrDefault(x => x.Name == message.Service);
-        if (vm is null)
+        // Only the first entry with a matching name is removed. The lookup and the removal both
+        // go through the dispatcher, so they cannot race a rebuild of the list.
+        dispatcher.Invoke(() =>
         {
-            return;
-        }
+            var vm = ServiceDefinitions.FirstOrDefault(x => x.Name == message.Service);
+            if (vm is null)
+            {
+                return;
+            }
 
-        dispatcher.Invoke(() => ServiceDefinitions.Remove(vm));
+            ServiceDefinitions.Remove(vm);
+        });
     }
 
     private void UpdateServiceDefinitions()
