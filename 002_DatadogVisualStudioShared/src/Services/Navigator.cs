@@ -26,7 +26,7 @@ internal class Navigator : INavigator
 
     public bool TryNavigate(Uri uri)
     {
-        if (uri is not { IsAbsoluteUri: true } || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+        if (!IsWebAddress(uri))
         {
             return false;
         }
@@ -41,6 +41,15 @@ internal class Navigator : INavigator
             logger.LogError(ex, "Failed to open '{uri}'.", uri);
             return false;
         }
+    }
+
+    /// <summary>
+    /// Only absolute http and https addresses are opened; another scheme, such as "file:", could
+    /// start a local program.
+    /// </summary>
+    internal static bool IsWebAddress(Uri uri)
+    {
+        return uri is { IsAbsoluteUri: true } && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
     }
 
     /// <summary>

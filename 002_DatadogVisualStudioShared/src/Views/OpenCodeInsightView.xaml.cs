@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
+using Datadog.VisualStudio.Shared.Services;
 using Datadog.VisualStudio.Core.Views;
 using Datadog.VisualStudio.Core.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -46,7 +47,7 @@ namespace Datadog.VisualStudio.Shared.Views
 
             // Only absolute http and https URIs reach the shell. A relative link such as
             // "docs/page" or one of another scheme such as "file:" is logged and not opened.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !Navigator.IsWebAddress(uri))
             {
                 logger.LogError("Invalid URL address: '{url}'.", url);
                 return;

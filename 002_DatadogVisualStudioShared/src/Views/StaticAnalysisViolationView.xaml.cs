@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using Datadog.VisualStudio.Shared.Services;
 
 namespace Datadog.VisualStudio.Shared.Views
 {
@@ -35,7 +36,7 @@ namespace Datadog.VisualStudio.Shared.Views
         private void OpenHyperlink(string url)
         {
             // Only http and https links are opened; any other scheme, such as "file:", is ignored.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !Navigator.IsWebAddress(uri))
             {
                 return;
             }

@@ -54,9 +54,8 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
             }
 
             // Only the plain text parts of the message are searched, each as a quoted phrase;
-            // wildcard parts are dropped. A backslash or double quote inside a part is escaped with a
-            // backslash, so it cannot end the phrase.
-            var messageTokens = messageFormat.TextFragments().Select(fragment => $"\"{fragment.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"").ToList();
+            // wildcard parts are dropped.
+            var messageTokens = messageFormat.TextFragments().Select(Quote).ToList();
             if (messageTokens is { Count: > 0 })
             {
                 builder.Append(string.Join(" ", messageTokens));
@@ -125,8 +124,7 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
                     builder.Append(" OR ");
                 }
 
-                // A backslash or double quote inside a fragment is escaped with a backslash, so it cannot end the phrase.
-                builder.AppendFormat("({0})", string.Join(" ", format.Select(fragment => $"\"{fragment.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"")));
+                builder.AppendFormat("({0})", string.Join(" ", format.Select(Quote)));
                 appended = true;
             }
 
@@ -143,5 +141,11 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
 
             return StringBuilderCache.GetStringAndRelease(builder);
         }
+
+        /// <summary>
+        /// A fragment as a quoted phrase; a backslash or double quote inside it is escaped with a
+        /// backslash, so it cannot end the phrase.
+        /// </summary>
+        private static string Quote(string fragment) => $"\"{fragment.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"";
     }
 }
