@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace Datadog.VisualStudio.CodeLens.Shared
 {
     public class GetInsightsResponse
