@@ -12,7 +12,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// <summary>
     /// Opens the add code insight dialog as a modal window.
     /// </summary>
-    [Command(257)]
+    [Command(PackageIds.AddCodeInsightCommand)]
     internal class AddCodeInsightCommand : BaseDICommand
     {
         private readonly IViewFactory viewFactory;

@@ -12,7 +12,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// <para>We need the Command Id, and the guid that the Command belongs to.</para>
 /// <para>You can only have one <see cref="CommandAttribute"/> per Command class.</para>
 /// </summary>
-[Command(544)]
+[Command(PackageIds.CheckForUpdatesCommand)]
 internal class CheckForUpdatesCommand : BaseDICommand
 {
     /// <summary>

@@ -13,7 +13,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Empties the shared error list table and records the action in telemetry. Exceptions are
     /// logged rather than passed on to the shell.
     /// </summary>
-    [Command(4656)]
+    [Command(PackageIds.SuppressActiveIssuesCommand)]
     internal class ClearErrorListCommand : BaseDICommand
     {
         private readonly ILogger logger;

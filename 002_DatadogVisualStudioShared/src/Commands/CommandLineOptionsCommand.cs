@@ -15,7 +15,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Runs the action named by a Datadog command-line link, e.g. a link with host open runs
 /// Datadog.OpenFile, passing the full link text on.
 /// </summary>
-[Command(261)]
+[Command(PackageIds.CommandLineOptionsCommand)]
 internal class CommandLineOptionsCommand : BaseDICommand
 {
     private const string CommandLineOptionName = "Datadog";

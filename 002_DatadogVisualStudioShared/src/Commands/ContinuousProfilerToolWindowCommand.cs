@@ -12,7 +12,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Menu command that only opens the continuous profiler tool window; it takes no input and has
     /// no state of its own.
     /// </summary>
-    [Command(273)]
+    [Command(PackageIds.ContinuousProfilerToolWindowCommand)]
     internal class ContinuousProfilerToolWindowCommand : BaseDICommand
     {
         public ContinuousProfilerToolWindowCommand(DIToolkitPackage package)

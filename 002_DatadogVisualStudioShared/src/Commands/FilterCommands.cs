@@ -56,7 +56,7 @@ internal class BaseFilterCommand : BaseDICommand
     }
 }
 
-[Command(6400)]
+[Command(PackageIds.ShowDismissedInsightsCommand)]
 internal class ShowDismissedInsightsCommand : BaseFilterCommand
 {
     public ShowDismissedInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -65,7 +65,7 @@ internal class ShowDismissedInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6416)]
+[Command(PackageIds.ShowErrorTrackingInsightsCommand)]
 internal class ShowErrorTrackingInsightsCommand : BaseFilterCommand
 {
     public ShowErrorTrackingInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -74,7 +74,7 @@ internal class ShowErrorTrackingInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6417)]
+[Command(PackageIds.ShowFlakyTestInsightsCommand)]
 internal class ShowFlakyTestsInsightsCommand : BaseFilterCommand
 {
     public ShowFlakyTestsInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -83,7 +83,7 @@ internal class ShowFlakyTestsInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6419)]
+[Command(PackageIds.ShowVulnerabilityInsightsCommand)]
 internal class ShowVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -92,7 +92,7 @@ internal class ShowVulnerabilityInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6420)]
+[Command(PackageIds.ShowCodeVulnerabilityInsightsCommand)]
 internal class ShowCodeVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowCodeVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -101,7 +101,7 @@ internal class ShowCodeVulnerabilityInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6421)]
+[Command(PackageIds.ShowLibraryVulnerabilityInsightsCommand)]
 internal class ShowLibraryVulnerabilityInsightsCommand : BaseFilterCommand
 {
     public ShowLibraryVulnerabilityInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -110,7 +110,7 @@ internal class ShowLibraryVulnerabilityInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6448)]
+[Command(PackageIds.ShowHighPriorityInsightsCommand)]
 internal class ShowHighPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowHighPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -119,7 +119,7 @@ internal class ShowHighPriorityInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6449)]
+[Command(PackageIds.ShowMediumPriorityInsightsCommand)]
 internal class ShowMediumPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowMediumPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)
@@ -128,7 +128,7 @@ internal class ShowMediumPriorityInsightsCommand : BaseFilterCommand
     }
 }
 
-[Command(6450)]
+[Command(PackageIds.ShowLowPriorityInsightsCommand)]
 internal class ShowLowPriorityInsightsCommand : BaseFilterCommand
 {
     public ShowLowPriorityInsightsCommand(DIToolkitPackage package, ISessionContext session)

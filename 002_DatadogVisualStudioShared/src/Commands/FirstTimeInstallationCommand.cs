@@ -19,7 +19,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Runs the first-run setup: asks for usage consent if it is still undecided, then shows the
     /// toolbar once and records that setup is done.
     /// </summary>
-    [Command(259)]
+    [Command(PackageIds.FirstTimeInstallationCommand)]
     internal class FirstTimeInstallationCommand : BaseDICommand
     {
         private readonly ILogger logger;

@@ -12,7 +12,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Fills the scope drop-down: with no input value it returns the list of scope names through
     /// the out pointer.
     /// </summary>
-    [Command(6465)]
+    [Command(PackageIds.GetScopeCommand)]
     internal class GetScopeCommand : BaseDICommand
     {
         private readonly ILogger logger;

@@ -15,7 +15,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Starts the scheduler and registers the background jobs in one pass; any failure is logged
     /// and the jobs after it are never registered.
     /// </summary>
-    [Command(258)]
+    [Command(PackageIds.InitializeJobSchedulerCommand)]
     internal class InitializeJobSchedulerCommand : BaseDICommand
     {
         private readonly ILogger logger;

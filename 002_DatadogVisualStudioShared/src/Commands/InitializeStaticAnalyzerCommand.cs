@@ -15,7 +15,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Starts the static analyzer and then checks its configuration, recording the result as a
     /// telemetry action.
     /// </summary>
-    [Command(528)]
+    [Command(PackageIds.InitializeStaticAnalyzerCommand)]
     internal class InitializeStaticAnalyzerCommand : BaseDICommand
     {
         private readonly ILogger logger;

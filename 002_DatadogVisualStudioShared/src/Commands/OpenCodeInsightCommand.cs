@@ -17,7 +17,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Opens a code insight from a link URL passed as the command input. The id is required; the
     /// organization values may be missing.
     /// </summary>
-    [Command(1296)]
+    [Command(PackageIds.OpenCodeInsightCommand)]
     internal class OpenCodeInsightCommand : BaseDICommand
     {
         private const string IdPropName = "id";

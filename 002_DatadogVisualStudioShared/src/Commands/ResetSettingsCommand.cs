@@ -12,7 +12,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Puts the stored settings back to first-run values, so the next first-run command shows the
     /// consent bar and the toolbar again.
     /// </summary>
-    [Command(260)]
+    [Command(PackageIds.ResetSettingsCommand)]
     internal class ResetSettingsCommand : BaseDICommand
     {
         private readonly IUserSettings userSettings;

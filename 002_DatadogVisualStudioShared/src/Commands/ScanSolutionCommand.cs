@@ -25,7 +25,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Runs the static analyzer over every file in the solution and fills the error list. While a
     /// scan is running, the same command cancels it.
     /// </summary>
-    [Command(4640)]
+    [Command(PackageIds.ScanSolutionCommand)]
     internal class ScanSolutionCommand : BaseDICommand
     {
         /// <summary>

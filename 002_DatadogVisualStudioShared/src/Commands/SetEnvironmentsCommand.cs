@@ -19,7 +19,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Toolbar combo command: reading returns the current environment name, writing looks the
 /// environment up and stores it in the session.
 /// </summary>
-[Command(5408)]
+[Command(PackageIds.SetEnvironmentsCommand)]
 internal class SetEnvironmentsCommand : BaseDICommand
 {
     private readonly ILogger logger;

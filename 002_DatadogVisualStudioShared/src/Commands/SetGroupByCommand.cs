@@ -17,7 +17,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Group-by combo command; the session holds the chosen key and the view is regrouped by the
 /// matching dimension id.
 /// </summary>
-[Command(5632)]
+[Command(PackageIds.SetGroupByCommand)]
 internal class SetGroupByCommand : BaseDICommand
 {
     private ILogger logger;

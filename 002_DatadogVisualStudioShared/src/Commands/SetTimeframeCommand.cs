@@ -19,7 +19,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 /// Timeframe combo command; reading returns the stored timeframe token, writing parses a token and
 /// broadcasts the new timeframe.
 /// </summary>
-[Command(5440)]
+[Command(PackageIds.SetTimeframeCommand)]
 internal class SetTimeframeCommand : BaseDICommand
 {
     private ISessionContext session;

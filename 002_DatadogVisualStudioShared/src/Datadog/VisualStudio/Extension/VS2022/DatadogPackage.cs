@@ -99,7 +99,7 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersis
     /// Run at load, in this order: InitializeJobScheduler, InitializeStaticAnalyzer,
     /// FirstTimeInstallation, CommandLineOptions.
     /// </summary>
-    private static readonly int[] StartupCommands = { 258, 528, 259, 261 };
+    private static readonly int[] StartupCommands = { PackageIds.InitializeJobSchedulerCommand, PackageIds.InitializeStaticAnalyzerCommand, PackageIds.FirstTimeInstallationCommand, PackageIds.CommandLineOptionsCommand };
 
     private IGitExt3 git;
     private VisualStudioEvents events;
