@@ -44,8 +44,8 @@ namespace Datadog.VisualStudio.Shared.CodeLens
         public async Task<bool> HasCodeInsightsAsync(CheckInsightsRequest request, CancellationToken cancellationToken)
         {
             // A null or empty collection both mean no insights, so the lens is not shown.
-            var hasInsights = await GetCodeInsightsForSpanAsync(request, cancellationToken);
-            return hasInsights != null && hasInsights.Count > 0;
+            var insights = await GetCodeInsightsForSpanAsync(request, cancellationToken);
+            return insights != null && insights.Count > 0;
         }
 
         public async Task<GetInsightsResponse> GetCodeInsightsAsync(GetInsightsRequest request, CancellationToken cancellationToken)
@@ -98,9 +98,9 @@ namespace Datadog.VisualStudio.Shared.CodeLens
         {
             // Both ids arrive as strings; if either is not a valid Guid the request is treated as
             // having no document.
-            if (Guid.TryParse(request.ProjectId, out var projectId) && Guid.TryParse(request.DocumentId, out var documentIid))
+            if (Guid.TryParse(request.ProjectId, out var projectId) && Guid.TryParse(request.DocumentId, out var documentId))
             {
-                var id = DocumentId.CreateFromSerialized(ProjectId.CreateFromSerialized(projectId), documentIid);
+                var id = DocumentId.CreateFromSerialized(ProjectId.CreateFromSerialized(projectId), documentId);
                 document = Workspace.CurrentSolution.GetDocument(id);
 
                 // The document can be absent from the current solution, for example after the

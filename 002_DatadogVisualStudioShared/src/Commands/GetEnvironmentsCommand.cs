@@ -72,9 +72,9 @@ internal class GetEnvironmentsCommand : BaseDICommand
                         Marshal.GetNativeVariantForObject(new[] { "Loading..." }, e.OutValue);
                     }
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    this.logger.LogError(e1, "Failed to get environments.");
+                    this.logger.LogError(ex, "Failed to get environments.");
                 }
             }
         }

@@ -85,7 +85,7 @@ namespace Datadog.VisualStudio.Shared.Commands
             base.Command.Enabled = session.IsSolutionOpen && manager.IsReady && manager.RulesLoaded;
         }
 
-        protected override async Task ExecuteAsync(OleMenuCmdEventArgs a)
+        protected override async Task ExecuteAsync(OleMenuCmdEventArgs e)
         {
             if (await dialogService.CheckStaticAnalyzerStatusAsync(visualStudio, manager))
             {

@@ -16,16 +16,16 @@ internal static class SyntaxExtensions
     /// </summary>
     public static string? GetTypeDeclarationFullyQualifiedName(this SyntaxNode node)
     {
-        var typeIdentifier = node.AncestorsAndSelf()
+        var typeDeclaration = node.AncestorsAndSelf()
                                  .OfType<TypeDeclarationSyntax>()
                                  .FirstOrDefault();
 
-        if (typeIdentifier == null)
+        if (typeDeclaration == null)
         {
             return null;
         }
 
-        return typeIdentifier.GetFullyQualifiedName();
+        return typeDeclaration.GetFullyQualifiedName();
     }
 
     /// <summary>
