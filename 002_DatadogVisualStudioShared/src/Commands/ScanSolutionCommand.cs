@@ -25,7 +25,7 @@ namespace Datadog.VisualStudio.Shared.Commands
     /// Runs the static analyzer over every file in the solution and fills the error list. While a
     /// scan is running, the same command cancels it.
     /// </summary>
-    [Command(4640)]
+    [Command(PackageIds.ScanSolutionCommand)]
     internal class ScanSolutionCommand : BaseDICommand
     {
         /// <summary>
@@ -85,7 +85,7 @@ namespace Datadog.VisualStudio.Shared.Commands
             base.Command.Enabled = session.IsSolutionOpen && manager.IsReady && manager.RulesLoaded;
         }
 
-        protected override async Task ExecuteAsync(OleMenuCmdEventArgs a)
+        protected override async Task ExecuteAsync(OleMenuCmdEventArgs e)
         {
             if (await dialogService.CheckStaticAnalyzerStatusAsync(visualStudio, manager))
             {
