@@ -63,9 +63,7 @@ namespace Datadog.VisualStudio.Core.CodeInsights.Impl
 
                 // Repositories are fetched only after frame mapping completes. They are owned here
                 // and disposed in finally.
-                var remoteRepos = await git.GetActiveRepositoriesAsync();
-
-                repos = remoteRepos;
+                repos = await git.GetActiveRepositoriesAsync();
 
                 // Without active repositories there is nothing to map targets against, so the
                 // method returns early; finally still runs.
