@@ -63,7 +63,7 @@ public record Timeframe
         return true;
     }
 
-    public static Timeframe Default() => new("Past 4 Hours", Consts.Timeframes["Past 4 Hours"]);
+    public static Timeframe Default() => new(Consts.DefaultTimeframe, Consts.Timeframes[Consts.DefaultTimeframe]);
 
     public override string ToString() => $"{this.Token} ({this.Start} - {this.End})";
 

@@ -22,7 +22,7 @@ public class CodeInsightsProvider(
     /// The cache policy is looked up by name from the shared registry, so its expiry and storage
     /// are configured there rather than here.
     /// </summary>
-    private readonly IAsyncPolicy cachePolicy = policyRegistry.Get<IAsyncPolicy>("CodeInsightsAsyncCache");
+    private readonly IAsyncPolicy cachePolicy = policyRegistry.Get<IAsyncPolicy>(PolicyNames.CodeInsightsAsyncCache);
 
     public async Task<CodeInsight> GetCodeInsightAsync(string codeInsightId)
     {
