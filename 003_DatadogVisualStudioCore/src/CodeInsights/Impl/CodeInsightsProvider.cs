@@ -100,7 +100,7 @@ public class CodeInsightsProvider(
         var repos = git.GetActiveRepositoriesMetadata();
         // The first repository whose folder contains the file wins, compared case-insensitively.
         // With nested repositories, list order decides which one is used.
-        var repo = repos?.FirstOrDefault(a => filePath.StartsWith(a.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
+        var repo = repos?.FirstOrDefault(candidate => filePath.StartsWith(candidate.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
 
         if (repo == null)
         {

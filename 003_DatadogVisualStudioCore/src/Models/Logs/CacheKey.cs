@@ -45,7 +45,7 @@ namespace Datadog.VisualStudio.Core.Models.Logs {
       hash.Add(Environment);
       hash.Add(Timeframe);
       // Combined without regard to order, as Equals compares the log lines as a set.
-      hash.Add(LogLines.Aggregate(0, (lines, logLine) => lines ^ (logLine?.GetHashCode() ?? 0)));
+      hash.Add(LogLines.Aggregate(0, (combined, logLine) => combined ^ (logLine?.GetHashCode() ?? 0)));
       foreach (var service in Services)
         hash.Add(service);
       return hash.ToHashCode();
