@@ -22,7 +22,7 @@ public class CodeInsightsProvider(
     /// The cache policy is looked up by name from the shared registry, so its expiry and storage
     /// are configured there rather than here.
     /// </summary>
-    private readonly IAsyncPolicy cachePolicy = policyRegistry.Get<IAsyncPolicy>("CodeInsightsAsyncCache");
+    private readonly IAsyncPolicy cachePolicy = policyRegistry.Get<IAsyncPolicy>(PolicyNames.CodeInsightsAsyncCache);
 
     public async Task<CodeInsight> GetCodeInsightAsync(string codeInsightId)
     {
@@ -100,7 +100,7 @@ public class CodeInsightsProvider(
         var repos = git.GetActiveRepositoriesMetadata();
         // The first repository whose folder contains the file wins, compared case-insensitively.
         // With nested repositories, list order decides which one is used.
-        var repo = repos?.FirstOrDefault(a => filePath.StartsWith(a.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
+        var repo = repos?.FirstOrDefault(candidate => filePath.StartsWith(candidate.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
 
         if (repo == null)
         {
