@@ -449,11 +449,11 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
                 {
                     // The solution's method names are gathered off the UI thread. GetTopFunctions
                     // uses them to apply the Just My Code filter.
-                    var assemblyNames = await visualStudio.GetAllMethodNamesInCurrentSolutionAsync();
+                    var methodNames = await visualStudio.GetAllMethodNamesInCurrentSolutionAsync();
 
                     // With no profile loaded, this yields null and the top function list is
                     // cleared.
-                    return Profile?.GetTopFunctions(RowCount, assemblyNames, JustMyCode);
+                    return Profile?.GetTopFunctions(RowCount, methodNames, JustMyCode);
                 });
 
             dispatcher.Invoke(() => TopFunctions = topFunctions);
@@ -501,9 +501,9 @@ public partial class ContinuousProfilerViewModel : ObservableRecipient, IContinu
             var topFunctions = await Task.Run(
                 async () =>
                 {
-                    var assemblyNames = await visualStudio.GetAllMethodNamesInCurrentSolutionAsync();
+                    var methodNames = await visualStudio.GetAllMethodNamesInCurrentSolutionAsync();
 
-                    return profile.GetTopFunctions(RowCount, assemblyNames, JustMyCode);
+                    return profile.GetTopFunctions(RowCount, methodNames, JustMyCode);
                 });
 
             dispatcher.Invoke(() =>

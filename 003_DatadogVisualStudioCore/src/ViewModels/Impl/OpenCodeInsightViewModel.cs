@@ -347,8 +347,8 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 {
                     // Frames are joined one per line with the platform newline. Three frames give
                     // three lines.
-                    var sb = string.Join(Environment.NewLine, target.StackTrace.Frames.Select(frame => frame.Text));
-                    clipboard.SetText(sb);
+                    var text = string.Join(Environment.NewLine, target.StackTrace.Frames.Select(frame => frame.Text));
+                    clipboard.SetText(text);
                     telemetry.AddAction("CopyStackTrace", ViewName, TelemetryActionType.Click);
                 }
                 else
@@ -545,7 +545,7 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 return;
             }
 
-            var target = CodeInsight?.Attributes?.Targets?.FirstOrDefault(k => !string.IsNullOrEmpty(k.RepositoryURL));
+            var target = CodeInsight?.Attributes?.Targets?.FirstOrDefault(target => !string.IsNullOrEmpty(target.RepositoryURL));
             if (target?.RepositoryURL is null)
             {
                 return;
@@ -559,11 +559,11 @@ namespace Datadog.VisualStudio.Core.ViewModels.Impl
                 var repositoryTask = Task.Run(() =>
                 {
                     // find a repository which origin matches the target repository URL
-                    foreach (var r in repositories)
+                    foreach (var repository in repositories)
                     {
-                        if (r.HasRemote(target.RepositoryURL))
+                        if (repository.HasRemote(target.RepositoryURL))
                         {
-                            return r;
+                            return repository;
                         }
                     }
 
