@@ -212,13 +212,12 @@ public partial class LinkedServicesViewModel : ObservableObject
             logger.LogInformation("Getting remote repositories from solution...");
             // Only repositories with at least one remote contribute. Each remote adds its push
             // URL, so a repository with two remotes gives two entries.
-            var repositories = git.GetActiveRepositoriesMetadata()?
+            var remotes = git.GetActiveRepositoriesMetadata()?
                                   .Where(repo => repo.Remotes?.Count > 0)
                                   .SelectMany(repo => repo.Remotes)
-                                  .Select(repo => repo.PushURL)
+                                  .Select(remote => remote.PushURL)
                                   .ToList();
 
-            var remotes = repositories;
             // Never returns null. Missing metadata or any other failure yields an empty list.
             logger.LogInformation("Found '{count}' remote repositories in solution.", remotes.Count);
             return remotes;
