@@ -86,10 +86,10 @@ public partial class MainViewModel : ObservableRecipient, IMainViewModel,
     private void SignIn() { Messenger.Send<SignInRequestMessage>(); }
 
     [RelayCommand]
-    private Task AddServiceAsync() => visualStudio.ExecuteCommandAsync("Datadog.AddService");
+    private Task AddServiceAsync() => visualStudio.ExecuteCommandAsync(VisualStudioCommands.AddService);
 
     [RelayCommand]
-    private Task RemoveServiceAsync() => visualStudio.ExecuteCommandAsync("Datadog.RemoveService");
+    private Task RemoveServiceAsync() => visualStudio.ExecuteCommandAsync(VisualStudioCommands.RemoveService);
 
     [RelayCommand(CanExecute = nameof(CanNavigateToService))]
     private void NavigateToService() { navigator.TryNavigateToService(SelectedServiceDefinition?.Name); }
