@@ -128,7 +128,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         // still goes through the serialized, cached full lookup. A profile type whose Attributes
         // or Families is null never matches, because the comparison only passes on an explicit
         // true.
-        return await policyRegistry.Get<IAsyncPolicy>("AsyncCachePolicy")
+        return await policyRegistry.Get<IAsyncPolicy>(PolicyNames.AsyncCachePolicy)
                                    .ExecuteAsync(async _ =>
                                                      (await GetProfileTypesAsync())
                                                     .Where(profileType =>
@@ -151,7 +151,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         try
         {
             return await policyRegistry
-                        .Get<IAsyncPolicy>("AsyncCachePolicy")
+                        .Get<IAsyncPolicy>(PolicyNames.AsyncCachePolicy)
                         .ExecuteAsync(async _ =>
                                       {
                                           logger.LogTrace("Getting profile types...");
@@ -341,7 +341,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
 
     public async Task<HostEnvironment> GetDefaultEnvironmentAsync()
     {
-        return await policyRegistry.Get<IAsyncPolicy>("AsyncCachePolicy")
+        return await policyRegistry.Get<IAsyncPolicy>(PolicyNames.AsyncCachePolicy)
                                    .ExecuteAsync(async _ =>
                                                  {
                                                      var environments = await GetEnvironmentsAsync();
@@ -363,7 +363,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
        .FirstOrDefault(env => env.Name == name) ?? throw new EnvironmentNotFoundException(name);
 
     public async Task<IReadOnlyCollection<HostEnvironment>> GetEnvironmentsAsync() =>
-        await policyRegistry.Get<IAsyncPolicy>("AsyncCachePolicy")
+        await policyRegistry.Get<IAsyncPolicy>(PolicyNames.AsyncCachePolicy)
                             .ExecuteAsync(async _ =>
                                           {
                                               logger.LogTrace("Getting environments...");
