@@ -409,8 +409,7 @@ public class DatadogClient : DatadogClientBase, IDatadogClient
         var request = new RestRequest("/api/ui/apm/host_groups");
 
         var response = await ExecuteAsync<Response<HostsGroups>>(request);
-        var hostGroups = response.Data?.Attributes?.HostGroups;
-        return hostGroups;
+        return response.Data?.Attributes?.HostGroups;
     }
 
     public async Task<IReadOnlyCollection<CodeInsight>> GetCodeInsightsAsync(GetCodeInsightsRequest payload)
