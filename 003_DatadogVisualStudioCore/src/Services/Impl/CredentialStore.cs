@@ -65,11 +65,11 @@ namespace Datadog.VisualStudio.Core.Services.Impl
         /// Saves the refresh token.
         /// </summary>
         /// <param name="key">The key.</param>
-        /// <param name="accessToken">The access token.</param>
+        /// <param name="refreshToken">The refresh token.</param>
         /// <returns><c>true</c> if the refresh token was successfully saved, <c>false</c> otherwise.</returns>
-        public bool SaveRefreshToken(string key, string accessToken)
+        public bool SaveRefreshToken(string key, string refreshToken)
         {
-            return this.Save(RefreshTokenCredentialKey + key, string.Empty, accessToken);
+            return this.Save(RefreshTokenCredentialKey + key, string.Empty, refreshToken);
         }
 
         /// <summary>
