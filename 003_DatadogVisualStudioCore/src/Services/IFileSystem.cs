@@ -16,14 +16,14 @@ public interface IFileSystem
     bool TryDeleteDirectory(string path, bool recursive);
     string ReadAllText(string filePath);
     string[] ReadAllLines(string filePath);
-    void WriteAllText(string tempFile, string content);
-    void MakeReadOnly(string tempFile);
+    void WriteAllText(string filePath, string content);
+    void MakeReadOnly(string filePath);
 
     string GetTempFileName();
     string GetDirectoryName(string path);
     void DeleteFile(string filePath);
     Task ExtractZipAsync(string zipPath, string path);
-    bool TryDeleteFile(string zipPath);
+    bool TryDeleteFile(string filePath);
     /// <summary>
     /// With topDirectory set, only the top directory is searched and nested directories are
     /// skipped.
@@ -34,7 +34,7 @@ public interface IFileSystem
     /// </summary>
     string FindFile(IList<string> searchDirectories, string searchPattern, bool topDirectory = true);
     DateTime GetFileLastWriteTime(string fileName);
-    Stream OpenWrite(string zip);
+    Stream OpenWrite(string filePath);
     void WriteAllLines(string filePath, IEnumerable<string> contents);
     void AppendAllLines(string filePath, IEnumerable<string> contents);
     string GetAppDataPath();

@@ -27,9 +27,9 @@ public class FileSystem : IFileSystem
 
     public string[] ReadAllLines(string filePath) => File.ReadAllLines(filePath);
 
-    public void WriteAllText(string tempFile, string content) => File.WriteAllText(tempFile, content);
+    public void WriteAllText(string filePath, string content) => File.WriteAllText(filePath, content);
 
-    public void MakeReadOnly(string tempFile) => File.SetAttributes(tempFile, File.GetAttributes(tempFile) | FileAttributes.ReadOnly);
+    public void MakeReadOnly(string filePath) => File.SetAttributes(filePath, File.GetAttributes(filePath) | FileAttributes.ReadOnly);
 
     public string GetTempFileName() => Path.GetTempFileName();
 
@@ -39,7 +39,7 @@ public class FileSystem : IFileSystem
 
     public Task ExtractZipAsync(string zipPath, string path) => Task.Run(() => ZipFile.ExtractToDirectory(zipPath, path));
 
-    public bool TryDeleteFile(string zipPath) => Try(() => File.Delete(zipPath));
+    public bool TryDeleteFile(string filePath) => Try(() => File.Delete(filePath));
 
     public string FindFile(string searchDirectory, string searchPattern, bool topDirectory = true) =>
         Directory.Exists(searchDirectory)
@@ -51,7 +51,7 @@ public class FileSystem : IFileSystem
 
     public DateTime GetFileLastWriteTime(string fileName) => File.GetLastWriteTime(fileName);
 
-    public Stream OpenWrite(string zip) => File.Open(zip, FileMode.Create, FileAccess.Write);
+    public Stream OpenWrite(string filePath) => File.Open(filePath, FileMode.Create, FileAccess.Write);
 
     public void WriteAllLines(string filePath, IEnumerable<string> contents) => File.WriteAllLines(filePath, contents);
 
