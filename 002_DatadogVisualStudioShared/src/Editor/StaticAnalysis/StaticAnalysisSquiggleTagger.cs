@@ -39,7 +39,7 @@ internal class StaticAnalysisSquiggleTagger : ITagger<IErrorTag>, IDisposable
 
     [Export(typeof(ErrorTypeDefinition))]
     [Name(StaticAnalysisInfo)]
-    private static readonly ErrorTypeDefinition StaticAnalysisInformatioalTypeDefinition = null;
+    private static readonly ErrorTypeDefinition StaticAnalysisInfoTypeDefinition = null;
 
     private ITextBuffer buffer = null;
     private ITagAggregator<StaticAnalysisViolationTag> tagAggregator = null;
