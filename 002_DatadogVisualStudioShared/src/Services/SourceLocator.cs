@@ -62,8 +62,8 @@ public class SourceLocator : ISourceLocator
 
         try
         {
-            var relativePath = Path.GetDirectoryName(relativeFilePath);
-            if (string.IsNullOrEmpty(relativePath))
+            var relativeDirectory = Path.GetDirectoryName(relativeFilePath);
+            if (string.IsNullOrEmpty(relativeDirectory))
             {
                 // File is not in a subdirectory
                 return null;
@@ -71,7 +71,7 @@ public class SourceLocator : ISourceLocator
 
             // Follows renames since the commit. When no new name is found, the path from the
             // commit is kept.
-            var renames = repository.GetRenames(new List<string> { relativePath }, commit);
+            var renames = repository.GetRenames(new List<string> { relativeDirectory }, commit);
             var filePath = renames != null && renames.TryGetValue(relativeFilePath, out string newPath) && !string.IsNullOrEmpty(newPath) ? newPath : relativeFilePath;
 
             if (string.IsNullOrEmpty(filePath))
@@ -96,7 +96,7 @@ public class SourceLocator : ISourceLocator
             // If there are no unsaved edits, no working-tree changes and no changes in the
             // directory since the commit, the line cannot have moved, and the diff is skipped.
             if (await visualStudio.HasUnsavedChangesAsync(absoluteFilePath) == false && repository.IsDirty() == false &&
-                repository.HasChanges(new List<string> { relativePath }, commit) == false)
+                repository.HasChanges(new List<string> { relativeDirectory }, commit) == false)
             {
                 return new SourceLocation(absoluteFilePath, zeroBasedLineNumber!.Value);
             }

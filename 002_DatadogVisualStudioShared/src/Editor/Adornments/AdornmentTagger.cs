@@ -92,13 +92,13 @@ internal class AdornmentTagger : AbstractAdornmentTagger<AdornmentTag, UserContr
             // Tags are queried line by line across the requested spans.
             foreach (var tagMappingSpan in tagger.GetTags(new SnapshotSpan(snapshot, (int)intersectingLine.Start, intersectingLine.Length)))
             {
-                var spans1 = tagMappingSpan.Span.GetSpans(snapshot);
+                var mappedSpans = tagMappingSpan.Span.GetSpans(snapshot);
                 // Tags that map to several spans or none on this snapshot are ignored.
-                if (spans1.Count == 1)
+                if (mappedSpans.Count == 1)
                 {
                     // Zero-length span at the tag start, with Predecessor affinity, so the
                     // adornment sits at that point without covering any text.
-                    var span = new SnapshotSpan(spans1[0].Start, 0);
+                    var span = new SnapshotSpan(mappedSpans[0].Start, 0);
                     yield return Tuple.Create(span, new PositionAffinity?(PositionAffinity.Predecessor), tagMappingSpan.Tag);
                 }
             }

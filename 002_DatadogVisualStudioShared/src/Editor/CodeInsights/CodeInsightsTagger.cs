@@ -143,9 +143,9 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
 
                 // Skips leading whitespace so the tag starts at the first code character; the span
                 // then runs to the end of the line.
-                var snapshotSpan = line.GetText().FirstNonNoiseCharIndex();
+                var firstNonNoiseCharIndex = line.GetText().FirstNonNoiseCharIndex();
                 // Edge-exclusive tracking keeps text typed at either edge outside the span.
-                var trackingSpan = currentSnapshot.CreateTrackingSpan(new SnapshotSpan(line.Start + snapshotSpan, line.Length - snapshotSpan), SpanTrackingMode.EdgeExclusive);
+                var trackingSpan = currentSnapshot.CreateTrackingSpan(new SnapshotSpan(line.Start + firstNonNoiseCharIndex, line.Length - firstNonNoiseCharIndex), SpanTrackingMode.EdgeExclusive);
                 trackingSpans[trackingSpan] = new CodeInsightsTag(codeInsights);
             }
 

@@ -84,14 +84,14 @@ namespace Datadog.VisualStudio.Shared.Editor.StaticAnalysis
                 var violationTrackingSpan = violationTrackingSpans[i];
                 // Maps the span captured at analysis time onto the requested snapshot, so tags
                 // follow edits made since the analysis ran.
-                var trackingSpan = violationTrackingSpan.TrackingSpan.GetSpan(snapshot);
+                var spanInSnapshot = violationTrackingSpan.TrackingSpan.GetSpan(snapshot);
 
                 for (int j = 0; j < spans.Count; j++)
                 {
-                    if (trackingSpan.IntersectsWith(spans[j]))
+                    if (spanInSnapshot.IntersectsWith(spans[j]))
                     {
                         yield return new TagSpan<StaticAnalysisViolationTag>(
-                            new SnapshotSpan(snapshot, trackingSpan),
+                            new SnapshotSpan(snapshot, spanInSnapshot),
                             new StaticAnalysisViolationTag(violationTrackingSpan.Violation));
 
                         // Yields each violation at most once, even when it intersects several

@@ -122,10 +122,10 @@ internal class SuppressRuleInSourceAction : BaseSuggestedAction
 
     private string GetNewLineText(SnapshotPoint point)
     {
-        var prevLineText = point.GetContainingLine();
+        var containingLine = point.GetContainingLine();
         // Reuses the buffer's own line break so files keep their style; a line without one falls
         // back to Environment.NewLine.
-        return prevLineText.LineBreakLength > 0 ? prevLineText.GetLineBreakText() : Environment.NewLine;
+        return containingLine.LineBreakLength > 0 ? containingLine.GetLineBreakText() : Environment.NewLine;
     }
 }
 
@@ -184,7 +184,7 @@ internal class SuppressAllAction : BaseSuggestedAction
 
     private string GetNewLineText(SnapshotPoint point)
     {
-        var prevLineText = point.GetContainingLine();
-        return prevLineText.LineBreakLength > 0 ? prevLineText.GetLineBreakText() : Environment.NewLine;
+        var containingLine = point.GetContainingLine();
+        return containingLine.LineBreakLength > 0 ? containingLine.GetLineBreakText() : Environment.NewLine;
     }
 }
