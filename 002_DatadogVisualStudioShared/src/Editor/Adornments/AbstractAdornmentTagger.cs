@@ -22,8 +22,8 @@ internal abstract class AbstractAdornmentTagger<TData, TAdornment> : ITagger<Int
 #pragma warning disable SA1310 // Field names should not contain underscore
     private const bool debug = false;
     /// <summary>
-    /// Only topSpace is passed on, as the top space for SpaceAbove adornments; the other layout
-    /// constants are declared but not used.
+    /// The layout of SpaceAbove adornments: topSpace is their top space, and the other layout
+    /// constants are passed as zero.
     /// </summary>
     private const int topSpace = 12;
     private const int baseline = 0;
@@ -184,7 +184,7 @@ internal abstract class AbstractAdornmentTagger<TData, TAdornment> : ITagger<Int
         }
 
         // Size to be consistent with other annotation, missing positioning parameters to match non-space above.
-        return new IntraTextAdornmentTag(tagSpan.Tag.Adornment, tagSpan.Tag.RemovalCallback, topSpace, 0, 0, 0, tagSpan.Tag.Affinity);
+        return new IntraTextAdornmentTag(tagSpan.Tag.Adornment, tagSpan.Tag.RemovalCallback, topSpace, baseline, textHeight, bottomSpace, tagSpan.Tag.Affinity);
     }
 
     protected abstract TAdornment CreateAdornment(TData data, SnapshotSpan span);
