@@ -155,7 +155,7 @@ public static class LogStatementSimilarity
                     // Windows of that same length, starting at the current template position.
                     var nextTemplateSubSeqs = state.NextTemplateSubSequence(nextSubSeqMsgFormat.Count);
                     var anySubSeqMatches = false;
-                    var idx = 0;
+                    var offset = 0;
                     foreach (var templateSubSeq in nextTemplateSubSeqs)
                     {
                         if (IsSimilarSubSequence(nextSubSeqMsgFormat, templateSubSeq))
@@ -164,16 +164,16 @@ public static class LogStatementSimilarity
                             break;
                         }
 
-                        idx++;
+                        offset++;
                     }
 
                     // A match at offset 0 falls through to the generic step below. The score then
                     // grows by the number of template tokens skipped.
-                    if (anySubSeqMatches && idx > 0)
+                    if (anySubSeqMatches && offset > 0)
                     {
                         state.AdvanceToNextMsgFormatToken();
-                        state.AdvanceToNextTemplateToken(idx);
-                        state.Score += idx;
+                        state.AdvanceToNextTemplateToken(offset);
+                        state.Score += offset;
                         return true;
                     }
                 }
@@ -236,12 +236,12 @@ public static class LogStatementSimilarity
         }
         else if (templateToken is Wildcard)
         {
-            var nextFmtToken = state.PeekNextMsgFormatToken();
-            var nextTempToken = state.PeekNextTemplateToken();
+            var nextFormatToken = state.PeekNextMsgFormatToken();
+            var nextTemplateToken = state.PeekNextTemplateToken();
 
             // The wildcard takes this text only if the tokens after both positions are equal. Both
             // ends give null, so they count as equal too.
-            if (nextFmtToken == nextTempToken)
+            if (nextFormatToken == nextTemplateToken)
             {
                 state.Score++;
                 state.AdvanceToNextMsgFormatToken();

@@ -44,17 +44,17 @@ public static class LogTokenizer
     {
         var tokenized = new List<Token>();
         // Start of the current word, or -1 when not inside one.
-        var idx = -1;
+        var wordStart = -1;
 
         for (var i = 0; i < text.Length; i++)
         {
             if (Whitespace.IsWhitespace(text[i]))
             {
-                if (idx > -1)
+                if (wordStart > -1)
                 {
-                    tokenized.Add(new RegularText(text.Substring(idx, i - idx)));
+                    tokenized.Add(new RegularText(text.Substring(wordStart, i - wordStart)));
 
-                    idx = -1;
+                    wordStart = -1;
                 }
 
                 // Also checks the token list, so whitespace at the start of a later fragment still
@@ -67,16 +67,16 @@ public static class LogTokenizer
                 continue;
             }
 
-            if (idx < 0)
+            if (wordStart < 0)
             {
-                idx = i;
+                wordStart = i;
             }
 
             // A word that runs to the end of the text has no whitespace after it to close it, so
             // it is added here.
-            if (idx >= 0 && i == text.Length - 1)
+            if (wordStart >= 0 && i == text.Length - 1)
             {
-                tokenized.Add(new RegularText(text.Substring(idx, i - idx + 1)));
+                tokenized.Add(new RegularText(text.Substring(wordStart, i - wordStart + 1)));
             }
         }
 

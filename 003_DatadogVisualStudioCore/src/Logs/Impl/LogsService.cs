@@ -132,13 +132,13 @@ public class LogsService : ILogsService, IDisposable
             // checks.
             var tokens = LogTokenizer.Tokenize(logLineInfo.MessageFormat);
 
-            var newToken = new LogMessageTokens(tokens);
+            var messageTokens = new LogMessageTokens(tokens);
 
             var templateTokens = LogTokenizer.Tokenize(LogPatternUtil.ParseLogPattern(cluster.Template));
 
-            var newTemplateToken = new ClusterTemplateTokens(templateTokens);
+            var clusterTemplateTokens = new ClusterTemplateTokens(templateTokens);
 
-            var score = LogStatementSimilarity.ComputeSimilarityScore(newToken, newTemplateToken);
+            var score = LogStatementSimilarity.ComputeSimilarityScore(messageTokens, clusterTemplateTokens);
 
             // Zero is the value the scorer returns for a rejected pair.
             if (score > 0)
