@@ -55,15 +55,15 @@ namespace Datadog.VisualStudio.Core.StaticAnalysis.Impl
                 if (Enum.TryParse(rule.LanguageName, true, out LanguageEnumeration language) &&
                     language != LanguageEnumeration.NotSupported)
                 {
-                    if (cachedRules.TryGetValue(language, out var syncRules))
+                    if (cachedRules.TryGetValue(language, out var existingRules))
                     {
                         // Appends to the list held in the cache, so a rule added twice is stored
                         // twice.
-                        syncRules.Rules.Add(rule);
+                        existingRules.Rules.Add(rule);
                     }
                     else
                     {
-                        var possibleRules = new StaticAnalysisLanguageRules()
+                        var languageRules = new StaticAnalysisLanguageRules()
                         {
                             Language = language,
                             Rules = new List<StaticAnalysisRule>()
@@ -72,7 +72,7 @@ namespace Datadog.VisualStudio.Core.StaticAnalysis.Impl
                             }
                         };
 
-                        cachedRules.Add(possibleRules.Language, possibleRules);
+                        cachedRules.Add(languageRules.Language, languageRules);
                     }
                 }
             }

@@ -32,9 +32,9 @@ public class StaticAnalyzerServer : IStaticAnalyzerServer
 
     public Version GetVersion()
     {
-        using var version = Process.Start(CreateStartInfo("--version", redirectOutput: true));
-        var output = version.StandardOutput.ReadToEnd().Trim();
-        version.WaitForExit();
+        using var versionProcess = Process.Start(CreateStartInfo("--version", redirectOutput: true));
+        var output = versionProcess.StandardOutput.ReadToEnd().Trim();
+        versionProcess.WaitForExit();
         return Version.TryParse(output, out var parsed) ? parsed : null;
     }
 

@@ -18,14 +18,14 @@ namespace Datadog.VisualStudio.Core.StaticAnalysis.Impl
             // Takes the first key in the dictionary's enumeration order that parses and falls in
             // range, not the highest version; keys that fail to parse are skipped. A null Versions
             // yields null and the method returns false.
-            var lastVersionOrDefault = Versions?.Keys.FirstOrDefault(value => Version.TryParse(value, out var version) && IsSupported(version, minVersionInclusive, maxVersionExclusive));
+            var firstSupportedVersion = Versions?.Keys.FirstOrDefault(value => Version.TryParse(value, out var version) && IsSupported(version, minVersionInclusive, maxVersionExclusive));
 
-            if (!string.IsNullOrEmpty(lastVersionOrDefault) && Version.TryParse(lastVersionOrDefault, out var versionFound))
+            if (!string.IsNullOrEmpty(firstSupportedVersion) && Version.TryParse(firstSupportedVersion, out var versionFound))
             {
                 latestVersion = new()
                 {
                     Version = versionFound,
-                    Uri = Versions[lastVersionOrDefault].Server.Windows.Uri
+                    Uri = Versions[firstSupportedVersion].Server.Windows.Uri
                 };
 
                 return true;
