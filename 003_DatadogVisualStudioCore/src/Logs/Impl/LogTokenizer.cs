@@ -20,9 +20,7 @@ public static class LogTokenizer
 
     private static List<Token> TokenizeElements(IReadOnlyCollection<ILogMessageElement> elements)
     {
-        var tokenized = elements.SelectMany(TokenizeElement);
-
-        return tokenized.ToList();
+        return elements.SelectMany(TokenizeElement).ToList();
     }
 
     private static List<Token> TokenizeElement(ILogMessageElement element)

@@ -110,8 +110,7 @@ namespace Datadog.VisualStudio.Core.Telemetry.Impl
         {
             lock (sync)
             {
-                var now = DateTime.UtcNow;
-                var view = new TelemetryView { ViewId = Guid.NewGuid().ToString(), ViewName = viewName, IsActive = true, StartTime = now };
+                var view = new TelemetryView { ViewId = Guid.NewGuid().ToString(), ViewName = viewName, IsActive = true, StartTime = DateTime.UtcNow };
                 activeViews[viewName] = view;
                 TotalViews++;
                 UpdateView(view);
