@@ -13,7 +13,7 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
         public static string Build(string environment, IReadOnlyList<string> services, string logLevel, LogMessageFormat messageFormat, string loggerName,
             Timeframe timeframe)
         {
-            var builder = StringBuilderCache.Acquire(360);
+            var builder = StringBuilderCache.Acquire(StringBuilderCache.MaxBuilderSize);
 
             // One service is written bare; several are grouped with OR; none adds no service
             // filter.
@@ -90,7 +90,7 @@ namespace Datadog.VisualStudio.Core.Logs.Impl
                 throw new ArgumentNullException(nameof(logMessageFormats));
             }
 
-            var builder = StringBuilderCache.Acquire(360);
+            var builder = StringBuilderCache.Acquire(StringBuilderCache.MaxBuilderSize);
 
             // Matches every status so the message clauses below decide the result.
             builder.Append("status:* ");
