@@ -19,7 +19,7 @@ public class StaticAnalysisConfigProvider : IStaticAnalysisConfigProvider
         this.fileSystem = fileSystem;
     }
 
-    public async System.Threading.Tasks.Task<string> CreateConfigurationFileNameAsync()
+    public async Task<string> CreateConfigurationFileNameAsync()
     {
         var repositories = await git.GetActiveWorkingDirectoriesAsync();
         // A null or empty list means no repository is open.
@@ -30,10 +30,10 @@ public class StaticAnalysisConfigProvider : IStaticAnalysisConfigProvider
 
         // Proposes the file at the root of the first working directory only, always with the .yml
         // extension.
-        return System.IO.Path.Combine(repositories[0], DefaultFileName);
+        return Path.Combine(repositories[0], DefaultFileName);
     }
 
-    public async System.Threading.Tasks.Task<string> GetConfigurationFileNameAsync()
+    public async Task<string> GetConfigurationFileNameAsync()
     {
         var repositories = await git.GetActiveWorkingDirectoriesAsync();
         if (repositories == null || repositories.Count == 0)
@@ -50,7 +50,7 @@ public class StaticAnalysisConfigProvider : IStaticAnalysisConfigProvider
     /// The local configuration file of the active repositories. The code reads no configuration
     /// from the server, so the effective configuration is the local one.
     /// </summary>
-    public async System.Threading.Tasks.Task<StaticAnalysisConfigDisplayContent> GetConfigDisplayContentAsync()
+    public async Task<StaticAnalysisConfigDisplayContent> GetConfigDisplayContentAsync()
     {
         var filePath = await GetConfigurationFileNameAsync();
         var localYaml = string.IsNullOrEmpty(filePath) ? null : fileSystem.ReadAllText(filePath);
