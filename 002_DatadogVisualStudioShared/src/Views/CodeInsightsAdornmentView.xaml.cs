@@ -27,11 +27,11 @@ public sealed partial class CodeInsightsAdornmentView : UserControl, IAdornmentV
             var target = popup.PlacementTarget;
             if (target != null)
             {
-                Point codeLensPoint = target.PointToScreen(new Point(0, target.RenderSize.Height));
+                Point targetPoint = target.PointToScreen(new Point(0, target.RenderSize.Height));
                 Point popupPoint = popup.Child.PointToScreen(new Point(0, 0));
 
                 // The "Above target" case
-                if (popupPoint.Y < codeLensPoint.Y)
+                if (popupPoint.Y < targetPoint.Y)
                 {
                     // The 13-unit margin goes on the pointer side so content stays clear of the
                     // notch.

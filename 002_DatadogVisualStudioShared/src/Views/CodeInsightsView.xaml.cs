@@ -304,12 +304,12 @@ public sealed partial class CodeInsightsView : UserControl, ICodeInsightsView
     {
         // A binding whose source is a CollectionViewSource resolves against its View, so "Groups"
         // yields the top-level groups.
-        var bindTorV3TreeView = new Binding(TreeViewBindingPath)
+        var treeViewBinding = new Binding(TreeViewBindingPath)
         {
             Source = _collectionViewSource,
         };
 
-        treeView.SetBinding(ItemsControl.ItemsSourceProperty, bindTorV3TreeView);
+        treeView.SetBinding(ItemsControl.ItemsSourceProperty, treeViewBinding);
 
         viewModel.InitializeCodeInsights();
 

@@ -96,7 +96,7 @@ namespace Datadog.VisualStudio.Shared.Views
             try
             {
                 var serviceProvider = await this.Package.GetServiceAsync<SToolkitServiceProvider<DatadogPackage>, IToolkitServiceProvider<DatadogPackage>>();
-                var dataContext = serviceProvider.GetService<IProfilingView, ProfilingView>();
+                var view = serviceProvider.GetService<IProfilingView, ProfilingView>();
 
                 // sigh. CreateAsync gets called as the window is getting closed.
                 // we want to keep the ViewModel alive, since the Window can be restored from this state.
@@ -108,7 +108,7 @@ namespace Datadog.VisualStudio.Shared.Views
                     // restored window shows data again.
                     var viewModel = serviceProvider.GetService<ProfilingViewModel, ProfilingViewModel>();
 
-                    dataContext.DataContext = viewModel;
+                    view.DataContext = viewModel;
 
                     instanceInfo.ViewModel = viewModel;
 
@@ -129,7 +129,7 @@ namespace Datadog.VisualStudio.Shared.Views
                     }
                 }
 
-                return dataContext;
+                return view;
             }
             catch (Exception ex)
             {

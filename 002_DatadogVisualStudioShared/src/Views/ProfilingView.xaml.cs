@@ -96,15 +96,15 @@ public sealed partial class ProfilingView : IProfilingView
         try
         {
             // Rows whose item is not a Frame are ignored.
-            if ((sender as System.Windows.Controls.DataGridRow).Item is Core.Models.Frame selectedRow)
+            if ((sender as System.Windows.Controls.DataGridRow).Item is Core.Models.Frame frame)
             {
-                if (selectedRow.IsExpanded)
+                if (frame.IsExpanded)
                 {
-                    selectedRow.Collapse(true, false);
+                    frame.Collapse(true, false);
                 }
                 else
                 {
-                    selectedRow.Expand();
+                    frame.Expand();
                 }
             }
         }
