@@ -111,9 +111,7 @@ public class AdornmentBackgroundView : UserControl
 
             // Below the target, the figure is mirrored vertically so the pointer faces up.
             // Stretch.Fill scales the mirrored figure back into the control's bounds.
-            var pathGeometry = !isBelowTarget ? new PathGeometry() { Figures = figures } : new PathGeometry(figures, FillRule.EvenOdd, new ScaleTransform(scaleX: 1, scaleY: -1));
-
-            return pathGeometry;
+            return !isBelowTarget ? new PathGeometry() { Figures = figures } : new PathGeometry(figures, FillRule.EvenOdd, new ScaleTransform(scaleX: 1, scaleY: -1));
         }
         catch
         {

@@ -47,7 +47,6 @@ public class CodeInsightToolWindow : BaseToolWindow<CodeInsightToolWindow>
     public override async Task<FrameworkElement> CreateAsync(int toolWindowId, CancellationToken cancellationToken)
     {
         var serviceProvider = await Package.GetServiceAsync<SToolkitServiceProvider<DatadogPackage>, IToolkitServiceProvider<DatadogPackage>>();
-        var codeInsightControlView = serviceProvider.GetService<IOpenCodeInsightView, OpenCodeInsightView>();
-        return codeInsightControlView;
+        return serviceProvider.GetService<IOpenCodeInsightView, OpenCodeInsightView>();
     }
 }
