@@ -87,7 +87,7 @@ namespace Datadog.VisualStudio.Shared.Views
                 // the same GUID.
                 ToolBar = new CommandID(
                     PackageGuids.DatadogPackage,
-                    5888);
+                    PackageIds.InsightsToolbar);
             }
         }
     }
