@@ -18,7 +18,7 @@ namespace Datadog.VisualStudio.Shared.Commands;
 [Command(PackageIds.CommandLineOptionsCommand)]
 internal class CommandLineOptionsCommand : BaseDICommand
 {
-    private const string CommandLineOptionName = "Datadog";
+    internal const string CommandLineOptionName = "Datadog";
 
     private static readonly Dictionary<string, string> SupportedCommands = new()
     {

@@ -31,6 +31,7 @@ using Datadog.VisualStudio.Extension.VS2022.Attributes;
 using Datadog.VisualStudio.Extension.VS2022.Helpers;
 using Datadog.VisualStudio.Shared.ActionBars;
 using Datadog.VisualStudio.Shared.CodeLens;
+using Datadog.VisualStudio.Shared.Commands;
 using Datadog.VisualStudio.Shared.Editor.CodeInsights;
 using Datadog.VisualStudio.Shared.Editor.Logs;
 using Datadog.VisualStudio.Shared.Logger;
@@ -72,7 +73,7 @@ namespace Datadog.VisualStudio.Extension.VS2022;
 [ProvideToolWindow(typeof(ContinuousProfilerToolWindowPane), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids80.SolutionExplorer)]
 [ProvideToolWindow(typeof(ProfilingToolWindow.ProfilingToolWindowPane), Style = VsDockStyle.MDI, MultiInstances = true)]
 [ProvideOptionPage(typeof(UserSettingsPage), Vsix.Name, "General", 0, 0, true)]
-[ProvideAppCommandLine(CommandLineSwitch, typeof(DatadogPackage), Arguments = "1", DemandLoad = 1)]
+[ProvideAppCommandLine(CommandLineOptionsCommand.CommandLineOptionName, typeof(DatadogPackage), Arguments = "1", DemandLoad = 1)]
 [ProvideSolutionProperties(SolutionPropertiesKey)]
 public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersistSolutionProps
 {
@@ -89,11 +90,6 @@ public sealed class DatadogPackage : DIToolkitPackage<DatadogPackage>, IVsPersis
     private const string ScopeProperty = "Scope";
     private const string GroupByProperty = "GroupBy";
     private const string FiltersProperty = "Filters";
-
-    /// <summary>
-    /// The switch CommandLineOptionsCommand reads: /Datadog &lt;link&gt;.
-    /// </summary>
-    private const string CommandLineSwitch = "Datadog";
 
     /// <summary>
     /// Run at load, in this order: InitializeJobScheduler, InitializeStaticAnalyzer,
