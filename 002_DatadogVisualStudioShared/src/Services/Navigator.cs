@@ -47,7 +47,7 @@ internal class Navigator : INavigator
     /// Only absolute http and https addresses are opened; another scheme, such as "file:", could
     /// start a local program.
     /// </summary>
-    internal static bool IsWebAddress(Uri uri)
+    private static bool IsWebAddress(Uri uri)
     {
         return uri is { IsAbsoluteUri: true } && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
     }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using Datadog.VisualStudio.Shared.Services;
 using Datadog.VisualStudio.Core.Views;
 using Datadog.VisualStudio.Core.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -47,7 +46,7 @@ namespace Datadog.VisualStudio.Shared.Views
 
             // Only absolute http and https URIs reach the shell. A relative link such as
             // "docs/page" or one of another scheme such as "file:" is logged and not opened.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !Navigator.IsWebAddress(uri))
+            if (!url.IsUri())
             {
                 logger.LogError("Invalid URL address: '{url}'.", url);
                 return;

@@ -1,8 +1,6 @@
-using System;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using Datadog.VisualStudio.Shared.Services;
 
 namespace Datadog.VisualStudio.Shared.Views
 {
@@ -36,7 +34,7 @@ namespace Datadog.VisualStudio.Shared.Views
         private void OpenHyperlink(string url)
         {
             // Only http and https links are opened; any other scheme, such as "file:", is ignored.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !Navigator.IsWebAddress(uri))
+            if (!url.IsUri())
             {
                 return;
             }
