@@ -90,7 +90,7 @@ internal class AdornmentTagger : AbstractAdornmentTagger<AdornmentTag, UserContr
         foreach (var intersectingLine in spans.GetIntersectingLines())
         {
             // Tags are queried line by line across the requested spans.
-            foreach (var tagMappingSpan in tagger.GetTags(new SnapshotSpan(snapshot, intersectingLine.Start, intersectingLine.Length)))
+            foreach (var tagMappingSpan in tagger.GetTags(intersectingLine.Extent))
             {
                 var mappedSpans = tagMappingSpan.Span.GetSpans(snapshot);
                 // Tags that map to several spans or none on this snapshot are ignored.

@@ -217,13 +217,7 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
         _enabled = _userSettings.ShowCodeInsights;
         // The old spans are cleared even when the feature is being enabled, so tags are always
         // rebuilt from the current insights.
-        ClearTrackingSpans();
-        if (_enabled)
-        {
-            CreateTrackingSpans();
-        }
-
-        TagsChanged?.Invoke(this, new SnapshotSpanEventArgs(new SnapshotSpan(_buffer.CurrentSnapshot, 0, _buffer.CurrentSnapshot.Length)));
+        RebuildTags();
     }
 
     private void OnCodeInsightsChanged(object recipient, CodeInsightsChangedMessage message)
@@ -236,12 +230,17 @@ internal class CodeInsightsTagger : ICodeInsightsTagger
         // An empty path is treated as a change that affects all files.
         if (string.IsNullOrEmpty(message.FilePath) || message.FilePath.Equals(_filePath, StringComparison.InvariantCultureIgnoreCase))
         {
-            ClearTrackingSpans();
-            CreateTrackingSpans();
-
-            // Marks the whole buffer changed because any line may have gained or lost insights.
-            TagsChanged?.Invoke(this, new SnapshotSpanEventArgs(new SnapshotSpan(_buffer.CurrentSnapshot, 0, _buffer.CurrentSnapshot.Length)));
+            RebuildTags();
         }
+    }
+
+    private void RebuildTags()
+    {
+        ClearTrackingSpans();
+        CreateTrackingSpans();
+
+        // Marks the whole buffer changed because any line may have gained or lost insights.
+        TagsChanged?.Invoke(this, new SnapshotSpanEventArgs(new SnapshotSpan(_buffer.CurrentSnapshot, 0, _buffer.CurrentSnapshot.Length)));
     }
 
     private void RegisterEvents()
