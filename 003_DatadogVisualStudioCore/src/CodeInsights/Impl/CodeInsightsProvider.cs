@@ -147,7 +147,6 @@ public class CodeInsightsProvider(
                 repo.WorkspaceRoots = commonDirectories
                                       .Where(
                                           dir => dir != null &&
-                                                 dir != repo.Path &&
                                                  dir.StartsWith(repo.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                                       .Select(
                                           dir => dir.Substring(repo.Path.Length + 1)

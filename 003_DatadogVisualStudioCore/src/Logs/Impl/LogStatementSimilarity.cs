@@ -100,11 +100,6 @@ public static class LogStatementSimilarity
             return false;
         }
 
-        if (!regTextFormatToken.Text.EndsWith(".") && !regTextTemplateToken.Text.EndsWith("."))
-        {
-            return false;
-        }
-
         // The length check keeps the index at Length - 2 in range.
         if (regTextFormatToken.Text.Length > 1 && regTextFormatToken.Text.EndsWith(".") && char.IsDigit(regTextFormatToken.Text[regTextFormatToken.Text.Length - 2]))
         {
