@@ -120,10 +120,10 @@ public class ApiServerFixture : IDisposable
     }
 
     /// <summary>Signs in through the factory, the access token stored under the organization id as UserManager does.</summary>
-    public async Task SignInAsync(IDatadogClientFactory factory, ICredentialStore credentials)
+    public async Task SignInAsync(IDatadogClientFactory factory, ICredentialStore credentials, string organizationId = "org-1")
     {
         using var authentication = factory.CreateAuthenticationClient(Address);
-        credentials.SaveAccessToken("org-1", (await SignInAsync(authentication)).Token);
+        credentials.SaveAccessToken(organizationId, (await SignInAsync(authentication)).Token);
     }
 
     /// <summary>That factory after signing in.</summary>

@@ -28,10 +28,7 @@ public class EnvironmentsTests(ApiServerFixture server)
         var session = new SessionContext(settings);
         var factory = new DatadogClientFactory(NullLogger.Instance, settings, session, credentials, Policies.CreateRegistry());
         await server.SignInAsync(factory, credentials);
-        using (var authentication = factory.CreateAuthenticationClient(otherSite.Address))
-        {
-            credentials.SaveAccessToken("org-2", (await otherSite.SignInAsync(authentication)).Token);
-        }
+        await otherSite.SignInAsync(factory, credentials, "org-2");
 
         using (var client = factory.CreateSecuredClient())
         {

@@ -26,19 +26,15 @@ public class SessionTests(ApiServerFixture server) : IDisposable
 {
     private readonly string settingsPath = Path.Combine(Path.GetTempPath(), $"settings-{Guid.NewGuid():N}.json");
     private readonly MemoryCredentialStore credentials = new();
-    private readonly ConfirmingDialogService dialogs = new();
+    private readonly FakeDialogService dialogs = new();
 
     [Fact]
     public async Task AddingAnAccountStoresItsTokensAndSigningInMakesItCurrent()
     {
         var (settings, session, manager, factory) = Create();
-        var viewModel = new UserSettingsViewModel(NullLogger.Instance, manager, settings, dialogs);
-        viewModel.Load();
+        var viewModel = await AddAccountAsync(settings, manager);
 
-        await viewModel.AddAccountCommand.ExecuteAsync(null);
-        await viewModel.SaveAsync();
-
-        Assert.Null(dialogs.Error);
+        Assert.Empty(dialogs.Errors);
         Assert.Equal("Acme", Assert.Single(viewModel.Accounts).OrganizationName);
         Assert.Equal("org-1", session.Account.OrganizationId);
         using var client = factory.CreateSecuredClient();
@@ -50,7 +46,6 @@ public class SessionTests(ApiServerFixture server) : IDisposable
     {
         var (settings, session, manager, factory) = Create();
         var viewModel = await AddAccountAsync(settings, manager);
-        credentials.GetAccessToken("org-1", out var token);
         using var signedIn = factory.CreateSecuredClient();
 
         viewModel.DeleteAccountCommand.Execute(viewModel.SelectedAccount);
@@ -123,6 +118,7 @@ public class SessionTests(ApiServerFixture server) : IDisposable
         }
 
         await SendAndWaitForSignInAsync(new PackageInitializedMessage(), session, signedIn: false);
+        GC.KeepAlive(manager);
         Assert.True(session.Account.Expired);
         Assert.True(new UserSettings(NullLogger.Instance, settingsPath).Accounts[0].Expired);
     }
@@ -224,26 +220,5 @@ public class SessionTests(ApiServerFixture server) : IDisposable
         public T Create<T>() where T : IView => (T)(IView)new BrowserAuthenticationView();
 
         public IView Create(IAdornmentTag tag) => throw new NotSupportedException();
-    }
-
-    private sealed class ConfirmingDialogService : IDialogService
-    {
-        public string Error { get; private set; }
-
-        public DialogResult ShowConfirmation(string message) => DialogResult.Yes;
-
-        public DialogResult ShowError(string message)
-        {
-            Error = message;
-            return DialogResult.OK;
-        }
-
-        public DialogResult ShowDialog(string message, DialogIcon icon) => throw new NotSupportedException();
-
-        public DialogResult ShowOpenFileDialog(out string filePath, bool checkFileExists = true, bool checkPathExists = true, string filter = null, string defaultExt = null) =>
-            throw new NotSupportedException();
-
-        public Task<bool> CheckStaticAnalyzerStatusAsync(IVisualStudioService visualStudio, StaticAnalysis.IStaticAnalysisManager manager) =>
-            throw new NotSupportedException();
     }
 }

@@ -194,7 +194,7 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
             StaticAnalyzerPort = ApiServerFixture.FreePort(),
         };
         return new StaticAnalysisManager(NullLogger.Instance, settings, server, client, new StaticAnalysisCache(),
-                                         new StaticAnalysisConfigProvider(new Git(repository), fileSystem), fileSystem, () => actionBar);
+                                         new StaticAnalysisConfigProvider(new FakeGitService(Policies.CreateRegistry(), repository), fileSystem), fileSystem, () => actionBar);
     }
 
     private static StaticAnalyzerVersionCollection Versions(string outOfRange, string first, string second, string address = "http://127.0.0.1:1/") =>
@@ -215,24 +215,6 @@ public sealed class StaticAnalysisTests(ApiServerFixture api) : IDisposable
 
         context.Response.Close();
         return context.Request.Url!.AbsolutePath.TrimStart('/');
-    }
-
-    /// <summary>In place of Visual Studio's git: one repository, the test's folder.</summary>
-    private sealed class Git(string workingDirectory) : IGitService
-    {
-        public Task<IList<string>> GetActiveWorkingDirectoriesAsync() => Task.FromResult<IList<string>>([workingDirectory]);
-
-        public bool IsActiveRepository(string origin, out string path) => throw new NotSupportedException();
-
-        public IGitRepository Discover(string path) => throw new NotSupportedException();
-
-        public Task<IGitRepository> CloneAsync(string origin, string path) => throw new NotSupportedException();
-
-        public Task<IReadOnlyCollection<IGitRepository>> GetActiveRepositoriesAsync() => throw new NotSupportedException();
-
-        public IReadOnlyCollection<RepositoryMetadata> GetActiveRepositoriesMetadata() => throw new NotSupportedException();
-
-        public Task<IGitRepository> GetActiveRepositoryAsync(string origin) => throw new NotSupportedException();
     }
 
     /// <summary>In place of Visual Studio's info bar.</summary>
